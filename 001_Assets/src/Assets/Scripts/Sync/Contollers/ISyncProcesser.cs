@@ -1,0 +1,13 @@
+using SC.Utils;
+using UnityEngine;
+
+namespace DALRITRO.Sync.Controllers {
+    public interface ISyncLogicProcessor {
+        void TickLogicFrame(SyncLogicContext context);
+    }
+
+    public interface ISyncRenderProcessor {
+        void TickRenderFrame(float deltaTime);
+    }
+
+}

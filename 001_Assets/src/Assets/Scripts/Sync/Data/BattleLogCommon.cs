@@ -1,0 +1,22 @@
+using SC.Utils;
+
+namespace DALRITRO.Sync.Data.BattleLog {
+    public enum ReaderBeginStatus {
+        OK,
+
+        OpenFileFailed, // 文件存在，但打不开
+        FileFormatError, // 文件存在，但格式不支持
+        PlayerCountError, // 文件格式没错，但占位不够
+        BattleRoomError,
+    }
+
+    public enum StorageType {
+        Binary = 0,
+        Json = 1,
+    }
+
+    public enum StreamMode {
+        Write,
+        Read,
+    }
+}

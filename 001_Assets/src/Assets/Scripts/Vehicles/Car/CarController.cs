@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityStandardAssets.CrossPlatformInput;
+
+namespace UnityStandardAssets.Vehicles.Car
+{
+    internal enum CarDriveType {
+        FrontWheelDrive,
+        RearWheelDrive,
+        FourWheelDrive
+    }
+
+    internal enum SpeedType {
+        MPH,
+        KPH
+    }
+}

@@ -1,0 +1,4 @@
+namespace DALRITRO.AbilitySystem.Dota2 {
+    class Dota2_PropertyModifier{
+    }
+}

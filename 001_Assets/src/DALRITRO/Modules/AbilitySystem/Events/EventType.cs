@@ -1,0 +1,4 @@
+namespace DALRITRO.AbilitySystem.Events {
+    class EventType {
+    }
+}

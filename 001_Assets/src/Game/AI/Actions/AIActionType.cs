@@ -1,0 +1,16 @@
+using DALRITRO.AbilitySystem.Abilities;
+using selritor.sync.controllers.game.actors.role;
+using Assets.Target.App.Game.Battle.Defines;
+
+namespace Assets.Target.App.Game.AI.Actions
+{
+	public enum AIActionType
+	{
+		None,
+		PaintTo,
+		Dead,
+		Seek,
+		Sneak,
+		Wander
+	}
+}

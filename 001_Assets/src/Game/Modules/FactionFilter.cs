@@ -1,0 +1,4 @@
+namespace Assets.Target.App.Game.Modules
+{
+	public delegate bool FactionFilter( byte value );
+}

@@ -1,0 +1,58 @@
+using selritor.sync.controllers.game.actors.role;
+using com.selritor.auto;
+using com.selritor.moba;
+using com.selritor.moba.entitys;
+using com.selritor.moba.handlers;
+using com.selritor.moba.protocols;
+using DG.Tweening;
+using pblib;
+using protocols.game;
+using DALRITRO.App;
+using DALRITRO.Basic.Event;
+using SC.Common.Directory;
+using SC.Support;
+using SC.Support.Sfs2X;
+using DALRITRO.View;
+using SFS2X.Entities.Data;
+using System;
+using Target;
+using Target.CarScripts;
+using Target.CarScripts.Logic;
+using UnityEngine;
+using UnityEngine.UI;
+using Assets.Target.Common.Controllers.Joystick;
+
+namespace Target.CarScripts.UI
+{
+    public class JoystickWindow : UIWindow
+    {
+        public Canvas m_UICanvas;
+        private Joystick m_jMove;
+        void Start()
+        {
+            m_jMove = Joystick.Register(this.gameObject, "JMove", 100, 0.2f, 0.8f, bDynamic: true, isDrawLine: true, delegate(Action<float, float> pressKey)
+            {
+                float horizontal = Input.GetAxis("Horizontal");
+                float vertical = Input.GetAxis("Vertical");
+                pressKey(horizontal, vertical);
+            }, delegate (GameObject halo, Vector2 position, bool touched)
+            {
+                if (touched)
+                {
+                    RectTransform component = halo.GetComponent<RectTransform>();
+                    position.Normalize();
+                    Vector3 eulerAngles = new Vector3(0f, 0f, Mathf.Atan2(position.y, position.x) * 57.29578f);
+                    component.transform.localRotation = Quaternion.Euler(eulerAngles);
+                }
+            });
+            m_jMove.Canvas = m_UICanvas;
+            Joystick joystick = Joystick.Find("JMove");
+            if (joystick != null)
+            {
+                joystick.Attach<MoveController>();
+            }
+            Joystick.OpenAll();
+            IsVisible = false;
+        }
+    }
+}

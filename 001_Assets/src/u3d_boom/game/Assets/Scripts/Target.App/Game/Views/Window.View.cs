@@ -1,0 +1,48 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+using DALRITRO.View;
+using DALRITRO.Basic;
+using DALRITRO.Basic.BundleResource;
+using DALRITRO.UnityExtention;
+using SC.Modules.EventModule;
+using SC.Modules.ResourceModule;
+using UnityEngine.EventSystems;
+using SC.Component;
+using Assets.Target.App;
+
+namespace Target.App.Game.Views
+{
+    public partial class Window : UIView
+    {
+        #region 组件
+
+		#endregion
+
+        public Window()
+        {
+            
+        }
+        protected override void OnInitialize()
+        {
+            base.OnInitialize();
+            
+            AssetPath = "uicommon/prefab/window.assetbundle";
+
+			string assetName = FileExtension.GetAssetNameFromBundleName( AssetPath );
+			GameObject gameObject = AssetLoader.LoadAsset<GameObject>( ManifestType.ui, AssetPath, assetName );
+			if ( null != gameObject )
+			{
+				Root = gameObject.Clone();
+			}
+
+			if ( null == Root )
+			{
+				return;
+			}
+			
+        }
+
+		
+    }
+}

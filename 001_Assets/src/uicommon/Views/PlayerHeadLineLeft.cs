@@ -1,0 +1,40 @@
+using UnityEngine;
+using DALRITRO.View;
+using DALRITRO.UnityExtention;
+using DALRITRO.Basic.BundleResource;
+
+namespace Target.App.Game.Views
+{
+    public class PlayerHeadLineLeft : UIView
+    {
+        GameObject _img_glow;
+        GameObject _img_bg;
+        GameObject _Text;
+        GameObject _Image;
+
+        public PlayerHeadLineLeft()
+        {
+        }
+
+        protected override void OnInitialize()
+        {
+            base.OnInitialize();
+            
+            AssetPath = "uicommon/prefab/playerheadlineleft.assetbundle";
+            string assetName = FileExtension.GetAssetNameFromBundleName(AssetPath);
+            var asset_playerheadlineleft = AssetLoader.LoadAsset<GameObject>(ManifestType.ui, AssetPath, assetName);
+            if (null != asset_playerheadlineleft)
+            {
+                Root = asset_playerheadlineleft.Clone();
+            }
+            if (null == Root)
+            {
+                return;
+            }
+            _img_glow = Root.transform.Find("img_glow")?.gameObject;
+            _img_bg = Root.transform.Find("img_bg")?.gameObject;
+            _Text = Root.transform.Find("Text")?.gameObject;
+            _Image = Root.transform.Find("Image")?.gameObject;
+        }
+    }
+}
