@@ -1,4 +1,3 @@
-using Assets.Target.Common.Define;
 using DALRITRO.Basic;
 
 namespace Assets.Target.Common.Controllers

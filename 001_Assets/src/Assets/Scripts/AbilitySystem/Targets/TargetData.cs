@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SC.Utils;
 using DALRITRO.Basic.Config;
 
 namespace DALRITRO.AbilitySystem.Targets {

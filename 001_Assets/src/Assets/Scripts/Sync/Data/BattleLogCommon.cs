@@ -1,4 +1,3 @@
-using SC.Utils;
 
 namespace DALRITRO.Sync.Data.BattleLog {
     public enum ReaderBeginStatus {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SC.Utils;
 
 namespace DALRITRO.Sync.Data {
     public interface IContentVarifiable {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SC.Utils;
 
 namespace selritor.sync.controllers.game.actors.role {
     public enum JoystickType {
