@@ -1,4 +1,3 @@
-using Es.InkPainter;
 using DALRITRO.Basic.Config;
 using System;
 using UnityEngine;

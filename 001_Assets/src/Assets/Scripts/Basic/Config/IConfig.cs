@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SC.Utils;
 
 namespace DALRITRO.Basic.Config {
     public delegate object decoder(string target);
