@@ -1,7 +1,6 @@
 using Sfs2X.Entities;
 using Sfs2X.Entities.Variables;
 using Sfs2X.Entities.Data;
-using Sfs2X.Core;
 using Assets.Target.App.Game.Network.com.selritor.moba.data;
 
 namespace AssemblyCSharp

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 using com.selritor.moba;
 using com.selritor.moba.data;
-using com.selritor.moba.util;
 
-using SC.DataBase;
 
 using com.selritor.moba.entitys;
 

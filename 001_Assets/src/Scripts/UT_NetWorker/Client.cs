@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using DALRITRO.Basic.Logging;
-using DALRITRO.Collections;
  
 namespace UT_NetWorker
 {

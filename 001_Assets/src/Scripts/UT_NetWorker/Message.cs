@@ -5,7 +5,6 @@ using System.Net;
 using System.Reflection;
 using DALRITRO.Basic.Logging;
 using DALRITRO.UnityExtention;
-using DALRITRO.UnityExtention.STFL;
 using TypeExtension = DALRITRO.UnityExtention.TypeExtension;
 
 namespace UT_NetWorker

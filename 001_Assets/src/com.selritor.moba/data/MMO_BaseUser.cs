@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sfs2X.Requests;
 
 namespace com.selritor.moba.data
 {

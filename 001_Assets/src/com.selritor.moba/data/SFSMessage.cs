@@ -1,7 +1,6 @@
 using System;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
-using Sfs2X.Requests.Buddylist;
 
 namespace com.selritor.moba.data
 {

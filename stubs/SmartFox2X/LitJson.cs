@@ -1,0 +1,163 @@
+// Stand-in for the JSON value of the LitJson copy that ships with the SmartFox client (SFSLitJson):
+// JsonData is a string or number made from a C# value, an object when it is given members by key
+// (kept in the order they were first set), or an array when values are added to it. ToJson writes it.
+// JsonMapper is only named by a using alias; nothing of it is called.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+
+namespace SFSLitJson
+{
+    public class JsonData
+    {
+        private enum Kind { None, Object, Array, String, Number }
+
+        private Kind mKind;
+        private string mString;
+        private long mNumber;
+        private List<KeyValuePair<string, JsonData>> mMembers;
+        private List<JsonData> mItems;
+
+        public JsonData()
+        {
+        }
+
+        public static implicit operator JsonData(string value)
+        {
+            return new JsonData { mKind = Kind.String, mString = value };
+        }
+
+        public static implicit operator JsonData(int value)
+        {
+            return new JsonData { mKind = Kind.Number, mNumber = value };
+        }
+
+        public static implicit operator JsonData(long value)
+        {
+            return new JsonData { mKind = Kind.Number, mNumber = value };
+        }
+
+        public JsonData this[string key]
+        {
+            set
+            {
+                Become(Kind.Object);
+                for (int i = 0; i < mMembers.Count; i++)
+                {
+                    if (mMembers[i].Key == key)
+                    {
+                        mMembers[i] = new KeyValuePair<string, JsonData>(key, value);
+                        return;
+                    }
+                }
+                mMembers.Add(new KeyValuePair<string, JsonData>(key, value));
+            }
+        }
+
+        public void Add(JsonData value)
+        {
+            Become(Kind.Array);
+            mItems.Add(value);
+        }
+
+        public string ToJson()
+        {
+            var sb = new StringBuilder();
+            Write(sb, this);
+            return sb.ToString();
+        }
+
+        private void Become(Kind kind)
+        {
+            if (mKind == kind)
+            {
+                return;
+            }
+            if (mKind != Kind.None)
+            {
+                throw new InvalidOperationException(string.Format("the JsonData is a {0}, not a {1}", mKind, kind));
+            }
+            mKind = kind;
+            if (kind == Kind.Object)
+            {
+                mMembers = new List<KeyValuePair<string, JsonData>>();
+            }
+            else
+            {
+                mItems = new List<JsonData>();
+            }
+        }
+
+        private static void Write(StringBuilder sb, JsonData data)
+        {
+            if (data == null || data.mKind == Kind.None || (data.mKind == Kind.String && data.mString == null))
+            {
+                sb.Append("null");
+                return;
+            }
+            switch (data.mKind)
+            {
+                case Kind.String:
+                    WriteString(sb, data.mString);
+                    break;
+                case Kind.Number:
+                    sb.Append(data.mNumber.ToString(CultureInfo.InvariantCulture));
+                    break;
+                case Kind.Object:
+                    sb.Append('{');
+                    for (int i = 0; i < data.mMembers.Count; i++)
+                    {
+                        if (i > 0) sb.Append(',');
+                        WriteString(sb, data.mMembers[i].Key);
+                        sb.Append(':');
+                        Write(sb, data.mMembers[i].Value);
+                    }
+                    sb.Append('}');
+                    break;
+                case Kind.Array:
+                    sb.Append('[');
+                    for (int i = 0; i < data.mItems.Count; i++)
+                    {
+                        if (i > 0) sb.Append(',');
+                        Write(sb, data.mItems[i]);
+                    }
+                    sb.Append(']');
+                    break;
+            }
+        }
+
+        private static void WriteString(StringBuilder sb, string s)
+        {
+            sb.Append('"');
+            foreach (char c in s)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    case '\b': sb.Append("\\b"); break;
+                    case '\f': sb.Append("\\f"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            sb.Append('"');
+        }
+    }
+
+    public static class JsonMapper
+    {
+    }
+}
