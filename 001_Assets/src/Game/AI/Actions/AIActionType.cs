@@ -1,6 +1,5 @@
 using DALRITRO.AbilitySystem.Abilities;
 using selritor.sync.controllers.game.actors.role;
-using Assets.Target.App.Game.Battle.Defines;
 
 namespace Assets.Target.App.Game.AI.Actions
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DALRITRO.Basic.Cache;
-using DALRITRO.Basic.Stream;
 using UnityEngine;
 
 namespace DALRITRO.Sync.Data

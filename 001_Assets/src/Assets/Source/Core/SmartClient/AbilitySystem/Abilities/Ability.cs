@@ -2,12 +2,9 @@ using DALRITRO.AbilitySystem.Base;
 using selritor.sync.controllers.game.actors.role;
 using System;
 using DALRITRO.Sync.Controllers;
-using DALRITRO.AbilitySystem.Damages;
 using DALRITRO.Basic;
 using DALRITRO.AbilitySystem.Configs;
-using selritor.error;
 using DALRITRO.AbilitySystem.Targets;
-using DALRITRO.AbilitySystem.Runners;
 
 namespace DALRITRO.AbilitySystem.Abilities
 {

@@ -3,8 +3,6 @@ using DALRITRO.Sync.Controllers;
 using DALRITRO.Basic.FileSystem;
 using DALRITRO.Basic.Cache;
 using com.selritor.moba.entitys;
-using DALRITRO.Sync.Operation;
-using DALRITRO.Basic.Stream;
 using DALRITRO.Sync.Data.BattleLog;
 
 namespace DALRITRO.Sync.Data.BattleLog

@@ -4,7 +4,6 @@ using DALRITRO.Sync.Controllers;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.Cache;
 using com.selritor.moba.entitys;
-using DALRITRO.Sync.Operation;
 
 
 namespace DALRITRO.Sync.Data.BattleLog
