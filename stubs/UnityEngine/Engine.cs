@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. The launcher and the tests call Engine.Frame once per frame, as
 // Unity's player does: it sends the script messages (Awake, OnEnable, Start, FixedUpdate, Update,
-// LateUpdate, OnGUI, OnDisable, OnDestroy), runs coroutines and Invoke calls, and destroys what
-// Destroy scheduled, at the end of the frame.
+// LateUpdate, OnGUI, OnDisable, OnDestroy), runs coroutines, Invoke calls and the work that awaits
+// post back to the main thread, and destroys what Destroy scheduled, at the end of the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,6 +39,7 @@ namespace UnityEngine
         /// <summary>Runs one frame of deltaTime seconds.</summary>
         public static void Frame(float deltaTime)
         {
+            UnitySynchronizationContext.InstallOnCurrentThread();
             Time.BeginFrame(deltaTime);
             RunStarts();
             s_FixedAccumulator += deltaTime;
@@ -54,6 +55,7 @@ namespace UnityEngine
             Send("Update");
             RunInvokes();
             Resume(null);
+            UnitySynchronizationContext.ExecuteTasks();
             Send("LateUpdate");
             if (FrameTicked != null) FrameTicked(deltaTime);
             if (GUIPassStarting != null) GUIPassStarting();

@@ -1,6 +1,5 @@
 namespace DALRITRO.PluginSetup
 {
-    using DALRITRO.Basic.EntityEvent;
     using DALRITRO.PluginSetup.Invokers;
     using System.Collections.Generic;
 
