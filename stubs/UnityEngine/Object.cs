@@ -220,6 +220,11 @@ namespace UnityEngine
         {
             return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         }
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponentsInChildren<T>(false));
+        }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return new Component[0];
@@ -275,6 +280,8 @@ namespace UnityEngine
             GameObject go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>();
             go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
             return go;
         }
 
@@ -285,10 +292,12 @@ namespace UnityEngine
         {
             if (m_Destroyed) return;
             foreach (Transform child in m_Transform.m_Children.ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in m_Components.ToArray()) c.DestroyNow();
+            // the Transform goes last: destroying it first would destroy this object again
+            foreach (Component c in m_Components.ToArray()) if (!(c is Transform)) c.DestroyNow();
             if (m_Transform.parent != null) m_Transform.parent.m_Children.Remove(m_Transform);
             s_Roots.Remove(this);
             m_Destroyed = true;
+            m_Transform.DestroyNow();
         }
 
         internal static GameObject CloneTree(GameObject source, Transform parent, bool worldStays)
