@@ -63,9 +63,9 @@ public class s2c_turn : SFSMessage {
         base.read(reader);
         this.Id = reader.readint(GetKey("Id", useShortKey));
         var rActReader = reader.getSubArrayReaderByName(GetKey("Act", useShortKey));
+        this.Act.Clear();
         if (rActReader != null && !rActReader.isEmpty()) {
             rActReader.reset();
-            this.Act.Clear();
             do {
                 var rActTmpItem = new UserAction();
                 UserAction.readEntity(rActReader.getItemReader(), rActTmpItem);

@@ -1,7 +1,6 @@
 using com.selritor.moba.entitys;
 using DALRITRO.Basic.Json;
 using DALRITRO.Basic.Logging;
-using DALRITRO.Basic.Stream;
 using DALRITRO.Sync.Controllers;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using com.selritor.moba.entitys;
 using DALRITRO.Basic.Cache;
 using DALRITRO.Basic.FileSystem;
 using DALRITRO.Basic.Logging;
-using DALRITRO.Basic.Stream;
 using DALRITRO.Sync.Controllers;
 using DALRITRO.Sync.Data.BattleLog;
 using System;
