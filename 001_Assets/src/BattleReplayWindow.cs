@@ -164,7 +164,7 @@ namespace PrinoVio
                         var battlePlaybackModule = DALRITRO.App.Module.FindModule<BattlePlaybackModule>();
                         if (null != battlePlaybackModule)
                         {
-                            var renderRole = battlePlaybackModule.SyncLogic.QueryCameraFollowRole();
+                            var renderRole = BattleLogicHelper.QueryCameraFollowRole(battlePlaybackModule.SyncLogic);
                             var logicRole = renderRole.LogicObjectBinding as LogicRole;
                             logicRole.Session.ClearFlag(PlayerSession.Flag.CameraFollow);
                             var pSession = battlePlaybackModule.SyncLogic.SessionMgr.GetSessionByID(
@@ -185,7 +185,7 @@ namespace PrinoVio
         }
         void readReplay()
         {
-            if (mBattleLogReader.Begin(mBattleToken) != IOOperateResult.SUCCESSED)
+            if (mBattleLogReader.Begin(mBattleToken) != ReaderBeginStatus.OK)
             {
                 mBattleLogReader = null;
                 return;

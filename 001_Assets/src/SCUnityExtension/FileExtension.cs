@@ -30,7 +30,7 @@ namespace DALRITRO.UnityExtention
         /// </summary>
         /// <returns>The file name without bundle suffix.</returns>
         /// <param name="bundleName">Bundle name.</param>
-        public static string GetAssetNameFromBundleName(string bundleName)
+        public static string GetAssetNameFromBundleName(this string bundleName)
         {
             int nIndex = bundleName.LastIndexOf(UnityExtensionSpec.BUNDLESUFFIX);
             string fileName = nIndex == -1 ? bundleName : bundleName.Substring(0, nIndex);

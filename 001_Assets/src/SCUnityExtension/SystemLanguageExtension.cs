@@ -9,7 +9,7 @@ namespace Assets.SC.UnityExtention
         /// </summary>
         /// <param name="language"></param>
         /// <returns></returns>
-        public static string GetLanguageAbbr(SystemLanguage language)
+        public static string GetLanguageAbbr(this SystemLanguage language)
         {
             string abbr = string.Empty;
             switch (language)

@@ -44,7 +44,7 @@ namespace DALRITRO.UnityExtention
         /// <param name="typeName"></param>
         /// <param name="spaces"></param>
         /// <returns></returns>
-        public static Type GetTypeByName(string typeName, params string[] spaces)
+        public static Type GetTypeByName(this string typeName, params string[] spaces)
         {
             // try to match the original type 
             Type type = Type.GetType(typeName);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using DALRITRO.UnityExtention;
 
 namespace Target.App.Game.Views
 {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
+using DALRITRO.UnityExtention;
 namespace Target.App.Game.Views
 {
     public class BattleStartCountDownWindow : DALRITRO.View.UIView

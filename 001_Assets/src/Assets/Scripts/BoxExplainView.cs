@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Target.App.Game.SCGenerated;
+using DALRITRO.UnityExtention;
 
 namespace Target.App.Game.Views
 {

@@ -2,6 +2,7 @@ using Target.App.Game.SCGenerated;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using DALRITRO.UnityExtention;
 
 namespace Target.App.Game.Views
 {

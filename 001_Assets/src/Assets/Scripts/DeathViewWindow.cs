@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using selritor.sync.controllers.game.actors.role;
 using UniRx;
 using Assets.Target.Common.Controllers.Joystick;
+using DALRITRO.UnityExtention;
 
 namespace Target.App.Game.Views
 {
@@ -74,13 +75,13 @@ namespace Target.App.Game.Views
         protected override void OnShow()
         {
             base.OnShow();
-            Joystick.CloseAll();
+            global::Assets.Target.Common.Controllers.Joystick.Joystick.CloseAll();
         }
 
         protected override void OnHide()
         {
             base.OnHide();
-            Joystick.OpenAll();
+            global::Assets.Target.Common.Controllers.Joystick.Joystick.OpenAll();
         }
 
         public void setTimmerText(float lastSec)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using DALRITRO.UnityExtention;
 
 namespace Target.App.Game.Views
 {
@@ -78,6 +79,11 @@ namespace Target.App.Game.Views
                 _Text_button = Root.transform.Find( "btn_play/Text_button" )?.gameObject;
                 _hand = Root.transform.Find( "btn_play/hand" )?.gameObject;
                 _img_hand = Root.transform.Find( "btn_play/hand/img_hand" )?.gameObject;
+        }
+
+        public void SetPlayButtonEnable(bool enabled)
+        {
+            _btn_play.GetComponent<Button>().enabled = enabled;
         }
     }
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using DALRITRO.UnityExtention;
 
 namespace Target.App.Game.Views
 {

@@ -206,7 +206,7 @@ namespace DALRITRO.Basic.BundleResource
             Object.DontDestroyOnLoad(root);
         }
 
-        public static T Create<T>(ManifestType manifestType, string bundleName, string aliasName, GameObject goParent, bool isManage, int cacheCapcity, float delayTime) where T : Agent, new()
+        public static T Create<T>(ManifestType manifestType, string bundleName, string aliasName, GameObject goParent = null, bool isManage = true, int cacheCapcity = 1, float delayTime = -1f) where T : Agent, new()
         {
             return Create(typeof(T), manifestType, bundleName, aliasName, goParent, isManage, cacheCapcity, delayTime) as T;
         }
@@ -1045,6 +1045,12 @@ namespace DALRITRO.Basic.BundleResource
                 return goTarget.GetComponent<T>();
             }
             return null;
+        }
+
+        // 自身的组件
+        public T GetComponent<T>() where T : Component
+        {
+            return this.gameObject.GetComponent<T>();
         }
 
         // 在自身查找组件

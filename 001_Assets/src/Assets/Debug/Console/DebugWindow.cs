@@ -41,7 +41,7 @@ public class DebugWindow : RenderWindow
                 {
                     var blocker = go.GetComponent<BlockerBehavior>();
                     // 更改工作为显示地格模式
-                    blocker.changeWorkingMode(BlockerBehavior.WorkingMode.WORKING_MODE_SHOW_GRID);
+                    blocker.changeWorkingMode(BlockerBehavior.WorkingMode.View);
                 }
             }
             else
@@ -51,7 +51,7 @@ public class DebugWindow : RenderWindow
                 {
                     var blocker = go.GetComponent<BlockerBehavior>();
                     // 更改工作为渲染模式
-                    blocker.changeWorkingMode(BlockerBehavior.WorkingMode.WORKING_MODE_RENDER);
+                    blocker.changeWorkingMode(BlockerBehavior.WorkingMode.DataOnly);
                 }
             }
         }

@@ -7,6 +7,7 @@ namespace DALRITRO.Network {
         Connecting,
         Connected,
         Disconnecting,
+        Disconnected,
     }
 
     public enum UserLoginState {
@@ -14,6 +15,7 @@ namespace DALRITRO.Network {
         LoginPending,
         Logined,
         LogoutPending,
+        NotLogined,
     }
 
     public enum RoomState {
@@ -21,6 +23,7 @@ namespace DALRITRO.Network {
         Joining,
         Joined,
         Leaving,
+        Left,
     }
 
     public enum EntityChangedEventType {

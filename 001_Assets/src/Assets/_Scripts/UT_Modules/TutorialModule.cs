@@ -17,6 +17,8 @@ using Assets.Target.App.Game.Utils;
 using DALRITRO.Basic.Trackers;
 using DALRITRO.Basic.FixNum;
 using Target.App.Game.Views;
+using TutorialWindow = UT_Windows.TutorialWindow;
+using selritor.sync.controllers.game.actors.role;
 
 namespace UT_Modules
 {

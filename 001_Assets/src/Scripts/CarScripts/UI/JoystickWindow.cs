@@ -30,7 +30,7 @@ namespace Target.CarScripts.UI
         private Joystick m_jMove;
         void Start()
         {
-            m_jMove = Joystick.Register(this.gameObject, "JMove", 100, 0.2f, 0.8f, bDynamic: true, isDrawLine: true, delegate(Action<float, float> pressKey)
+            m_jMove = Joystick.Register(this.gameObject, "JMove", 100, 0.2f, 0.8f, true, true, delegate(Action<float, float> pressKey)
             {
                 float horizontal = Input.GetAxis("Horizontal");
                 float vertical = Input.GetAxis("Vertical");

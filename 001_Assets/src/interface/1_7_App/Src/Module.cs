@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.Basic.Logging;
+using DALRITRO.View;
 
 namespace DALRITRO.App
 {
@@ -46,10 +47,7 @@ namespace DALRITRO.App
                 WindowAttribute attr = typeof(T).GetCustomAttribute<WindowAttribute>(true);
                 if (attr != null)
                 {
-                    Window window = (Window)Activator.CreateInstance(attr.WindowType);
-                    window.LoadWindow(attr.WindowType.Name, attr.HasAsset, null);
-                    window.module = module;
-                    module.m_window = window;
+                    module.m_window = CreateWindow(attr, module);
                 }
 
                 CriticalEvent.Trace(CriticalEventType.Module, "RegisterModule:" + typeof(T).Name);
@@ -74,6 +72,23 @@ namespace DALRITRO.App
             {
                 module.Unload();
             }
+        }
+
+        /// <summary>
+        /// 创建模块窗体: BundleResource.Window 按窗体名载入(载入前先关联模块), UIView 由 UIView.Create 创建
+        /// </summary>
+        static object CreateWindow(WindowAttribute attr, Module module)
+        {
+            if (typeof(UIView).IsAssignableFrom(attr.WindowType))
+            {
+                MethodInfo create = typeof(UIView).GetMethod("Create").MakeGenericMethod(attr.WindowType);
+                return create.Invoke(null, new object[] { null });
+            }
+
+            Window window = (Window)Activator.CreateInstance(attr.WindowType);
+            window.module = module;
+            window.LoadWindow(attr.WindowType.Name, attr.HasAsset, null);
+            return window;
         }
 
         public static T FindModule<T>() where T : Module
@@ -122,21 +137,37 @@ namespace DALRITRO.App
 
         #endregion
 
-        protected Window m_window;
+        /// <summary>
+        /// 模块窗体: BundleResource.Window 或 UIView
+        /// </summary>
+        protected object m_window;
+
+        public string name
+        {
+            get { return GetType().Name; }
+        }
 
         public void Show()
         {
-            if (m_window != null)
+            if (m_window is Window)
             {
-                m_window.Show();
+                ((Window)m_window).Show();
+            }
+            else if (m_window is UIView)
+            {
+                ((UIView)m_window).Show();
             }
         }
 
         public void Hide()
         {
-            if (m_window != null)
+            if (m_window is Window)
             {
-                m_window.Hide();
+                ((Window)m_window).Hide();
+            }
+            else if (m_window is UIView)
+            {
+                ((UIView)m_window).Hide();
             }
         }
 
@@ -145,11 +176,15 @@ namespace DALRITRO.App
             s_modules.Remove(this);
             CriticalEvent.Trace(CriticalEventType.Module, "UnRegisterModule:" + GetType().Name);
             OnUnload();
-            if (m_window != null)
+            if (m_window is Window)
             {
-                m_window.Destroy();
-                m_window = null;
+                ((Window)m_window).Destroy();
             }
+            else if (m_window is UIView)
+            {
+                ((UIView)m_window).Close();
+            }
+            m_window = null;
         }
 
         protected virtual void OnLoad()

@@ -54,6 +54,7 @@ using selritor.sync.module;
 using selritor.sync.controllers.game.actors.role;
 using selritor.sync.controllers.game;
 using DALRITRO.Sync.Cheat;
+using Joystick = Assets.Target.Common.Controllers.Joystick.Joystick;
 
 namespace Assets.Target.App.Game.Modules
 {
@@ -252,7 +253,7 @@ namespace Assets.Target.App.Game.Modules
             }
         }
 
-        public void QuitBattle(bool backToRoleSelect)
+        public void QuitBattle(bool backToRoleSelect = false)
         {
             BattleRoomAgent.singleton.leave();
             this.SyncLogic.Stop();
@@ -519,10 +520,10 @@ namespace Assets.Target.App.Game.Modules
                         operationStatistic = role.Statistician.OperationShortDump();
 
                         propertyStatistic = string.Format("{0}.{1}.{2}.{3}"
-                            , (int)role.AbilitySystem.Properties[AbilitySystem.Properties.PropertyKey.Score].Value
-                            , (int)role.AbilitySystem.Properties[AbilitySystem.Properties.PropertyKey.Health].Value
-                            , (int)role.AbilitySystem.Properties[AbilitySystem.Properties.PropertyKey.Mana].Value
-                            , (int)role.AbilitySystem.Properties[AbilitySystem.Properties.PropertyKey.Power].Value);
+                            , (int)role.AbilitySystem.Properties[DALRITRO.AbilitySystem.Properties.PropertyKey.Score].Value
+                            , (int)role.AbilitySystem.Properties[DALRITRO.AbilitySystem.Properties.PropertyKey.Health].Value
+                            , (int)role.AbilitySystem.Properties[DALRITRO.AbilitySystem.Properties.PropertyKey.Mana].Value
+                            , (int)role.AbilitySystem.Properties[DALRITRO.AbilitySystem.Properties.PropertyKey.Power].Value);
                     }
 
                     GMTracker.Create(GMTracker.CategoryType.Battle)

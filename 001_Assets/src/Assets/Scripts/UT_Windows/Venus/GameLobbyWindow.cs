@@ -20,6 +20,7 @@ using UnityEngine.UI;
 using CyneTra;
 using UT_Data;
 using UT_Modules;
+using Window = DALRITRO.Basic.BundleResource.Window;
 
 namespace UT_Windows
 {

@@ -1,5 +1,5 @@
 using Assets.Target.App.Game.Battle.Configs;
-using Assets.Target.App.Game.SCGenerated;
+using Target.App.Game.SCGenerated;
 using selritor.sync.controllers.game.actors.role;
 using DALRITRO.App;
 using DALRITRO.Basic.BundleResource;

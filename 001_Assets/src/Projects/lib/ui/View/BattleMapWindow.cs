@@ -251,7 +251,7 @@ namespace Target.App.Game.Views
                 m_go_mapCamera = null;
             }
 
-            var t = Agent.Create<Agent>(ManifestType.scene, "scenecommon/prefab/battlemapcamera", "正交相机小地图", parent: DALRITRO.Basic.BundleResource.Agent.scenes.gameObject, cached: true);
+            var t = Agent.Create<Agent>(ManifestType.scene, "scenecommon/prefab/battlemapcamera", "正交相机小地图", DALRITRO.Basic.BundleResource.Agent.scenes.gameObject, true);
             if (t == null)
             {
                 return null;

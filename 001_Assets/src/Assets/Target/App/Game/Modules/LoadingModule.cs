@@ -16,6 +16,7 @@ using Target.App.Game.Plugin.VO.Request;
 using DALRITRO.View;
 using DALRITRO.Basic.Logging;
 using SC.Util;
+using LoadingWindow = Assets.Target.App.Game.Windows.LoadingWindow;
 
 namespace Assets.Target.App.Game.Modules
 {

@@ -71,9 +71,9 @@ namespace UT_Windows
             if (UIMode == ControlPanelMode.DualStick)
             {
                 HideNode("Skill2");
-                Joystick.Register(skillGameObject, "JFire", radius: 100f,
-                    sector: 0.2f, sensitive: 0.8f, dynamicRadius: true,
-                    autoAttack: true, updateMoveAction: null, touchAction: (halo, position, touched) =>
+                Joystick.Register(skillGameObject, "JFire", 100f,
+                    0.2f, 0.8f, true,
+                    true, null, (halo, position, touched) =>
                     {
                         var rectTransform = halo.GetComponent<RectTransform>();
                         rectTransform.anchoredPosition = position;

@@ -423,6 +423,11 @@ namespace DALRITRO.Basic.BundleResource
 			return asset.objAsset;
 		}
 
+		public static T LoadAsset<T>(ManifestType manifestType, string bundleName, string assetName) where T : UnityEngine.Object
+		{
+			return LoadAsset (manifestType, bundleName, assetName, typeof(T)) as T;
+		}
+
 		public static UnityEngine.Object LoadAsset(ManifestType manifestType, string bundleName, string assetName, string typeName)
 		{
 			Type type = typeName.GetTypeByName ();

@@ -151,7 +151,7 @@ namespace Target.App.Game.Views
             return this;
         }
 
-        public void ShowAlert(string content, Action<AlertButton> callback)
+        public void ShowAlert(string content, Action<AlertButton> callback = null)
         {
             UpdateUI(mButtons, content);
             m_clickedEvent = callback;

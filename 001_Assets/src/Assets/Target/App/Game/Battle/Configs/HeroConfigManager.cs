@@ -46,7 +46,7 @@ namespace Assets.Target.App.Game.Battle.Configs
 			}
 
 			string path = string.Format("{0}/prefab/config", heroName);
-			Agent HeroConfigAgent = Agent.Create<Agent>(manifestType:BundleResource.ManifestType.hero,assetBundlePath:path,assetName:"HeroConfig",createTheRole:Agent.roles.gameObject,autoReleaseAssetBundle:true);
+			Agent HeroConfigAgent = Agent.Create<Agent>(ManifestType.hero, path, "HeroConfig", Agent.roles.gameObject, true);
 			config = HeroConfigAgent.gameObject.GetComponent<HeroConfig>();
 
 			HeroConfigAgent.Destroy ();

@@ -9,6 +9,7 @@ using Assets.Target.Common.Tools;
 using UT_Data;
 using Assets.Target.App.Game.Modules;
 using selritor.sync.controllers.game;
+using UT_Windows;
 
 namespace UT_Modules
 {

@@ -18,6 +18,7 @@ using UnityEngine.UI;
 using UT_Windows;
 using UT_Data;
 using Target.App.Game.Resource.VectorSourceImage;
+using RoleUpgradeWindow = UT_Windows.RoleUpgradeWindow;
 
 namespace UT_Modules
 {
@@ -53,7 +54,7 @@ namespace UT_Modules
             switch (type)
             {
                 case RoleUpgradeWindow.UpgradeState.Attack: sTyp = "attack"; break;
-                case RoleUpgradeWindow.UpgradeState.Life: sTyp = "life"; break;
+                case RoleUpgradeWindow.UpgradeState.Health: sTyp = "life"; break;
                 case RoleUpgradeWindow.UpgradeState.Power:sTyp = "power"; break;
             }
             cmd.Params["type"] = sTyp;
@@ -99,7 +100,7 @@ namespace UT_Modules
                         case RoleUpgradeWindow.UpgradeState.Attack:
                             cost = drg.GetAttackGrowCost(userRole.AttackLevel);
                             break;
-                        case RoleUpgradeWindow.UpgradeState.Life:
+                        case RoleUpgradeWindow.UpgradeState.Health:
                             cost = drg.GetLifeGrowCost(userRole.LifeLevel);
                             break;
                         case RoleUpgradeWindow.UpgradeState.Power:

@@ -118,7 +118,7 @@ namespace Assets.Target.App.Game.Modules
         {
             byte posFaction = GetWorldPosFaction(role.Position);
             if (posFaction == role.Session.Faction) return 1;
-            if (posFaction == (byte)Faction.Unknown) return 0;
+            if (posFaction == (byte)Faction.None) return 0;
             return -1;
         }
 
@@ -188,7 +188,7 @@ namespace Assets.Target.App.Game.Modules
             int indexOfCircleEnd = max;
 
             var mapPos = new FixVec2();
-            foreach (var mapPosIter in mMarkMgr.GetTileAround(faction, mapPosX, mapPosY, indexOfCircle, indexOfCircleEnd, false))
+            foreach (FixVec2 mapPosIter in mMarkMgr.GetTileAround(faction, mapPosX, mapPosY, indexOfCircle, indexOfCircleEnd, false))
             {
                 mapPos = mapPosIter;
                 if (mMarkMgr.IsMapTileFactionMatch((int)mapPos.x, (int)mapPos.y, factionFilter))

@@ -11,6 +11,7 @@ using Assets.Target.App.Game.Windows;
 using SFSLitJson;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.Json;
+using RankWindow = Assets.Target.App.Game.Windows.RankWindow;
 
 namespace Assets.Target.App.Game.Modules
 {
@@ -22,7 +23,7 @@ namespace Assets.Target.App.Game.Modules
         protected override void OnLoad()
         {
             m_wndRank = m_window as RankWindow;
-            m_danList = Config.Data.GetAll<DTitle>();
+            m_danList = DALRITRO.Basic.Config.Data.GetAll<DTitle>();
             base.OnLoad();
         }
 

@@ -30,6 +30,7 @@ using selritor.sync.public_.journal;
 using Target.App.Game.Resource.VectorSourceImage;
 using DALRITRO.Sync.Generated;
 using behaviac;
+using DALRITRO.Sync.Controllers;
 
 namespace Assets.Target.App.Game.Modules
 {

@@ -617,7 +617,7 @@ namespace Assets.Target.App.Game.Systems.Net
                 }
                 catch(System.Exception e)
                 {
-                    SCLogger.LogError(e);
+                    SCLogger.LogException(e);
                 }
             }
         }

@@ -16,6 +16,7 @@ using Target.App.Game.Sync;
 using Assets.Target.App.Game.Systems.Session;
 using SC.Utilities;
 using SC.Utilities.Timer;
+using BundleResource = DALRITRO.Basic.BundleResource;
 
 namespace Target.App.Game.Views
 {

@@ -19,6 +19,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Target.App.Game.Battle.Actors.Component;
 using Assets.Target.App.Game.Modules;
+using BundleResource = DALRITRO.Basic.BundleResource;
 
 namespace Target.App.Game.Views
 {

@@ -157,7 +157,7 @@ namespace Target.App.Game.Views
         {
             if (LogicRole.Self != null && getPaintMgrModule() != null)
             {
-                com.selritor.moba.entitys.Faction faction = LogicRole.Self.Session.Faction == selritor.sync.proto.Room.Faction.FACTION_BLUE ? com.selritor.moba.entitys.Faction.Blue : com.selritor.moba.entitys.Faction.Red;
+                com.selritor.moba.entitys.Faction faction = LogicRole.Self.Session.Faction == (byte)com.selritor.moba.entitys.Faction.Blue ? com.selritor.moba.entitys.Faction.Blue : com.selritor.moba.entitys.Faction.Red;
 
                 var color = mPaintManagerModule.GetFactionColor((byte)faction);
                 color.a = 0.55f;

@@ -27,6 +27,7 @@ using Target.App.Game.Views;
 using Assets.Target.App.Game.Utils;
 using UT_Modules;
 using com.selritor.moba.entitys;
+using Joystick = Assets.Target.Common.Controllers.Joystick.Joystick;
 
 namespace Assets.Target.App.Game.Modules
 {
@@ -82,7 +83,7 @@ namespace Assets.Target.App.Game.Modules
         
         static Comparison<MMO_User> s_user_comp = null;
         static Predicate<MMO_User> s_user_pred = null;
-        public bool PlaybackBattleByToken(string token, BattleLog.StorageType type)
+        public bool PlaybackBattleByToken(string token, DALRITRO.Sync.Data.BattleLog.StorageType type)
         {
             if(mSyncLogic.Context.IsReplaying)
             {

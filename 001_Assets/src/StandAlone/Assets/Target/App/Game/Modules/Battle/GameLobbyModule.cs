@@ -14,6 +14,7 @@ using Target.App.Game.Views;
 using Assets.Target.App.Game.Controllors;
 using UT_Windows;
 using UT_Data;
+using GameLobbyWindow = UT_Windows.GameLobbyWindow;
 
 namespace UT_Modules
 {

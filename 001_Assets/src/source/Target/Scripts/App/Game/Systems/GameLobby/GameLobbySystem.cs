@@ -63,7 +63,7 @@ namespace Assets.Target.App.Game.Systems.GameLobby
                 NetworkHelper.RequestMatchingFigth(new Action<HttpResponse>(response =>
                 {
                    
-                    if (response.State == ErrorState.HTTP_ERR)
+                    if (response.State == HttpResponse.StateType.Error)
                     {
                         return;
                     }
@@ -155,7 +155,7 @@ namespace Assets.Target.App.Game.Systems.GameLobby
             if (mChangeNameView.IsUnloaded)
                 return;
 
-            if(response.State == ErrorState.HTTP_ERR)
+            if(response.State == HttpResponse.StateType.Error)
             {
                 ShowAlert("http error.");
                 mChangeNameView.SetInteractable(true);

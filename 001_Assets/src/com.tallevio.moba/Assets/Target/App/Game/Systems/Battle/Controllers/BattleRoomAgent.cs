@@ -15,6 +15,7 @@ using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.Trackers;
 using DALRITRO.Network;
 using DALRITRO.Sync;
+using RoomState = DALRITRO.Network.RoomState;
 
 namespace Assets.Target.App.Game.Systems.Battle.Controllers
 {

@@ -4,6 +4,7 @@ using Target.App.Game.Views;
 using UnityEngine;
 using DALRITRO.Basic.Mvcs;
 using DALRITRO.Basic.Logging;
+using Assets.Target.App.Game.Systems.Net;
 
 namespace Assets.Target.App.Game.Systems.Battle.Controllers
 {
