@@ -80,7 +80,15 @@ namespace Sfs2X.Entities.Data
             }
         }
 
-        private void Put(string key, SFSDataType type, object value)
+        internal IEnumerable<KeyValuePair<string, SFSDataWrapper>> Entries()
+        {
+            foreach (string key in mKeys)
+            {
+                yield return new KeyValuePair<string, SFSDataWrapper>(key, mData[key]);
+            }
+        }
+
+        internal void Put(string key, SFSDataType type, object value)
         {
             if (!mData.ContainsKey(key))
             {
@@ -139,7 +147,12 @@ namespace Sfs2X.Entities.Data
             }
         }
 
-        private void Add(SFSDataType type, object value)
+        internal IEnumerable<SFSDataWrapper> Entries()
+        {
+            return mData;
+        }
+
+        internal void Add(SFSDataType type, object value)
         {
             mData.Add(new SFSDataWrapper(type, value));
         }

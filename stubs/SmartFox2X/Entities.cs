@@ -1,5 +1,6 @@
 // Stand-in for the SmartFox client's room entities (Sfs2X.Entities): a User and an MMO item, each with
-// its id and its named variables. The client side that fills them from the server sets the variables.
+// its id and its named variables, and a joined Room with its users. The client side that fills them from
+// the server sets the variables and the room's users.
 using System.Collections.Generic;
 using Sfs2X.Entities.Variables;
 
@@ -64,6 +65,40 @@ namespace Sfs2X.Entities
         public void SetVariable(IMMOItemVariable variable)
         {
             mVariables[variable.Name] = variable;
+        }
+    }
+
+    public class Room
+    {
+        private readonly List<User> mUsers = new List<User>();
+
+        internal Room(int id, string name)
+        {
+            Id = id;
+            Name = name;
+        }
+
+        public int Id { get; private set; }
+
+        public string Name { get; private set; }
+
+        /// <summary>The users of the room that this client knows of.</summary>
+        public int UserCount
+        {
+            get { return mUsers.Count; }
+        }
+
+        internal void AddUser(User user)
+        {
+            if (!mUsers.Contains(user))
+            {
+                mUsers.Add(user);
+            }
+        }
+
+        internal void RemoveUser(User user)
+        {
+            mUsers.Remove(user);
         }
     }
 }
