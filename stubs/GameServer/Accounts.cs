@@ -167,7 +167,7 @@ namespace GameServer
                 case "us":
                     account.TutorialStage = (int)Long(p, "stage");
                     return new JsonObject { ["tutorialstage"] = account.TutorialStage };
-                case "un":
+                case "cn":
                     return ChangeNickname(account, p);
             }
             return Code(CODE_NOT_FOUND);
