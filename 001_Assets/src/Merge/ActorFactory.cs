@@ -82,9 +82,9 @@ namespace Assets.Target.App.Game.Battle.Actors
             // 在同阵营移速额外加成
             // 在敌阵营移速减速惩罚
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.MoveSpeedInFactionBonus, ValueNames.hero_faction_speed_bonus_scale.ToString(), 1);
+                PropertyKey.MoveSpeedFactionBonusScale, ValueNames.hero_faction_speed_bonus_scale.ToString(), 1);
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.MoveSpeedInEnemyFactionPunishment, ValueNames.hero_faction_speed_punishment_scale.ToString(), 1);
+                PropertyKey.MoveSpeedFactionPunishmentScale, ValueNames.hero_faction_speed_punishment_scale.ToString(), 1);
 
             // 禁止跨派系回血
             abilitySystemComponent.ApplyPropertyByValue(PropertyKey.MinHealth, Fix.Zero);
@@ -103,9 +103,9 @@ namespace Assets.Target.App.Game.Battle.Actors
             // 在同阵营玩家体内血回复额外加成
             // 在敌阵营玩家体内血回复削減惩罚
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.HealthRegenInFactionBonus, ValueNames.hero_faction_hp_regen_bonus_scale.ToString(), 1);
+                PropertyKey.HealthRegenFactionBonusScale, ValueNames.hero_faction_hp_regen_bonus_scale.ToString(), 1);
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.HealthRegenInEnemyFactionPunishment, ValueNames.hero_faction_hp_regen_punishment_scale.ToString(), 1);
+                PropertyKey.HealthRegenFactionPunishmentScale, ValueNames.hero_faction_hp_regen_punishment_scale.ToString(), 1);
 
             // 禁止跨派系吃条
             abilitySystemComponent.ApplyPropertyByValue(PropertyKey.MinMana, Fix.Zero);
@@ -122,9 +122,9 @@ namespace Assets.Target.App.Game.Battle.Actors
             // 在同阵营玩家体内资源回复额外加成
             // 在敌阵营玩家体内资源回复削減惩罚
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.ManaRegenInFactionBonus, ValueNames.hero_faction_mana_regen_bonus_scale.ToString(), 1);
+                PropertyKey.ManaRegenFactionBonusScale, ValueNames.hero_faction_mana_regen_bonus_scale.ToString(), 1);
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.ManaRegenInEnemyFactionPunishment, ValueNames.hero_faction_mana_regen_punishment_scale.ToString(), 1);
+                PropertyKey.ManaRegenFactionPunishmentScale, ValueNames.hero_faction_mana_regen_punishment_scale.ToString(), 1);
 
             // 技力，目前技力只會是0&100
 
@@ -149,9 +149,9 @@ namespace Assets.Target.App.Game.Battle.Actors
             // 在同阵营角色身上回復的技力會多給 (技力回復數值的% (hero.hero_faction_power_regen_bonus_scale)
             // 在敌对阵营角色身上回復的技力會減少 (技力回復數值的% (hero.hero_faction_power_regen_punishment_scale)
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.PowerRegenInFactionBonus, ValueNames.hero_faction_power_regen_bonus_scale.ToString(), 1);
+                PropertyKey.PowerRegenFactionBonusScale, ValueNames.hero_faction_power_regen_bonus_scale.ToString(), 1);
             abilitySystemComponent.ApplyPropertyByConfigKey(
-                PropertyKey.PowerRegenInEnemyFactionPunishment, ValueNames.hero_faction_power_regen_punishment_scale.ToString(), 1);
+                PropertyKey.PowerRegenFactionPunishmentScale, ValueNames.hero_faction_power_regen_punishment_scale.ToString(), 1);
 
             int attackLv = user.getAttackLv();
             Fix attackFix = abilitySystemComponent.HeroConfig.GetNamedValueByLevel(ValueNames.hero_attack_projectile_damage_grow.ToString(), attackLv);

@@ -270,7 +270,7 @@ public class AIPlayer:Agent
 					return true;
 				}
 			}
-			else if (faction == role.Session.Faction)
+			else if (faction == (Faction)role.Session.Faction)
 			{
 				if (targetFaction.HasFlag(TargetFaction.MySide))
 				{

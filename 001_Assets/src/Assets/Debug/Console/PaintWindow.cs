@@ -4,7 +4,7 @@ namespace PrinoVio
     using System.Collections.Generic;
     using Assets.Target.App.Game.Modules;
     using Target.App.Game.Views;
-    using Assets.Target.Common.Tools; using Assets.Target.Configs;
+    using Assets.Target.Common.Tools;
     using selritor.sync.controllers.game.actors.role;
     using selritor.sync.controllers.game.actors.tile;
     using Es.InkPainter;

@@ -3,7 +3,6 @@ using UnityEngine;
 using DALRITRO.Basic.FixNum;
 using selritor.sync.controllers.game.actors.role;
 using Assets.Target.Common.Controllers;
-using ConstObjs = Assets.Target.Game.ConstObjs;
 
 namespace Assets.Target.App.Game.AI.Actions
 {

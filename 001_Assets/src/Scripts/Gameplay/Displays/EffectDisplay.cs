@@ -101,7 +101,7 @@ namespace selritor.sync.controllers.game.actors
                 return;
             }
             mIsStop = false;
-            mDuration.Start(mConfig.Duration);
+            mDuration.Start(mConfig.Duration, 0, false);
             if (mBindTarget != null)
             {
                 Position = mBindTarget.position + mConfig.PositionOffset;

@@ -42,7 +42,7 @@ namespace DALRITRO.Sync.Controllers
         public BattleLogHeader Begin()
         {
             var beginStatus = mReaderProxy.Reader.Begin(Context.BattleToken);
-            if (beginStatus == ReaderBeginStatus.Success)
+            if (beginStatus == ReaderBeginStatus.OK)
             {
                 SyncConfig.SYNC_CLIENT_VERSION = mReaderProxy.Reader.BattleLogData.Header.Version;
                 // fetch the first turn.

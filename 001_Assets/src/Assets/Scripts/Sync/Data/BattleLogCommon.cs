@@ -7,6 +7,9 @@ namespace DALRITRO.Sync.Data.BattleLog {
         FileFormatError, // 文件存在，但格式不支持
         PlayerCountError, // 文件格式没错，但占位不够
         BattleRoomError,
+        HeaderError, // 文件头读不出
+        PlayerInfoError, // 玩家信息读不出
+        TurnDataError, // 回合数据读不出
     }
 
     public enum StorageType {

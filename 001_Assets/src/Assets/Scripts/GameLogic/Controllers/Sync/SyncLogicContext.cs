@@ -377,7 +377,7 @@ namespace DALRITRO.Sync.Controllers
             }
         }
 
-        public bool BeginToPlaybackBattle(string battleToken, BattleLog.StorageType type)
+        public bool BeginToPlaybackBattle(string battleToken, DALRITRO.Sync.Data.BattleLog.StorageType type)
         {
             BattleToken = battleToken;
             BattleLogEnable = false;

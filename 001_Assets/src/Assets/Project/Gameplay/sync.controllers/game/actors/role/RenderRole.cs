@@ -8,6 +8,7 @@ using selritor.ex_round_stuff.common;
 using selritor.play_context;
 using DG.Tweening;
 using DALRITRO.AbilitySystem;
+using DALRITRO.AbilitySystem.Properties;
 using DALRITRO.App;
 using DALRITRO.Basic;
 using DALRITRO.Basic.Extensions;

@@ -8,6 +8,7 @@ using UnityEngine;
 using selritor.sync.controllers.game.actors.role;
 using DALRITRO.Sync.Data;
 using Assets.Target.App.Game.Battle.Actors.Logic.Skill.Enum;
+using BundleResource = DALRITRO.Basic.BundleResource;
 
 namespace Assets.Target.App.Game.Battle.Actors.Role.Logic.Component
 {
