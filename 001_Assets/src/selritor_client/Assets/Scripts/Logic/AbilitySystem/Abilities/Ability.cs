@@ -3,7 +3,6 @@ using selritor.sync.controllers.game.actors.role;
 using DALRITRO.AbilitySystem.Configs;
 using DALRITRO.AbilitySystem.Targets;
 using DALRITRO.Basic.FixNum;
-using UnityEngine.Assertions;
 using DALRITRO.AbilitySystem.Properties;
 
 namespace DALRITRO.AbilitySystem.Abilities

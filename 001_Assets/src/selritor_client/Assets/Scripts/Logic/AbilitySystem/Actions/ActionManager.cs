@@ -56,7 +56,7 @@ namespace DALRITRO.AbilitySystem.Actions
         /// 执行某个行为
         /// </summary>
         /// <param name="action"></param>
-        internal void RunAction(AbilityAction action)
+        internal T RunAction<T>(T action) where T : AbilityAction
         {
             if (action is InstantAbilityAction)
             {
@@ -64,7 +64,7 @@ namespace DALRITRO.AbilitySystem.Actions
                 action.Attach();
                 action.Dettach();
                 action.Owner = null;
-                return;
+                return action;
             }
             if (mIsAddLocked)
             {
@@ -76,6 +76,7 @@ namespace DALRITRO.AbilitySystem.Actions
                 mActions.Add(action);
                 onActionAdded(action);
             }
+            return action;
         }
 
         /// <summary>

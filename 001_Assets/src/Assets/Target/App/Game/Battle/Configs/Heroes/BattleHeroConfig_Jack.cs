@@ -5,18 +5,13 @@ using DALRITRO.AbilitySystem.Actions.InstantActions;
 using DALRITRO.AbilitySystem.Actions.InstantActions.RenderActions;
 using DALRITRO.AbilitySystem.Actions.NoneInstantActions;
 using DALRITRO.AbilitySystem.Configs;
-using DALRITRO.AbilitySystem.Configs.Displacements;
-using DALRITRO.AbilitySystem.Maths;
 using DALRITRO.AbilitySystem.Modifiers;
-using DALRITRO.AbilitySystem.Objects;
 using DALRITRO.AbilitySystem.Properties;
 using DALRITRO.AbilitySystem.Targets;
 using selritor.sync.controllers.game.actors.role;
 using DALRITRO.Basic.FixNum;
 using System;
 using UnityEngine;
-using Assets.Target.App.Game.Config.Data.Configurations;
-using Assets.Target.App.Game.Battle.Contexts;
 using Assets.Target.App.Game.Battle.Actors;
 using DALRITRO.Sync;
 
@@ -350,7 +345,7 @@ namespace Assets.Target.App.Game.Battle.Configs.Defines.Heros
                 target.AbilitySystem.Actions.RunAction(
                         new ApplyAbilityHurtAction(
                             ability,
-                            Property.ModifiyOperation.Hurt,
+                            Property.ModifiyOperation.ConstantSub,
                             _physic_damage,
                             GetNamedValueByLevel(ValueNames.hero_power_regen_by_attack_hurt.ToString(), ability.Level),
                             GetNamedValueByLevel(ValueNames.hero_attack_power_regen_by_kill.ToString(), ability.Level)

@@ -1,12 +1,10 @@
 using selritor.sync.controllers.game.actors.role;
-using selritor.tables;
 using DALRITRO.AbilitySystem.Abilities;
 using DALRITRO.AbilitySystem.Actions;
 using DALRITRO.AbilitySystem.Actions.InstantActions;
 using DALRITRO.AbilitySystem.Actions.InstantActions.RenderActions;
 using DALRITRO.AbilitySystem.Actions.NoneInstantActions;
 using DALRITRO.AbilitySystem.Configs;
-using DALRITRO.AbilitySystem.Modifiers.Behaviors;
 using DALRITRO.AbilitySystem.Properties;
 using DALRITRO.AbilitySystem.Targets;
 using DALRITRO.Basic.FixNum;

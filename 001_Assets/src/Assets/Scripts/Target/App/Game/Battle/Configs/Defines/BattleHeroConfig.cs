@@ -4,8 +4,7 @@ using DALRITRO.AbilitySystem.Base;
 using DALRITRO.AbilitySystem.Configs;
 using DALRITRO.Basic.FixNum;
 using DALRITRO.Basic.Logging;
-using Assets.Target.App.Game.Datas;
-using Assets.Target.App.Game.Battle.Actors.Component.AbilitySystemComponent;
+using static Assets.Target.App.Game.Battle.Actors.Component.AbilitySystemComponent;
 
 namespace Assets.Target.App.Game.Battle.Configs.Defines
 {

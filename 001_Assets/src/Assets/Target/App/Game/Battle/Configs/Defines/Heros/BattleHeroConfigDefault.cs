@@ -6,8 +6,6 @@ using DALRITRO.AbilitySystem.Actions.InstantActions.RenderActions;
 using DALRITRO.AbilitySystem.Actions.NoneInstantActions;
 using DALRITRO.AbilitySystem.Configs;
 using DALRITRO.AbilitySystem.Events;
-using DALRITRO.AbilitySystem.Exceptions;
-using DALRITRO.AbilitySystem.ExpressionParser;
 using DALRITRO.AbilitySystem.Modifiers;
 using DALRITRO.AbilitySystem.Properties;
 using DALRITRO.AbilitySystem.States;
