@@ -101,6 +101,7 @@ namespace DALRITRO.View
             // 注册
             MessageBox info_box = RenderWindowMgr.Instance.RegisterWindow<MessageBox>(
                 window_id, string.Format(format, args), 400, 300);
+            info_box.Content = string.Format(format, args);
             // 显示
             info_box.Show();
 
@@ -117,6 +118,7 @@ namespace DALRITRO.View
             // 注册
             MessageBox info_box = RenderWindowMgr.Instance.RegisterWindow<MessageBox>(
                 window_id, string.Format(format, args), 400, 300);
+            info_box.Content = string.Format(format, args);
 
             info_box.OnConfirm = onOK;
             info_box.OnCancel = onCancel;

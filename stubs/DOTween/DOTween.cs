@@ -1,0 +1,141 @@
+// Stand-in for DOTween (DG.Tweening): DOTween.To tweens a float from the getter's value to an end value
+// over a duration, advancing with the frame loop by the scaled frame time; each step sets the value and
+// calls OnUpdate, the last step (the end value) calls OnComplete, then the tween is done. The value moves
+// linearly. Kill stops a tween (with complete = true it first jumps to the end and calls OnComplete).
+// A callback's exception is logged and the tween goes on.
+using System;
+using System.Collections.Generic;
+using DG.Tweening.Core;
+using UnityEngine;
+
+namespace DG.Tweening.Core
+{
+    public delegate T DOGetter<out T>();
+    public delegate void DOSetter<in T>(T pNewValue);
+}
+
+namespace DG.Tweening
+{
+    public delegate void TweenCallback();
+
+    public abstract class Tween
+    {
+        internal TweenCallback onUpdate;
+        internal TweenCallback onComplete;
+        internal bool active = true;
+
+        internal abstract void Step(float deltaTime);
+        internal abstract void Finish();
+
+        internal static void Call(TweenCallback callback)
+        {
+            if (callback == null) return;
+            try
+            {
+                callback();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+    }
+
+    public abstract class Tweener : Tween
+    {
+    }
+
+    sealed class FloatTweener : Tweener
+    {
+        readonly DOGetter<float> m_Getter;
+        readonly DOSetter<float> m_Setter;
+        readonly float m_End;
+        readonly float m_Duration;
+        float m_Start;
+        float m_Elapsed;
+        bool m_Started;
+
+        internal FloatTweener(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        {
+            m_Getter = getter;
+            m_Setter = setter;
+            m_End = endValue;
+            m_Duration = duration;
+        }
+
+        internal override void Step(float deltaTime)
+        {
+            if (!m_Started)
+            {
+                m_Started = true;
+                m_Start = m_Getter();
+            }
+            m_Elapsed += deltaTime;
+            float t = m_Duration > 0f ? Mathf.Clamp01(m_Elapsed / m_Duration) : 1f;
+            m_Setter(t < 1f ? m_Start + (m_End - m_Start) * t : m_End);
+            Call(onUpdate);
+            if (t >= 1f && active)
+            {
+                active = false;
+                Call(onComplete);
+            }
+        }
+
+        internal override void Finish()
+        {
+            m_Setter(m_End);
+            Call(onUpdate);
+            Call(onComplete);
+        }
+    }
+
+    public static class DOTween
+    {
+        static readonly List<Tween> s_Tweens = new List<Tween>();
+
+        static DOTween()
+        {
+            Engine.FrameTicked += Update;
+        }
+
+        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        {
+            FloatTweener tween = new FloatTweener(getter, setter, endValue, duration);
+            s_Tweens.Add(tween);
+            return tween;
+        }
+
+        static void Update(float unscaledDeltaTime)
+        {
+            float dt = Time.deltaTime;
+            foreach (Tween tween in s_Tweens.ToArray())
+                if (tween.active) tween.Step(dt);
+            s_Tweens.RemoveAll(t => !t.active);
+        }
+    }
+
+    public static class TweenSettingsExtensions
+    {
+        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
+        {
+            t.onUpdate = action;
+            return t;
+        }
+
+        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
+        {
+            t.onComplete = action;
+            return t;
+        }
+    }
+
+    public static class TweenExtensions
+    {
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            if (!t.active) return;
+            t.active = false;
+            if (complete) t.Finish();
+        }
+    }
+}
