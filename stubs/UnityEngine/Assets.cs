@@ -87,20 +87,27 @@ namespace UnityEngine
                 Debug.LogError(string.Format("Unable to open archive file: {0}", path));
                 return null;
             }
+            AssetBundle bundle = LoadFromText(File.ReadAllText(full), full);
+            if (bundle != null) s_Open[full] = bundle;
+            return bundle;
+        }
+
+        // a bundle from content already read (WWW.assetBundle); null when it is no bundle
+        internal static AssetBundle LoadFromText(string json, string source)
+        {
             AssetFile file;
             try
             {
-                file = AssetFile.Read(File.ReadAllText(full), full);
+                file = AssetFile.Read(json, source);
             }
             catch (Exception e)
             {
-                Debug.LogError(string.Format("Failed to read data for the AssetBundle '{0}': {1}", path, e.Message));
+                Debug.LogError(string.Format("Failed to read data for the AssetBundle '{0}': {1}", source, e.Message));
                 return null;
             }
-            AssetBundle bundle = new AssetBundle { m_File = file, m_Path = full };
-            bundle.name = Path.GetFileName(full);
+            AssetBundle bundle = new AssetBundle { m_File = file, m_Path = source };
+            bundle.name = Path.GetFileName(source);
             file.Owner = bundle;
-            s_Open[full] = bundle;
             return bundle;
         }
 
