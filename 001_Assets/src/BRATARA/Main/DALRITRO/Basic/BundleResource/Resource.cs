@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using DALRITRO.Basic.Extention;
 using DALRITRO.Basic.Logging;
 using DALRITRO.UnityExtention;
 using DALRITRO.Network.Http;
