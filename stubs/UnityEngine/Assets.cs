@@ -26,12 +26,6 @@ namespace UnityEngine
         internal Rect rect { get { return m_Rect; } }
     }
 
-    public interface ISerializationCallbackReceiver
-    {
-        void OnBeforeSerialize();
-        void OnAfterDeserialize();
-    }
-
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();

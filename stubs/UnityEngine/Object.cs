@@ -285,11 +285,12 @@ namespace UnityEngine
         {
             if (m_Destroyed) return;
             foreach (Transform child in m_Transform.m_Children.ToArray()) child.gameObject.DestroyNow();
+            // the Transform goes last: destroying it first would destroy this object again
             foreach (Component c in m_Components.ToArray()) if (!(c is Transform)) c.DestroyNow();
             if (m_Transform.parent != null) m_Transform.parent.m_Children.Remove(m_Transform);
             s_Roots.Remove(this);
-            m_Transform.m_Destroyed = true;
             m_Destroyed = true;
+            m_Transform.DestroyNow();
         }
 
         internal static GameObject CloneTree(GameObject source, Transform parent, bool worldStays)
