@@ -19,6 +19,10 @@ namespace UnityEngine
     {
     }
 
+    public class RenderTexture : Texture
+    {
+    }
+
     public sealed class Sprite : Object
     {
         [SerializeField] Rect m_Rect;
