@@ -25,6 +25,7 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public int cullingMask { get; set; } = -1;
+        public RenderTexture targetTexture { get; set; }
 
         /// <summary>Screen pixels from the lower left corner; z is the distance in front of the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)

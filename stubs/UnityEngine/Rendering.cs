@@ -111,6 +111,7 @@ namespace UnityEngine
 
     public sealed class LightmapData
     {
+        public Texture2D lightmapColor { get; set; }
     }
 
     public static class LightmapSettings

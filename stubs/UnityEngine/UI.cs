@@ -6,8 +6,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public sealed partial class Canvas : Behaviour
+    public sealed class Canvas : Behaviour
     {
+        public Camera worldCamera { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
