@@ -1,5 +1,4 @@
 using UnityEngine;
-using UT.Lightmap;
 using UnityEngine.SceneManagement;
 namespace PrefabLightmap
 {
