@@ -15,6 +15,37 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
     }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>
+        /// The point of the rectangle's plane under a screen point, in the rectangle's local space. The ray goes
+        /// through the camera (null: a screen-space overlay canvas, where screen and world coincide); false when
+        /// it runs along the plane.
+        /// </summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            Vector3 origin, direction;
+            if (cam == null)
+            {
+                origin = new Vector3(screenPoint.x, screenPoint.y, -100f);
+                direction = Vector3.forward;
+            }
+            else
+            {
+                origin = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 1f));
+                direction = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 2f)) - origin;
+            }
+            Vector3 normal = rect.rotation * Vector3.back;
+            float along = Vector3.Dot(direction, normal);
+            if (Mathf.Abs(along) < 1e-6f) return false;
+            float t = Vector3.Dot(rect.position - origin, normal) / along;
+            Vector3 local = rect.InverseTransformPoint(origin + direction * t);
+            localPoint = new Vector2(local.x, local.y);
+            return true;
+        }
+    }
 }
 
 namespace UnityEngine.EventSystems
