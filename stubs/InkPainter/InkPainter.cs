@@ -19,6 +19,17 @@ namespace Es.InkPainter
         {
         }
 
+        // the normal and height maps and the blend modes only change how a real canvas draws
+        public Brush(Texture brushTexture, float scale, float radius, Color color, Texture brushNormalTexture, float normalBlend,
+            Texture brushHeightTexture, float heightBlend, ColorBlendType colorBlending, NormalBlendType normalBlending, HeightBlendType heightBlending)
+        {
+            BrushTexture = brushTexture;
+            Scale = scale;
+            Radius = radius;
+            Color = color;
+        }
+
+        public Texture BrushTexture { get; set; }
         public float Scale { get; set; }
         public float Radius { get; set; }
         public Color Color { get; set; }

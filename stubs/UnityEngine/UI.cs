@@ -63,6 +63,7 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+        public Material material { get; set; } = new Material();
 
         // UI components require a RectTransform; it replaces the Transform the first time it is asked for.
         public RectTransform rectTransform

@@ -4,14 +4,11 @@ using System.Reflection;
 using behaviac;
 using Assets.Target.App.Game.AI.Actions;
 using SC;
-using SC.InBattle;
 using DALRITRO.Basic.FixNum;
 using DALRITRO.Basic.Logging;
-using SC.Rule;
 using DALRITRO.Sync.Data;
 using DALRITRO.Sync.Controllers;
 using DALRITRO.AbilitySystem;
-using DALRITRO.AbilitySystem.Attribute;
 using DALRITRO.AbilitySystem.Properties;
 using com.selritor.moba.entitys;
 using selritor.sync.controllers.game.actors.role;
@@ -19,7 +16,6 @@ using Assets.Target.App.Game.Battle.Actors;
 using Assets.Target.App.Game.Battle.Configs;
 using Assets.Target.App.Game.Battle.Configs.Defines;
 using Assets.Target.Common.Controllers;
-using Assets.Target.Common.Gameplay.Handler;
 using Assets.Target.Common.Tools;
 public class AIPlayer:Agent
 {

@@ -4,7 +4,6 @@ using SC;
 using DALRITRO.App;
 using DALRITRO.Network;
 using DALRITRO.Sync.Controllers;
-using UT_Modules.Utility;
 using UT_Windows;
 using Assets.Target.App.Game.Modules;
 

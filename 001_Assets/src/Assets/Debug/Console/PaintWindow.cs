@@ -6,9 +6,7 @@ namespace PrinoVio
     using Target.App.Game.Views;
     using Assets.Target.Common.Tools;
     using selritor.sync.controllers.game.actors.role;
-    using selritor.sync.controllers.game.actors.tile;
     using Es.InkPainter;
-    using selritor.sync.procedure.library;
     using DALRITRO.View;
     using UnityEngine;
     using CyneTra;

@@ -5,7 +5,6 @@ namespace PrinoVio
     using Assets.Target.App.Game.Battle;
     using Assets.Target.App.Game.Modules;
     using Assets.Target.Common.Tools;
-    using Assets.Target.Configs;
     using selritor.sync.controllers.game.actors.role;
     using DALRITRO.Sync.Data;
     using DALRITRO.View;

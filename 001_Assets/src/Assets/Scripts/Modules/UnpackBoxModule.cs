@@ -4,7 +4,6 @@ using DALRITRO.App;
 using DALRITRO.Basic.Json;
 using DALRITRO.Network.Http;
 using DALRITRO.View;
-using SC.Utility.Log;
 using System;
 
 

@@ -1,13 +1,11 @@
 using System;
 using UnityEngine;
 using DG.Tweening;
-using DG.Tweening.Core.Easing;
 using DALRITRO.App;
 using Assets.Target.App.Game.Modules;
 using DALRITRO.View;
 using UT_Windows;
 using DALRITRO.Sync.Controllers;
-using selritor.entitys;
 using com.selritor.moba.entitys;
 using DALRITRO.Network.Http;
 using DALRITRO.Basic;

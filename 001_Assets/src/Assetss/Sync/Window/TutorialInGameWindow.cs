@@ -5,13 +5,11 @@ using UT_Data;
 using DALRITRO.UnityExtention;
 using selritor.sync.controllers.game.actors.role;
 using CyneTra;
-using SC.Zygote.Movement.BaseMovement.Types;
 using DALRITRO.Basic.FixNum;
 using UnityEngine.EventSystems;
 using Assets.Target.Common.Controllers;
 using DALRITRO.Network;
 using DALRITRO.AbilitySystem.Properties;
-using DALRITRO.UnityExtention.GameObjectExtension;
 using DALRITRO.Network.Http;
 
 namespace UT_Windows

@@ -1,5 +1,4 @@
 using DALRITRO.Basic.BundleResource;
-using DALRITRO.Basic.Live;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Localization;
 using DALRITRO.Network;

@@ -5,7 +5,6 @@ using DALRITRO.Network;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.Config;
 using UT_Data;
-using Selritor.Basic.Networking;
 
 namespace Assets.Target.App.Game.Managers
 {

@@ -1,4 +1,3 @@
-using SC.Utils;
 using UnityEngine;
 
 namespace DALRITRO.Sync.Controllers {

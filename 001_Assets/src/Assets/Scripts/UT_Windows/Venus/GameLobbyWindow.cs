@@ -1,6 +1,4 @@
 using Assets.Target.App.Game.Battle.Configs;
-using Assets.Target.App.Game.Configs;
-using Assets.Target.App.Game.Maps;
 using selritor.sync.controllers.game;
 using selritor.sync.controllers.game.actors.role;
 using DG.Tweening;
@@ -12,7 +10,6 @@ using DALRITRO.Network.Http;
 using DALRITRO.View;
 using System;
 using System.Collections.Generic;
-using Target.App.Game.Helpers;
 using Target.App.Game.SCGenerated;
 using Target.App.Game.Views;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using DALRITRO.Basic.Math;
 using DALRITRO.Sync.Controllers;
 
 namespace DALRITRO.Sync

@@ -1,6 +1,4 @@
-using Assets.Target.App.Game.AI.Debugs.UI;
 using DALRITRO.View;
-using DALRITRO.View.UI;
 using UnityEngine;
 
 namespace PrinoVio

@@ -1,6 +1,5 @@
 using UT_Modules;
 using DALRITRO.View;
-using DALRITRO.View.UI;
 using UnityEngine;
 using DALRITRO.Network.Http;
 

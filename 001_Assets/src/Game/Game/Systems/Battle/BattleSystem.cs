@@ -1,34 +1,19 @@
 using selritor.sync.controllers.game;
-using selritor.logic.replay;
-using selritor.net;
 using com.selritor.moba.entitys;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
-using Target.App.Game.Battle.Camera;
-using Target.App.Game.Battle.Camera.Args;
-using Target.App.Game.Battle.Command;
-using Target.App.Game.Battle.Debug;
 using Assets.Target.App.Game.Systems.Net;
-using Target.App.Game.Systems.Session;
-using Target.App.Game.Systems.Settings;
-using Target.App.Game.Utils;
 using Target.App.Game.Views;
-using Target.App.Tutorial;
 using Assets.Target.Common.Tools;
 using UnityEngine;
 using UT_Data;
 using UT_Modules;
-using Assets.Target.App.Game.Battle.BattleCamera;
-using Assets.Target.App.Game.Controllers.Controllers;
 using Assets.Target.App.Game.Battle;
 using Assets.Target.App.Game.Battle.Actors;
 using Assets.Target.App.Game.Modules;
-using Assets.Target.App.Game.Systems.Assets;
 using Assets.Target.App.Game.Systems.Battle.Controllers;
 using Assets.Target.App.Game.Systems.GameLobby;
-using Assets.Target.App.Game.Systems.Hero;
-using Assets.Target.App.Game.Systems.Lobby;
 using Assets.Target.App.Game.Systems.Session;
 using Assets.Target.App.Game.Utils;
 using Assets.Target.Common.Controllers.Joystick;
@@ -40,19 +25,15 @@ using DALRITRO.AbilitySystem.Properties;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.Basic.Trackers;
-using SC.HsUI;
 using DALRITRO.Sync;
 using DALRITRO.Sync.Controllers;
 using DALRITRO.Sync.Data;
 using DALRITRO.View;
-using SmartFoxClientAPI.Data;
-using SmartFoxClientAPI;
 using PrefabLightmap;
 
 using com.selritor.moba.data;
 using selritor.sync.controllers.game.actors.role;
 using System.Xml.Serialization;
-using Game.Views.TopSupportLadder;
 
 public class BattleSystem : BaseSystem
 {

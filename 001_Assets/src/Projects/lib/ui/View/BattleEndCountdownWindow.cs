@@ -4,12 +4,10 @@ using DALRITRO.Basic.BundleResource;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using DALRITRO.Basic.Event;
 using System.Collections;
 using UniRx;
 using DALRITRO.UnityExtention;
 using DALRITRO.View;
-using AssetsCfg;
 
 namespace Target.App.Game.Views
 {

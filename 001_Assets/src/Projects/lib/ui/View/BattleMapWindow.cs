@@ -4,7 +4,6 @@ using DALRITRO.Basic.BundleResource;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using DALRITRO.Basic.Event;
 using System.Collections;
 using UniRx;
 using DALRITRO.UnityExtention;

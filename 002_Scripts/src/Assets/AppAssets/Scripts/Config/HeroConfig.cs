@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UT.Core;
-using UT.Tools;
-using UT.Effect;
-using UT.Effect.Core;
 namespace Assets.Plugins.MobaEditor.Scripts.Config
 {
 	public class HeroConfig : MonoBehaviour, ISerializationCallbackReceiver

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SC.Tool;
 using DALRITRO.Basic.FixNum;
-using SC.Data;
-using SC.Physics.Astar;
-using SC.Tool.State;
 using System;
 
 public class BlockerBehavior : MonoBehaviour {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Assets.Target.App.Game.Network.com.selritor.moba.data;
-using Assets.Target.App.Game.Network.com.selritor.moba.entitys;
 using Assets.Target.Common.Tools;
 
 using com.selritor.moba.data;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Target.Common.Tools;
 using DALRITRO.Sync.Data;
-using DALRITRO.Sync.Actors.Data;
 using DALRITRO.Basic.Logging;
 using UnityEngine;
 using DALRITRO.Sync.Data.BattleLog;

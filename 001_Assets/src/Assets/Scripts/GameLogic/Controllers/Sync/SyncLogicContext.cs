@@ -2,15 +2,11 @@ using System;
 using System.Linq;
 using UnityEngine;
 using DALRITRO.Sync.Data;
-using DALRITRO.Sync.Actors.Data;
-using DALRITRO.Sync.Actors.Services;
-using Assets.Scripts.GameLogic.Services;
 using DALRITRO.Basic.FixNum;
 using Assets.Target.Common.Tools;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Sync.Data.BattleLog;
 using DALRITRO.Network;
-using selritor.sync.protocol;
 
 namespace DALRITRO.Sync.Controllers
 {

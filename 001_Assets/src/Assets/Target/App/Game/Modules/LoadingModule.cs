@@ -6,16 +6,12 @@ using System;
 using Target.App.Game.Views;
 using UnityEngine;
 using Assets.Target.App.Game.Windows;
-using Target.App.Game.Plugin;
 using Assets.Target.App.Game.Controllors;
 using DALRITRO.Network.Http;
 using Assets.Target.App.Game.Utils;
-using Target.App.Game.Plugin.VO;
 using Assets.Target.Common.Tools;
-using Target.App.Game.Plugin.VO.Request;
 using DALRITRO.View;
 using DALRITRO.Basic.Logging;
-using SC.Util;
 using LoadingWindow = Assets.Target.App.Game.Windows.LoadingWindow;
 
 namespace Assets.Target.App.Game.Modules

@@ -3,7 +3,6 @@ using DALRITRO.Basic.BundleResource;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Assets.Target.App.Game.Scenes;
 using Assets.Target.App.Game.Modules;
 
 namespace Assets.Target.App.Game.Windows

@@ -1,6 +1,5 @@
 using System;
 using DALRITRO.Sync.Controllers;
-using DALRITRO.Sync.Operation;
 using UnityEngine;
 using LogicSync = DALRITRO.Sync.Controllers.SyncLogicContext;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DALRITRO.Sync.Controllers;
 using DALRITRO.Basic.Cache;
-using DALRITRO.Basic.Math;
 
 using UnityEngine; // debug
 

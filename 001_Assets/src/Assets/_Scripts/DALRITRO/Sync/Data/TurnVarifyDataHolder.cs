@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DALRITRO.Basic.Cache;
 using DALRITRO.Sync.Controllers;
-using DALRITRO.Basic.Math;
 using UnityEngine; // debug
 
 namespace DALRITRO.Sync.Data

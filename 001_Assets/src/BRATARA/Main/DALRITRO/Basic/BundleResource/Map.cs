@@ -9,7 +9,6 @@ using DALRITRO.Basic.BundleResource;
 using DALRITRO.Basic.FixNum;
 using DALRITRO.Basic.Logging;
 using DALRITRO.UnityExtention;
-using DALRITRO.Basic.Resource;
 using UnityEngine.SceneManagement;
 using DALRITRO.App;
 using DALRITRO.Basic.Navigation.AStar;

@@ -6,10 +6,7 @@ using UnityEngine.Events;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.UnityExtention;
 using DALRITRO.Basic.Logging;
-using DALRITRO.Basic.DataStructure;
-using DALRITRO.Basic.Utility;
 using DALRITRO.App;
-using Assets.SC.App;
 
 namespace DALRITRO.Basic.BundleResource
 {

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using DALRITRO.UnityExtention;
 using DALRITRO.Network.Http;
 using DALRITRO.Basic.Logging;
-using DALRITRO.Basic.DataStructure;
 using DALRITRO.App;
 using UniRx;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Assets.SC.App;
 using Assets.SC.UnityExtention;
 using DALRITRO.UnityExtention;
 using DALRITRO.Basic.Logging;

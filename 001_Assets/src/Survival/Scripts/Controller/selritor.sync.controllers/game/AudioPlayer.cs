@@ -1,5 +1,3 @@
-using Assets.Target.App.Game.Timer;
-using selritor.render;
 using selritor.sync.controllers.game.actors.role;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.Sync.Data;

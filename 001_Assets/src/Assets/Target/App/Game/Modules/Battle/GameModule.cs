@@ -2,7 +2,6 @@ using UnityEngine;
 using DALRITRO.App;
 using DALRITRO.Network;
 using DALRITRO.Network.Http;
-using DALRITRO.Network.Http.Command;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.Config;
 using Assets.Target.Common.Tools;

@@ -11,16 +11,12 @@ using DALRITRO.Network.Http;
 using Target.App.Game.Views;
 using DALRITRO.Basic.Logging;
 using UT_Data;
-using TUtil;
-using Target.App.Game.Components;
-using Target.App.Game.Resource.VectorSourceImage;
 using DALRITRO.Basic;
 
 namespace selritor.sync.module
 {
     using UT_Data;
     using sync.window;
-    using Target.App.Game.StubObjects;
 
     [Window(typeof(SyncLogicHudWindow), false)]
     public class SyncLogicHudModule : Module

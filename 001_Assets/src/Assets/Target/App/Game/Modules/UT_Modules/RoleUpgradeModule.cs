@@ -1,23 +1,17 @@
 using System;
 using Assets.Target.App.Game.Controllors;
-using Assets.Target.App.Game.Resource.VectorImage;
 using DALRITRO.App;
 using DALRITRO.Basic;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Network.Http;
 using DALRITRO.Sync.Data;
-using DALRITRO.Sync.Error;
-using DALRITRO.Sync.Event;
 using DALRITRO.View;
-using DALRITRO.View.Controls;
 using Target.App.Game.SCGenerated;
 using Target.App.Game.Views;
-using Target.App.Game.Models;
 using UnityEngine;
 using UnityEngine.UI;
 using UT_Windows;
 using UT_Data;
-using Target.App.Game.Resource.VectorSourceImage;
 using RoleUpgradeWindow = UT_Windows.RoleUpgradeWindow;
 
 namespace UT_Modules

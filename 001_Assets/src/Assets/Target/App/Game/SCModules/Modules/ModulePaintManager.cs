@@ -7,7 +7,6 @@ using DALRITRO.View;
 using DALRITRO.Basic;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Sync.Data;
-using DALRITRO.Sync.Event;
 using Target.App.Game.Views;
 using Assets.Target.App.Game.Windows;
 using Assets.Target.App.Game.Managers;

@@ -3,7 +3,6 @@ using DALRITRO.App;
 using DALRITRO.Basic;
 using DALRITRO.Network.Http;
 using Target.App.Game.SCGenerated;
-using Target.App.Game.Resource.VectorSourceImage;
 using DALRITRO.View;
 using Target.App.Game.Views;
 using UT_Data;

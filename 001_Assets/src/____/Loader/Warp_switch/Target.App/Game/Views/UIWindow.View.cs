@@ -5,10 +5,7 @@ using DALRITRO.View;
 using DALRITRO.Basic;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.UnityExtention;
-using SC.Modules.EventModule;
-using SC.Modules.ResourceModule;
 using UnityEngine.EventSystems;
-using SC.Component;
 using Assets.Target.App;
 
 namespace Target.App.Game.Views

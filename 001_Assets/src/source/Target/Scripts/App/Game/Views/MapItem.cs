@@ -5,17 +5,10 @@ using UnityEngine.UI;
 using UT_Data;
 using DALRITRO.UnityExtention;
 using DALRITRO.Basic.BundleResource;
-using DALRITRO.Basic.Debug;
 using DALRITRO.View;
 using Target.App.Game.SCGenerated;
-using SC.Utilities.Pool;
 using DALRITRO.Basic.Logging;
-using Target.App.Game.Systems.GameLobby;
-using Target.App.Game.Sync.Camera;
-using Target.App.Game.Sync;
 using Assets.Target.App.Game.Systems.Session;
-using SC.Utilities;
-using SC.Utilities.Timer;
 using BundleResource = DALRITRO.Basic.BundleResource;
 
 namespace Target.App.Game.Views

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 using DALRITRO.View;
-using SC.Net;
 using DALRITRO.App;
 using DALRITRO.UnityExtention;
 using DALRITRO.Basic.Logging;

@@ -3,14 +3,12 @@ using UnityEngine;
 using selritor.sync.controllers.game.actors.role;
 using DALRITRO.View;
 using UniRx;
-using UniRx.Triggers;
 using DALRITRO.UnityExtention;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.Basic.FixNum;
 using DALRITRO.AbilitySystem.Properties;
 using UnityEngine.UI;
 using Assets.Target.App.Game.Modules;
-using selritor.sync.controllers.game.services;
 
 namespace Target.App.Game.Views
 {

@@ -1,5 +1,4 @@
 using System;
-using Target.App.Game.Asset;
 using Target.App.Game.Views;
 using Assets.Target.App.Game.Controllors;
 
@@ -10,7 +9,6 @@ namespace Assets.Target.App.Game.Systems.Login
     using Assets.Target.App.Game.Systems.Net;
     using Assets.Target.App.Game.Systems.Session;
     using global::DALRITRO.Basic.Json;
-    using global::DALRITRO.Sync.UserSessions;
 
     class LoginSystem : global::DALRITRO.App.BaseSystem
     {

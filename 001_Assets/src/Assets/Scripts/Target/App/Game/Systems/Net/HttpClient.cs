@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DALRITRO.Basic.Event;
 using DALRITRO.Basic.Json;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Sync;

@@ -6,26 +6,13 @@ using DALRITRO.AbilitySystem;
 using DALRITRO.AbilitySystem.Events;
 using Assets.Target.App.Game.Battle.Actors.Component;
 using Assets.Target.App.Game.Battle.Actors.Role.Logic.Component;
-using DALRITRO.Sync.Plugins.Render;
 using DALRITRO.Sync.Controllers;
 using DALRITRO.Sync.Data;
 using Assets.Target.Common.Controllers;
-using DALRITRO.Sync.Plugins.Visualize;
-using DALRITRO.AbilitySystem.Debugger;
-using Common.Controllers;
-using selritor.sync.controllers.game.logic.skill.condition;
 using DALRITRO.Sync.Controllers.Logic;
 using DALRITRO.Basic.FixNum;
-using DALRITRO.Sync.CSharpScript.Utility;
-using DALRITRO.AbilitySystem.Compatible;
-using Assets.Target.App.Game.Battle.Actors.Logic.Graphics;
 using Assets.Target.App.Game.Battle.Actors.Logic.Skill.Enum;
-using DALRITRO.Sync.CSharpScript.AbilityEditor.Condition;
-using DALRITRO.Sync.CSharpScript.AbilityEditor.Action;
-using DALRITRO.Sync.CSharpScript.AbilityEditor.Action.VirtualEffect;
-using DALRITRO.Sync.CSharpScript.AbilityEditor.Action.VirtualEffect.MoveTo;
 using Assets.Plugins.QuadTree;
-using Assets.Target.Game.Test.Rx_Channel2;
 
 namespace selritor.sync.controllers.game.actors.role
 {

@@ -1,9 +1,7 @@
 using Assets.Target.App.Game.Battle.Actors.Component;
 using Assets.Target.Common.Controllers;
 using selritor.sync.controllers.game.actors.role;
-using DALRITRO.AbilitySystem.Debugger;
 using DALRITRO.Sync.Controllers;
-using DALRITRO.Sync.CSharpScript.AbilityEditor.Action.UnitMoveTo;
 using DALRITRO.Sync.Data;
 using System.Collections.Generic;
 using UT_Modules;

@@ -5,14 +5,9 @@ using DALRITRO.Network;
 using DALRITRO.Network.Http;
 using DALRITRO.Basic.Logging;
 using DALRITRO.Basic.Trackers;
-using DALRITRO.Basic.Analytics;
-using DALRITRO.Basic.Resource;
 using DALRITRO.Basic.Json;
-using DALRITRO.Basic.Experimental;
 using Assets.Target.App.Game.Modules;
 using Assets.Target.Common.Tools;
-using Assets.Target.Common.Cameras;
-using Assets.Target.App.Game.Data;
 using Target.App.Game.Views;
 using UT_Windows;
 

@@ -6,7 +6,6 @@ using Assets.Target.App.Game.Systems.Session;
 using Assets.Target.Common.Tools;
 using com.selritor.moba.data;
 using com.selritor.moba.entitys;
-using com.selritor.moba.input;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;

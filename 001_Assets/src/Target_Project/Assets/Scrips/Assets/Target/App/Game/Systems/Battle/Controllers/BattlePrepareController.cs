@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using com.selritor.moba.entitys;
 using Target.App.Game.Views;
 using UnityEngine;
-using DALRITRO.Basic.Mvcs;
 using DALRITRO.Basic.Logging;
 using Assets.Target.App.Game.Systems.Net;
 
