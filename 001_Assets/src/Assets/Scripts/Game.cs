@@ -41,6 +41,15 @@ public class Game : AppBase
 
 	protected override void OnLoad()
 	{
+		DALRITRO.Basic.Config.Data.Register();
+		if (DebugToggles.UseApp_System_Module_Arch)
+		{
+			Systems.Acquire<Assets.Target.App.Game.Systems.Login.LoginSystem>().ShowLoading();
+		}
+		else
+		{
+			Module.RegisterModule<GameModule>(true);
+		}
 	}
 	protected override void OnUpdate(float deltaTime)
 	{

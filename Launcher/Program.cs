@@ -1,0 +1,227 @@
+// The launcher does Unity's part and nothing of the game's own flow: it sets the application paths,
+// applies the debug toggles an editor would flip, puts the scene object with `Game` in the scene and runs
+// the frame loop. It is the screen, mouse and keyboard too: it reads commands on stdin.
+//
+//   dotnet run --project Launcher -- [--data DIR] [--persistent DIR] [--endpoint URL] [--fps N] [Toggle=value ...]
+//
+// Commands: click <path or IMGUI label> | type <path> <text> | key <KeyCode> | axis <name> <value>
+//           | wait <seconds> | show | quit
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Launcher
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string data = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
+            string persistent = Path.Combine(Path.GetTempPath(), "moba-persistent");
+            string endpoint = null;
+            int fps = 40;
+            List<string> toggles = new List<string>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--data": data = Path.GetFullPath(args[++i]); break;
+                    case "--persistent": persistent = Path.GetFullPath(args[++i]); break;
+                    case "--endpoint": endpoint = args[++i]; break;
+                    case "--fps": fps = int.Parse(args[++i]); break;
+                    default: toggles.Add(args[i]); break;
+                }
+            }
+
+            Scene scene = Scene.Start(data, persistent, endpoint, toggles);
+            float dt = 1f / fps;
+
+            // stdin is read on its own thread; the commands run on the main thread, between frames
+            BlockingCollection<string> commands = new BlockingCollection<string>();
+            Thread reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) commands.Add(line);
+                commands.CompleteAdding();
+            }) { IsBackground = true };
+            reader.Start();
+
+            float waitUntil = 0f;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            double next = 0;
+            while (!Application.QuitRequested)
+            {
+                if (Time.time >= waitUntil)
+                {
+                    string line;
+                    if (commands.TryTake(out line))
+                    {
+                        float wait;
+                        if (!scene.Run(line, out wait)) break;
+                        waitUntil = Time.time + wait;
+                    }
+                    else if (commands.IsCompleted)
+                    {
+                        break;
+                    }
+                }
+                Engine.Frame(dt);
+                next += dt;
+                double ahead = next - clock.Elapsed.TotalSeconds;
+                if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
+            Engine.Quit();
+            return 0;
+        }
+    }
+
+    /// <summary>The scene with the game object, and what a player does on it.</summary>
+    public sealed class Scene
+    {
+        readonly TextWriter mOut;
+
+        Scene(TextWriter output) { mOut = output; }
+
+        /// <summary>Sets the paths and toggles, and puts the object carrying `Game` into an empty scene.</summary>
+        public static Scene Start(string dataPath, string persistentPath, string endpoint, IEnumerable<string> toggles, TextWriter output = null)
+        {
+            Application.dataPath = dataPath;
+            Application.streamingAssetsPath = Path.Combine(dataPath, "StreamingAssets");
+            Application.persistentDataPath = persistentPath;
+            Directory.CreateDirectory(persistentPath);
+
+            Assembly game = Assembly.Load(GameAssemblyName);
+            Type toggleType = game.GetType("Assets.Target.Common.Tools.DebugToggles", true);
+            foreach (string toggle in toggles)
+            {
+                int eq = toggle.IndexOf('=');
+                if (eq <= 0) throw new ArgumentException("a toggle is Name=value: " + toggle);
+                FieldInfo field = toggleType.GetField(toggle.Substring(0, eq), BindingFlags.Public | BindingFlags.Static);
+                if (field == null) throw new ArgumentException("no such toggle: " + toggle);
+                field.SetValue(null, Convert.ChangeType(toggle.Substring(eq + 1), field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            if (endpoint != null)
+            {
+                // the HTTP clients' address, as set in the inspector of a build for another server
+                foreach (string name in new[] { "DALRITRO.Network.Http.HttpClient" })
+                {
+                    Type client = game.GetType(name, true);
+                    object singleton = client.GetProperty("singleton", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+                    client.GetProperty("Endpoint").SetValue(singleton, endpoint);
+                }
+            }
+
+            GameObject root = new GameObject("Game");
+            root.AddComponent(game.GetType("Game", true));
+            return new Scene(output ?? Console.Out);
+        }
+
+        const string GameAssemblyName = "Assembly-CSharp";
+
+        /// <summary>Runs one command; false to quit. wait: seconds of game time before the next command.</summary>
+        public bool Run(string line, out float wait)
+        {
+            wait = 0f;
+            string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return true;
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            switch (words[0])
+            {
+                case "click":
+                    {
+                        GameObject target = Find(rest);
+                        if (target != null) UIInput.Click(target);
+                        else GUI.Click(rest);
+                        break;
+                    }
+                case "type":
+                    {
+                        string[] parts = rest.Split(new[] { ' ' }, 2);
+                        GameObject target = Find(parts[0]);
+                        string text = parts.Length > 1 ? parts[1] : "";
+                        if (target != null) UIInput.Type(target, text);
+                        else
+                        {
+                            GUIControl field = GUI.LastPass.FirstOrDefault(c => c.Kind == "TextField" && c.Text == parts[0]);
+                            if (field != null) GUI.Type(field.Index, text);
+                            else mOut.WriteLine("no such field: " + parts[0]);
+                        }
+                        break;
+                    }
+                case "key":
+                    {
+                        KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
+                        Input.Press(key);
+                        Input.Release(key);
+                        break;
+                    }
+                case "axis":
+                    {
+                        string[] parts = rest.Split(' ');
+                        Input.SetAxis(parts[0], float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+                        break;
+                    }
+                case "wait":
+                    wait = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                case "show":
+                    Show();
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    mOut.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+            return true;
+        }
+
+        /// <summary>A GameObject by its full path, or by the end of its path.</summary>
+        public static GameObject Find(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            GameObject found = GameObject.Find(path);
+            if (found != null) return found;
+            string suffix = "/" + path.Trim('/');
+            foreach (GameObject root in Engine.RootObjects)
+                foreach (Transform t in root.GetComponentsInChildren<Transform>())
+                    if (t.gameObject.activeInHierarchy && ("/" + PathOf(t)).EndsWith(suffix, StringComparison.Ordinal))
+                        return t.gameObject;
+            return null;
+        }
+
+        static string PathOf(Transform t)
+        {
+            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+
+        /// <summary>Prints the active windows with their texts and buttons, and what the last IMGUI pass drew.</summary>
+        public void Show()
+        {
+            foreach (GameObject root in Engine.RootObjects)
+            {
+                if (!root.activeInHierarchy) continue;
+                foreach (Transform t in root.GetComponentsInChildren<Transform>())
+                {
+                    string line = null;
+                    Text text = t.GetComponent<Text>();
+                    if (t.GetComponent<Button>() != null) line = "[button]";
+                    else if (t.GetComponent<InputField>() != null) line = "[input] " + t.GetComponent<InputField>().text;
+                    else if (t.GetComponent<Toggle>() != null) line = "[toggle] " + (t.GetComponent<Toggle>().isOn ? "on" : "off");
+                    else if (text != null && !string.IsNullOrEmpty(text.text)) line = "\"" + text.text + "\"";
+                    else if (t.parent == null || t.parent.parent == null) line = "";
+                    if (line != null) mOut.WriteLine(PathOf(t) + (line.Length > 0 ? "  " + line : ""));
+                }
+            }
+            foreach (GUIControl c in GUI.LastPass)
+                mOut.WriteLine("imgui {0} {1} {2}", c.Kind, c.Text, c.Value ?? "");
+        }
+    }
+}
