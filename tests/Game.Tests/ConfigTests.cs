@@ -10,7 +10,9 @@ using Xunit;
 namespace Game.Tests
 {
     // Tables (Data and its decoders) and JSON (JSONObject as the HTTP and battle-log readers use it).
-    // One class: Data keeps its tables in static state.
+    // One class: Data keeps its tables in static state. In the collection of the tests that start the game,
+    // which loads the tables and reads the Resource folders too.
+    [Collection("Engine")]
     public partial class ConfigTests
     {
         // A battle log as BattleLogReaderForJson reads it: header array, players, turns.

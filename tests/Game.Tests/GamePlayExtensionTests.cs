@@ -5,6 +5,8 @@ using Xunit;
 namespace Game.Tests
 {
     // Render roles stand on the ground: GamePlayExtension reads its height and normal with a ray cast down on a layer.
+    // Its objects stand in the shared scene, which the tests that start the game empty: same collection.
+    [Collection("Engine")]
     public class GamePlayExtensionTests
     {
         [Fact]

@@ -11,6 +11,8 @@ using Xunit;
 namespace Game.Tests
 {
     // The map's blocker grid as Map.LoadMap hands it to the A* pathfinder and the wall tree.
+    // Its objects stand in the shared scene, which the tests that start the game empty: same collection.
+    [Collection("Engine")]
     public class PathfinderTests
     {
         // 12 x 8 cells of 0.5; a wall at x = 6 with a gap at z = 6

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BindingFlags = System.Reflection.BindingFlags;
+using FieldInfo = System.Reflection.FieldInfo;
+using Assets.Target.Common.Tools;
+using DALRITRO.App;
+using DALRITRO.Basic.BundleResource;
+using DALRITRO.Network.Http;
+using UnityEngine;
+using UnityEngine.UI;
+using selritor.sync.controllers.game;
+using Xunit;
+
+namespace Game.Tests
+{
+    // J1: the launcher puts the object carrying Game into an empty scene over the repo's Assets folder and runs
+    // frames: Game starts (the window root, camera and light from their bundles), registers GameModule, which
+    // loads the tables and registers its next module.
+    [Collection("Engine")]
+    public class StartTests
+    {
+        internal static string RepoAssets()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Game.sln")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "Assets");
+        }
+
+        /// <summary>
+        /// Starts the game through the launcher with the given toggles, runs frames and hands the running scene
+        /// to check; then quits (Game unregisters its modules), empties the scene and restores the toggles.
+        /// </summary>
+        internal static void Boot(Action check, params string[] toggles)
+        {
+            FieldInfo[] fields = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
+            object[] saved = Array.ConvertAll(fields, f => f.GetValue(null));
+            Engine.Reset();
+            // Resource keeps the folders it computed; switching isPersistent back and forth drops them
+            Resource.isPersistent = true;
+            Resource.isPersistent = false;
+            try
+            {
+                Launcher.Scene.Start(RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"), null, toggles, TextWriter.Null);
+                for (int i = 0; i < 10; i++) Engine.Frame(0.025f);
+                check();
+            }
+            finally
+            {
+                Engine.Quit();
+                ForgetScene();
+                Engine.Reset();
+                Module.Clean();
+                for (int i = 0; i < fields.Length; i++)
+                    if (!fields[i].IsInitOnly) fields[i].SetValue(null, saved[i]);
+            }
+        }
+
+        // A player starts the game once per process; a test run starts it again. The game's singletons that hold
+        // objects of this scene let them go: the managed agents (camera, light, windows), the cache and the
+        // music player; and the HTTP client drops the commands the start queued (with these toggles nothing
+        // sends them: GameModule, which pumps the client, gets no updates).
+        static void ForgetScene()
+        {
+            FieldInfo queue = typeof(HttpClient).GetField("mCommandQueue", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((Queue<HttpCommand>)queue.GetValue(HttpClient.singleton)).Clear();
+            Manager<Agent>.singleton.Clear();
+            TCache.Clean();
+            FieldInfo bgm = typeof(BgmPlayer).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            BgmPlayer player = (BgmPlayer)bgm.GetValue(null);
+            if (player != null) player.Release();
+            bgm.SetValue(null, null);
+        }
+
+        static GameObject Window(string name)
+        {
+            Transform t = Agent.windows.transform.Find(name);
+            return t != null ? t.gameObject : null;
+        }
+
+        [Fact]
+        public void With_the_default_toggles_Game_starts_GameModule_and_the_standalone_battle_module()
+        {
+            Boot(() =>
+            {
+                Assert.NotNull(Module.FindModule<UT_Modules.GameModule>());
+                Assert.NotNull(Module.FindModule<Assets.Target.App.Game.Modules.SyncLogicTestModule>());
+                Assert.NotNull(Module.FindModule<UT_Modules.LocalNotificationModule>());
+                Assert.Null(Module.FindModule<Assets.Target.App.Game.Modules.LoadingModule>());
+
+                GameObject game = GameObject.Find("Game");
+                Assert.NotNull(game.transform.Find("窗体").GetComponent<Canvas>().worldCamera);
+                Assert.NotNull(Camera.main);
+                Assert.NotNull(game.transform.Find("场景/灯光").GetComponent<Light>());
+                Assert.NotNull(Window("GameWindow"));
+                // the tables GameModule loaded
+                Assert.Equal("BilliardsTable_1", UT_Data.DRoom.GetRoom(1).sceneName);
+            });
+        }
+
+        [Fact]
+        public void Without_StandAloneSyncLogicTest_GameModule_starts_LoadingModule_with_its_window()
+        {
+            Boot(() =>
+            {
+                Assert.NotNull(Module.FindModule<UT_Modules.GameModule>());
+                Assert.NotNull(Module.FindModule<Assets.Target.App.Game.Modules.LoadingModule>());
+                Assert.Null(Module.FindModule<Assets.Target.App.Game.Modules.SyncLogicTestModule>());
+
+                GameObject loading = Window("LoadingWindow");
+                Assert.True(loading.activeInHierarchy);
+                Assert.Equal("0%", loading.transform.Find("slider_progress/Text").GetComponent<Text>().text);
+                Assert.Equal("ver:" + Application.version, loading.transform.Find("txt_version").GetComponent<Text>().text);
+                Assert.False(loading.transform.Find("ButtonNormal").gameObject.activeSelf);
+            }, "StandAloneSyncLogicTest=false");
+        }
+    }
+}
