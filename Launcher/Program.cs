@@ -3,6 +3,7 @@
 // the frame loop. It is the screen, mouse and keyboard too: it reads commands on stdin.
 //
 //   dotnet run --project Launcher -- [--data DIR] [--persistent DIR] [--endpoint URL] [--fps N] [Toggle=value ...]
+//   (--endpoint: the json.php address of the game server, default http://127.0.0.1:8080/json.php)
 //
 // Commands: click <path or IMGUI label> | type <path> <text> | key <KeyCode> | axis <name> <value>
 //           | wait <seconds> | show | quit
@@ -25,7 +26,8 @@ namespace Launcher
         {
             string data = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
             string persistent = Path.Combine(Path.GetTempPath(), "moba-persistent");
-            string endpoint = null;
+            // the game server stand-in's default address: no run goes to the address written in the code
+            string endpoint = "http://127.0.0.1:8080/json.php";
             int fps = 40;
             List<string> toggles = new List<string>();
             for (int i = 0; i < args.Length; i++)

@@ -110,7 +110,8 @@ namespace Game.Tests
 
                 GameObject loading = Window("LoadingWindow");
                 Assert.True(loading.activeInHierarchy);
-                Assert.Equal("0%", loading.transform.Find("slider_progress/Text").GetComponent<Text>().text);
+                // the module runs: the bundle preload has moved the progress on
+                Assert.NotEqual("0%", loading.transform.Find("slider_progress/Text").GetComponent<Text>().text);
                 Assert.Equal("ver:" + Application.version, loading.transform.Find("txt_version").GetComponent<Text>().text);
                 Assert.False(loading.transform.Find("ButtonNormal").gameObject.activeSelf);
             }, "StandAloneSyncLogicTest=false");

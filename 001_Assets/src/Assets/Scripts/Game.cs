@@ -58,6 +58,7 @@ public class Game : AppBase
 		if (DebugToggles.UserFrameSync)
 		{
 			Joystick.Refresh(deltaTime, false);
+			UpdateModules(deltaTime);
 		}
 
 		if (Input.GetKeyDown(KeyCode.F7))
@@ -88,6 +89,11 @@ public class Game : AppBase
 			return;
 		}
 
+		UpdateModules(deltaTime);
+	}
+
+	void UpdateModules(float deltaTime)
+	{
 		Module.Update(deltaTime);
 
 		DALRITRO.Basic.BundleResource.Manager<DALRITRO.Basic.BundleResource.Agent>.singleton.Update(deltaTime);
