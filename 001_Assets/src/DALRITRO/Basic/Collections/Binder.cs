@@ -12,13 +12,10 @@ namespace DALRITRO.Basic.Collections
             OneWay,     // 只能由源查找目标
         }
 
-        private readonly Mode mMode;
-
         private readonly Dictionary<S, T> mSourceToTarget = new Dictionary<S, T>();
 
         public Binder(Mode mode)
         {
-            mMode = mode;
         }
 
         public int Count { get { return mSourceToTarget.Count; } }

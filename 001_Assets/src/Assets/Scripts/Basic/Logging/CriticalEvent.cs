@@ -1,15 +1,10 @@
 namespace DALRITRO.Basic.Logging
 {
     /// <summary>
-    /// 关键事件: 按类型过滤后打印开始/结束/过程
+    /// 关键事件: 打印开始/结束/过程, 错误类型的以错误打印
     /// </summary>
     public static class CriticalEvent
     {
-        /// <summary>
-        /// 需要打印的事件类型
-        /// </summary>
-        public static CriticalEventType Mask = CriticalEventType.All;
-
         public static void Begin(CriticalEventType type, string message)
         {
             Print(type, CriticalEventOp.Begin, message);
@@ -27,8 +22,6 @@ namespace DALRITRO.Basic.Logging
 
         static void Print(CriticalEventType type, CriticalEventOp op, string message)
         {
-            if ((Mask & type) == 0)
-                return;
             if ((type & CriticalEventType.Error) != 0)
                 SCLogger.LogError("[{0}.{1}] {2}", type, op, message);
             else
