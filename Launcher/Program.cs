@@ -14,6 +14,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Assets.Target.Common.Tools;
+using DALRITRO.Network.Http;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -99,33 +101,21 @@ namespace Launcher
             Application.persistentDataPath = persistentPath;
             Directory.CreateDirectory(persistentPath);
 
-            Assembly game = Assembly.Load(GameAssemblyName);
-            Type toggleType = game.GetType("Assets.Target.Common.Tools.DebugToggles", true);
             foreach (string toggle in toggles)
             {
                 int eq = toggle.IndexOf('=');
                 if (eq <= 0) throw new ArgumentException("a toggle is Name=value: " + toggle);
-                FieldInfo field = toggleType.GetField(toggle.Substring(0, eq), BindingFlags.Public | BindingFlags.Static);
+                FieldInfo field = typeof(DebugToggles).GetField(toggle.Substring(0, eq), BindingFlags.Public | BindingFlags.Static);
                 if (field == null) throw new ArgumentException("no such toggle: " + toggle);
                 field.SetValue(null, Convert.ChangeType(toggle.Substring(eq + 1), field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
             }
-            if (endpoint != null)
-            {
-                // the HTTP clients' address, as set in the inspector of a build for another server
-                foreach (string name in new[] { "DALRITRO.Network.Http.HttpClient" })
-                {
-                    Type client = game.GetType(name, true);
-                    object singleton = client.GetProperty("singleton", BindingFlags.Public | BindingFlags.Static).GetValue(null);
-                    client.GetProperty("Endpoint").SetValue(singleton, endpoint);
-                }
-            }
+            // the HTTP client's address, as set in the inspector of a build for another server
+            if (endpoint != null) HttpClient.singleton.Endpoint = endpoint;
 
             GameObject root = new GameObject("Game");
-            root.AddComponent(game.GetType("Game", true));
+            root.AddComponent<Game>();
             return new Scene(output ?? Console.Out);
         }
-
-        const string GameAssemblyName = "Assembly-CSharp";
 
         /// <summary>Runs one command; false to quit. wait: seconds of game time before the next command.</summary>
         public bool Run(string line, out float wait)
@@ -186,7 +176,7 @@ namespace Launcher
         }
 
         /// <summary>A GameObject by its full path, or by the end of its path.</summary>
-        public static GameObject Find(string path)
+        static GameObject Find(string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
             GameObject found = GameObject.Find(path);
@@ -205,7 +195,7 @@ namespace Launcher
         }
 
         /// <summary>Prints the active windows with their texts and buttons, and what the last IMGUI pass drew.</summary>
-        public void Show()
+        void Show()
         {
             foreach (GameObject root in Engine.RootObjects)
             {

@@ -63,7 +63,6 @@ namespace GameServer
     class Account
     {
         public long Uid;
-        public string DeviceId;
         public string Nickname;
         public long Points;
         public float Score;
@@ -183,7 +182,6 @@ namespace GameServer
                 account = new Account
                 {
                     Uid = mNextUid++,
-                    DeviceId = deviceId,
                     Score = mOptions.StartScore,
                     Rainbow = mOptions.StartRainbow,
                     RegTime = now,
@@ -291,7 +289,7 @@ namespace GameServer
             account.Score -= BOX_COST;
 
             int count = item.Value;
-            JsonObject add;
+            JsonObject add = null;
             switch (item.Type)
             {
                 case "role":
@@ -314,19 +312,17 @@ namespace GameServer
                     break;
                 case "score":
                     account.Score += item.Value;
-                    add = new JsonObject { ["type"] = item.Type, ["value"] = item.Value };
                     break;
                 case "point":
                     account.Points += item.Value;
-                    add = new JsonObject { ["type"] = item.Type, ["value"] = item.Value };
                     break;
                 case "rainbow":
                     account.Rainbow += item.Value;
-                    add = new JsonObject { ["type"] = item.Type, ["value"] = item.Value };
                     break;
-                default:
-                    add = new JsonObject { ["type"] = item.Type, ["value"] = item.Value };
-                    break;
+            }
+            if (add == null)
+            {
+                add = new JsonObject { ["type"] = item.Type, ["value"] = item.Value };
             }
             return new JsonObject
             {
@@ -392,7 +388,7 @@ namespace GameServer
             return new JsonObject { ["code"] = code };
         }
 
-        public static long Now()
+        private static long Now()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
@@ -417,7 +413,7 @@ namespace GameServer
             return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
         }
 
-        public static bool TryLong(JsonElement p, string key, out long value)
+        private static bool TryLong(JsonElement p, string key, out long value)
         {
             return long.TryParse(Str(p, key), NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
         }

@@ -237,11 +237,7 @@ namespace GameServer
         {
             Seat seat = conn.Seat;
             seat.Joined = true;
-            conn.Send(Codec.Message("room_join", w =>
-            {
-                w.WriteNumber("id", Id);
-                w.WriteString("name", Name);
-            }));
+            conn.Send(Codec.Message("room_join", w => w.WriteNumber("id", Id)));
             conn.Send(Proximity(conn, Present(), Enumerable.Empty<Seat>()));
             foreach (var other in Listeners().Where(s => s != seat))
             {
@@ -641,7 +637,7 @@ namespace GameServer
             });
         }
 
-        public static byte[] ErrorMessage(string code, long seq, bool shortKeys = false)
+        public static byte[] ErrorMessage(string code, long seq, bool shortKeys)
         {
             var error = new SFSObject();
             error.PutUtfString(shortKeys ? "a" : "ErrorCode", code);

@@ -1,6 +1,7 @@
-// Stand-in for the SmartFox client's room entities (Sfs2X.Entities): a User and an MMO item, each with
-// its id and its named variables, and a joined Room with its users. The client side that fills them from
-// the server sets the variables and the room's users.
+// Stand-in for the SmartFox client's room entities (Sfs2X.Entities): a User with its id and its named
+// variables, and a joined Room with its users. The client side that fills them from the server sets the
+// variables and the room's users. The server stand-in places no MMO items: MMOItem is only the type the
+// callers name.
 using System.Collections.Generic;
 using Sfs2X.Entities.Variables;
 
@@ -44,43 +45,23 @@ namespace Sfs2X.Entities
         IMMOItemVariable GetVariable(string name);
     }
 
-    public class MMOItem : IMMOItem
+    public abstract class MMOItem : IMMOItem
     {
-        private readonly Dictionary<string, IMMOItemVariable> mVariables = new Dictionary<string, IMMOItemVariable>();
+        public abstract int Id { get; }
 
-        public MMOItem(int id)
-        {
-            Id = id;
-        }
-
-        public int Id { get; private set; }
-
-        public IMMOItemVariable GetVariable(string name)
-        {
-            IMMOItemVariable variable;
-            mVariables.TryGetValue(name, out variable);
-            return variable;
-        }
-
-        public void SetVariable(IMMOItemVariable variable)
-        {
-            mVariables[variable.Name] = variable;
-        }
+        public abstract IMMOItemVariable GetVariable(string name);
     }
 
     public class Room
     {
         private readonly List<User> mUsers = new List<User>();
 
-        internal Room(int id, string name)
+        internal Room(int id)
         {
             Id = id;
-            Name = name;
         }
 
         public int Id { get; private set; }
-
-        public string Name { get; private set; }
 
         /// <summary>The users of the room that this client knows of.</summary>
         public int UserCount

@@ -7,11 +7,7 @@ using Sfs2X.Wire;
 
 namespace Sfs2X.Requests
 {
-    public interface IRequest
-    {
-    }
-
-    public abstract class BaseRequest : IRequest
+    public abstract class BaseRequest
     {
         internal abstract byte[] ToMessage();
     }
@@ -19,14 +15,13 @@ namespace Sfs2X.Requests
     public class LoginRequest : BaseRequest
     {
         private readonly string mUserName;
-        private readonly string mPassword;
         private readonly string mZoneName;
         private readonly ISFSObject mParams;
 
+        /// <summary>The server stand-in asks for no password.</summary>
         public LoginRequest(string userName, string password, string zoneName, ISFSObject parameters)
         {
             mUserName = userName;
-            mPassword = password;
             mZoneName = zoneName;
             mParams = parameters;
         }
@@ -36,7 +31,6 @@ namespace Sfs2X.Requests
             return Codec.Message("login", w =>
             {
                 w.WriteString("user", mUserName);
-                w.WriteString("password", mPassword);
                 w.WriteString("zone", mZoneName);
                 w.WritePropertyName("params");
                 Codec.WriteObject(w, mParams ?? new SFSObject());
@@ -79,14 +73,15 @@ namespace Sfs2X.Requests
     {
         private readonly string mExtCmd;
         private readonly ISFSObject mParams;
-        private readonly Room mRoom;
 
-        /// <summary>useUDP is kept for the caller's sake: every message goes over the one TCP connection.</summary>
+        /// <summary>
+        /// room and useUDP are kept for the caller's sake: the request goes to the room the user is in, over the
+        /// one TCP connection.
+        /// </summary>
         public ExtensionRequest(string extCmd, ISFSObject parameters, Room room, bool useUDP)
         {
             mExtCmd = extCmd;
             mParams = parameters;
-            mRoom = room;
         }
 
         internal override byte[] ToMessage()
@@ -96,10 +91,6 @@ namespace Sfs2X.Requests
                 w.WriteString("cmd", mExtCmd);
                 w.WritePropertyName("params");
                 Codec.WriteObject(w, mParams ?? new SFSObject());
-                if (mRoom != null)
-                {
-                    w.WriteNumber("room", mRoom.Id);
-                }
             });
         }
     }

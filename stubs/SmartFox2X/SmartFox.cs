@@ -1,6 +1,6 @@
 // Stand-in for the SmartFox client (Sfs2X.SmartFox): one TCP connection to the SmartFox server (here the
 // stand-in program stubs/GameServer), the messages of Wire.cs over it, and the client state that the
-// server's messages build (the logged-in user, the joined rooms with their users). A network thread reads
+// server's messages build (the users, the joined rooms with their users). A network thread reads
 // the messages; with ThreadSafeMode each one is applied and its event handed to the listeners only when
 // the caller runs ProcessEvents, on the caller's thread. There is no UDP channel: InitUDP answers
 // UDP_INIT with success false. The lag monitor pings the server every interval and reports half the
@@ -9,7 +9,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
@@ -60,10 +59,6 @@ namespace Sfs2X
         {
             get { return mConnected; }
         }
-
-        public User MySelf { get; private set; }
-
-        public Room LastJoinedRoom { get; private set; }
 
         public List<Room> JoinedRooms { get; private set; }
 
@@ -127,28 +122,9 @@ namespace Sfs2X
             });
         }
 
-        public void Send(IRequest request)
+        public void Send(BaseRequest request)
         {
-            var stream = mStream;
-            if (!mConnected || stream == null)
-            {
-                return;
-            }
-            byte[] message = ((BaseRequest)request).ToMessage();
-            try
-            {
-                lock (mSendLock)
-                {
-                    Frames.Write(stream, message);
-                }
-            }
-            catch (IOException)
-            {
-                // the network thread reports the lost connection
-            }
-            catch (ObjectDisposedException)
-            {
-            }
+            Write(request.ToMessage());
         }
 
         public void InitUDP()
@@ -248,12 +224,16 @@ namespace Sfs2X
 
         private void SendPing()
         {
+            Write(Codec.Message("ping", w => w.WriteNumber("t", sClock.ElapsedMilliseconds)));
+        }
+
+        private void Write(byte[] message)
+        {
             var stream = mStream;
             if (!mConnected || stream == null)
             {
                 return;
             }
-            byte[] message = Codec.Message("ping", w => w.WriteNumber("t", sClock.ElapsedMilliseconds));
             try
             {
                 lock (mSendLock)
@@ -263,6 +243,7 @@ namespace Sfs2X
             }
             catch (Exception)
             {
+                // the network thread reports the lost connection
             }
         }
 
@@ -297,8 +278,6 @@ namespace Sfs2X
 
         private void ClearState()
         {
-            MySelf = null;
-            LastJoinedRoom = null;
             JoinedRooms.Clear();
             mUsers.Clear();
         }
@@ -309,9 +288,9 @@ namespace Sfs2X
             {
                 case "login":
                     {
-                        MySelf = ReadUser(msg.GetProperty("user"));
+                        User user = ReadUser(msg.GetProperty("user"));
                         ISFSObject data = Codec.ReadObject(msg.GetProperty("data"));
-                        Dispatch(SFSEvent.LOGIN, new Hashtable { { "user", MySelf }, { "data", data } });
+                        Dispatch(SFSEvent.LOGIN, new Hashtable { { "user", user }, { "data", data } });
                     }
                     break;
                 case "login_error":
@@ -327,9 +306,8 @@ namespace Sfs2X
                     break;
                 case "room_join":
                     {
-                        var room = new Room(msg.GetProperty("id").GetInt32(), msg.GetProperty("name").GetString());
+                        var room = new Room(msg.GetProperty("id").GetInt32());
                         JoinedRooms.Add(room);
-                        LastJoinedRoom = room;
                         Dispatch(SFSEvent.ROOM_JOIN, new Hashtable { { "room", room } });
                     }
                     break;
@@ -347,7 +325,7 @@ namespace Sfs2X
                         if (room != null)
                         {
                             room.RemoveUser(user);
-                            if (user == MySelf)
+                            if (user.IsItMe)
                             {
                                 JoinedRooms.Remove(room);
                             }

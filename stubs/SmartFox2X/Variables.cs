@@ -3,7 +3,7 @@
 // unboxing would.
 namespace Sfs2X.Entities.Variables
 {
-    public interface UserVariable
+    public interface Variable
     {
         string Name { get; }
 
@@ -14,15 +14,12 @@ namespace Sfs2X.Entities.Variables
         string GetStringValue();
     }
 
-    public interface IMMOItemVariable
+    public interface UserVariable : Variable
     {
-        string Name { get; }
+    }
 
-        int GetIntValue();
-
-        double GetDoubleValue();
-
-        string GetStringValue();
+    public interface IMMOItemVariable : Variable
+    {
     }
 
     public class SFSUserVariable : UserVariable
@@ -30,25 +27,6 @@ namespace Sfs2X.Entities.Variables
         private readonly object mValue;
 
         public SFSUserVariable(string name, object value)
-        {
-            Name = name;
-            mValue = value;
-        }
-
-        public string Name { get; private set; }
-
-        public int GetIntValue() { return (int)mValue; }
-
-        public double GetDoubleValue() { return (double)mValue; }
-
-        public string GetStringValue() { return (string)mValue; }
-    }
-
-    public class MMOItemVariable : IMMOItemVariable
-    {
-        private readonly object mValue;
-
-        public MMOItemVariable(string name, object value)
         {
             Name = name;
             mValue = value;

@@ -4,11 +4,9 @@
 // [type, value] pairs ("int", 5), an SFSArray a JSON array of such pairs, so every value comes back
 // with the type it was put with. A user is {"id", "name", "me", "vars"} with its variables as an SFSObject.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Text;
 using System.Text.Json;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
@@ -247,11 +245,6 @@ namespace Sfs2X.Wire
                 }
                 user.SetVariable(new SFSUserVariable(entry.Key, value));
             }
-        }
-
-        public static string Text(byte[] payload)
-        {
-            return Encoding.UTF8.GetString(payload);
         }
     }
 }
