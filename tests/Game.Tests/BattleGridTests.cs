@@ -23,7 +23,6 @@ namespace Game.Tests
                     int bit = BitHelper.SetLeft(code, serial);
                     Assert.Equal(serial, BitHelper.GetLeftBit(bit));
                     Assert.Equal(code, BitHelper.GetRightBit(bit));
-                    Assert.Equal(FixHelper.DecodeNormalizedFixVec2(code), FixHelper.DecodeNormalizedFixVec2(BitHelper.GetRightBit(bit)));
                 }
             }
             // the largest code the encoder gives

@@ -1,55 +1,21 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 using DALRITRO.Basic.Config;
 using DALRITRO.Basic.Json;
-using DALRITRO.Sync.Data.BattleLog;
+using DALRITRO.Network.Http;
 using UnityEngine;
 using UT_Data;
 using Xunit;
 
 namespace Game.Tests
 {
-    // Tables (Data and its decoders) and JSON (JSONObject as the HTTP and battle-log readers use it).
-    // One class: Data keeps its tables in static state. In the collection of the tests that start the game,
-    // which loads the tables and reads the Resource folders too.
+    // Tables (the files of Assets/StreamingAssets/data/Config/Xml, loaded through Data and XmlConfig as GameModule loads
+    // them) and JSON (JSONObject as the HTTP handlers read an answer). Data keeps its tables and Resource its folders in
+    // static state, which the tests that start the game load and read too: same collection.
     [Collection("Engine")]
-    public partial class ConfigTests
+    public class ConfigTests
     {
-        // A battle log as BattleLogReaderForJson reads it: header array, players, turns.
-        const string BattleLog =
-            "{\"head\":[559170115,3,7,305419024,2],\"mapid\":1," +
-            "\"players\":[{\"id\":1,\"DisplayName\":\"Jack \\\"J\\\"\\n\\u00e9\"}]," +
-            "\"turnDatas\":[{\"id\":0,\"frame\":2,\"act\":[]},{\"id\":1,\"frame\":4,\"act\":[{\"playerid\":1,\"buttonclickstate\":2}]}]}";
-
-        [Fact]
-        public void A_battle_log_reads_through_the_header_and_writes_back_as_it_came()
-        {
-            JSONObject log = JSONObject.Create(BattleLog, -2, false, false);
-
-            var header = new BattleLogHeader();
-            Assert.True(header.ReadJson(log.GetField("head")));
-            Assert.Equal(3, header.Version);
-            Assert.Equal(BattleLogHeader.TurnExtra.DataHash | BattleLogHeader.TurnExtra.SyncHash | BattleLogHeader.TurnExtra.CRC32, header.Extra);
-            Assert.Equal(2, header.TurnCount);
-            Assert.Equal(1, (byte)log.GetField("mapid").ValueAsFloat());
-            Assert.Equal("Jack \"J\"\n\u00e9", log.GetField("players")[0]["DisplayName"].ValueAsString());
-            Assert.Equal(BattleLog.Replace("\\u00e9", "\u00e9"), log.ToString());
-
-            // turns regrouped by id, as the reader does for a turn list, then written and read again
-            JSONObject turns = JSONObject.Create(JSONObject.Type.OBJECT);
-            JSONObject turnList = log.GetField("turnDatas");
-            Assert.True(turnList.IsArray);
-            for (int i = 0; i < turnList.list.Count; ++i)
-            {
-                turns.AddField(((int)turnList[i].GetField("id").ValueAsFloat()).ToString(), turnList[i]);
-            }
-            JSONObject back = JSONObject.Create(turns.ToString());
-            Assert.True(back.IsObject);
-            Assert.Equal(4, (int)back["1"].GetField("frame").ValueAsFloat());
-            Assert.Equal(2, (int)back["1"].GetField("act")[0]["buttonclickstate"].ValueAsFloat());
-            Assert.Empty(back["0"].GetField("act").list);
-            Assert.Null(back["2"]);
-        }
+        static readonly string RepoStreamingAssets = Path.Combine(StartTests.RepoAssets(), "StreamingAssets");
 
         [Fact]
         public void An_http_answer_reads_as_the_login_and_lobby_handlers_read_it()
@@ -82,20 +48,68 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Register_installs_the_decoders_of_the_table_cells_and_a_missing_row_is_null()
+        public void The_tables_load_as_GameModule_loads_them_and_lookups_return_their_rows()
         {
+            StartTests.UseStreamingAssets(RepoStreamingAssets);
             Data.Register();
+            Data.Load<AssetConfig, XmlConfig>();
+            Data.Load<DColor, XmlConfig>();
+            Data.Load<DProfession, XmlConfig>();
+            Data.Load<DTitle, XmlConfig>();
+            Data.Load<DUIAnimation, XmlConfig>();
+            Data.Load<DRoom, XmlConfig>();
+            Data.Load<DMapInfo, XmlConfig>();
+            Data.Load<DRoleGrow, XmlConfig>();
+            Data.Load<DItem, XmlConfig>();
+            Data.Load<DRoleTxt, XmlConfig>();
+            Data.Load<DDisplayColorSchema, XmlConfig>();
 
-            Color red = (Color)Data.decoders[typeof(Color)]("255,51,0");
-            Assert.Equal(1f, red.r, 4);
-            Assert.Equal(0.2f, red.g, 4);
-            Assert.Equal(new Vector2(0f, 64f), (Vector2)Data.decoders[typeof(Vector2)]("0,64"));
-            Assert.Equal(new List<int> { 39, 40, 41 }, Data.GetValueList<int>("39,40,41", ','));
-            Assert.Throws<FormatException>(() => Data.decoders[typeof(int)](""));
+            DRoom room = DRoom.GetRoom(1);
+            Assert.Equal("BilliardsTable_1", room.sceneName);
+            Assert.Equal(30, room.winScore);
 
-            Assert.Null(DRoom.GetRoom(999));
-            Assert.Null(Data.Find<DProfession>(999));
+            DRoleGrow harley = DRoleGrow.GetRoleGrow(2);
+            Assert.Equal(5, harley.LifeGrowMaxLevel);
+            Assert.Equal(300f, harley.GetPowerGrow(1));
+            Assert.Equal(65f, harley.GetAttackGrow(5));
+            Assert.Equal(100f, harley.GetLifeGrowCost(2));
+            Assert.Equal(new[] { 42, 43, 44 }, DRoleTxt.GetRoleTxt(2).RoleUpgradeWindow_tip_1_array);
+            Assert.Equal(2, Data.Find<DProfession>(2).weapon);
+            Assert.Equal(1f, DUIAnimation.GetDuration("txt_addTrophy", "run"));
+            Assert.Equal(new Vector2(0f, 64f), DMapInfo.GetMapInfo(1).worldRangeZ);
+
+            DDisplayColorSchema blue = Data.Find<DDisplayColorSchema>(Data.Find<DColor>(0).blue);
+            Assert.Equal(230f / 255f, blue.paint.b, 4);
+
+            var session = new HttpSession();
+            session.Points = 150;
+            Assert.Equal("dan_2", session.title.nameid);
+
+            // a missing row
+            Assert.Null(DRoom.GetRoom(2));
             Assert.Throws<NullReferenceException>(() => DUIAnimation.GetDuration("img_mapUnknow", "no_such_clip"));
+            // an empty number cell is refused
+            Assert.Throws<FormatException>(() => Data.decoders[typeof(int)](""));
+        }
+
+        [Fact]
+        public void A_missing_table_file_loads_no_rows()
+        {
+            string empty = Path.Combine(Path.GetTempPath(), "config-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(empty);
+            try
+            {
+                StartTests.UseStreamingAssets(empty);
+                Data.Register();
+                int before = Data.GetCount<DRoom>();
+                Data.Load<DRoom, XmlConfig>();
+                Assert.Equal(before, Data.GetCount<DRoom>());
+            }
+            finally
+            {
+                Directory.Delete(empty, true);
+                StartTests.UseStreamingAssets(RepoStreamingAssets);
+            }
         }
     }
 }

@@ -4,24 +4,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The debug console's message box: drawn by the render-window manager in each OnGUI pass (as AppBase
-    // does), it shows its message, and its buttons hide it and call back.
+    // The debug console's message box: drawn by the render-window manager in the game's OnGUI pass, it shows its
+    // message, and its buttons hide it and call back.
     [Collection("Engine")]
     public class MessageBoxTests
     {
-        class GuiHost : MonoBehaviour
-        {
-            void OnGUI() { RenderWindowMgr.Instance.Render(); }
-        }
-
         [Fact]
         public void The_box_shows_its_message_and_confirm_or_cancel_hide_it_and_call_back()
         {
-            GameObject host = new GameObject("gui");
-            host.AddComponent<GuiHost>();
-            int ok = 0, cancel = 0;
-            try
+            StartTests.Boot(() =>
             {
+                int ok = 0, cancel = 0;
                 MessageBox ask = MessageBox.Show(() => ok++, () => cancel++, "clear {0} logs?", 3);
                 Engine.Frame(0.02f);
                 Assert.Contains(GUI.LastPass, c => c.Kind == "Label" && c.Text == "clear 3 logs?");
@@ -46,11 +39,7 @@ namespace Game.Tests
                 Assert.False(info.Visible);
                 Engine.Frame(0.02f);
                 Assert.DoesNotContain(GUI.LastPass, c => c.Kind == "Window");
-            }
-            finally
-            {
-                Object.DestroyImmediate(host);
-            }
+            });
         }
     }
 }

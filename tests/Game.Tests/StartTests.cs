@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using BindingFlags = System.Reflection.BindingFlags;
 using FieldInfo = System.Reflection.FieldInfo;
 using Assets.Target.Common.Tools;
@@ -28,6 +30,14 @@ namespace Game.Tests
             return Path.Combine(dir.FullName, "Assets");
         }
 
+        // Resource keeps the folders it computed; switching isPersistent back and forth drops them.
+        internal static void UseStreamingAssets(string path)
+        {
+            Application.streamingAssetsPath = path;
+            Resource.isPersistent = true;
+            Resource.isPersistent = false;
+        }
+
         /// <summary>
         /// Starts the game through the launcher with the given toggles, runs frames and hands the running scene
         /// to check; then quits (Game unregisters its modules), empties the scene and restores the toggles.
@@ -37,12 +47,10 @@ namespace Game.Tests
             FieldInfo[] fields = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
             object[] saved = Array.ConvertAll(fields, f => f.GetValue(null));
             Engine.Reset();
-            // Resource keeps the folders it computed; switching isPersistent back and forth drops them
-            Resource.isPersistent = true;
-            Resource.isPersistent = false;
+            UseStreamingAssets(Path.Combine(RepoAssets(), "StreamingAssets"));
             try
             {
-                Launcher.Scene.Start(RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"), null, toggles, TextWriter.Null);
+                Launcher.Scene.Start(RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"), NoServerEndpoint(), toggles, TextWriter.Null);
                 for (int i = 0; i < 10; i++) Engine.Frame(0.025f);
                 check();
             }
@@ -57,10 +65,20 @@ namespace Game.Tests
             }
         }
 
+        // The json.php address the start is given: a port of this machine where nothing listens. GameModule pumps the
+        // HTTP client each frame, so the tracking commands the start queues go out there and fail.
+        static string NoServerEndpoint()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return "http://127.0.0.1:" + port + "/json.php";
+        }
+
         // A player starts the game once per process; a test run starts it again. The game's singletons that hold
         // objects of this scene let them go: the managed agents (camera, light, windows), the cache and the
-        // music player; and the HTTP client drops the commands the start queued (with these toggles nothing
-        // sends them: GameModule, which pumps the client, gets no updates).
+        // music player; and the HTTP client drops the commands still queued (the quit queues one more).
         static void ForgetScene()
         {
             FieldInfo queue = typeof(HttpClient).GetField("mCommandQueue", BindingFlags.NonPublic | BindingFlags.Instance);

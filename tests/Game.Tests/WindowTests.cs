@@ -54,9 +54,7 @@ namespace Game.Tests
         [Fact]
         public void Strings_come_from_the_Lang_file_English_stands_in_for_a_language_without_one_and_a_missing_key_is_null()
         {
-            Application.streamingAssetsPath = Path.Combine(StartTests.RepoAssets(), "StreamingAssets");
-            Resource.isPersistent = true;
-            Resource.isPersistent = false;
+            StartTests.UseStreamingAssets(Path.Combine(StartTests.RepoAssets(), "StreamingAssets"));
             LocalizationService strings = LocalizationService.Instance;
             try
             {
