@@ -1,5 +1,5 @@
 // Stand-in for DOTween (DG.Tweening): DOTween.To tweens a float from the getter's value to an end value
-// over a duration, advancing with the frame loop by the scaled frame time; each step sets the value and
+// over a duration, advancing with the frame loop by the frame time; each step sets the value and
 // calls OnUpdate, the last step (the end value) calls OnComplete, then the tween is done. The value moves
 // linearly. Kill stops a tween (with complete = true it first jumps to the end and calls OnComplete).
 // A callback's exception is logged and the tween goes on.
@@ -18,34 +18,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public abstract class Tween
-    {
-        internal TweenCallback onUpdate;
-        internal TweenCallback onComplete;
-        internal bool active = true;
-
-        internal abstract void Step(float deltaTime);
-        internal abstract void Finish();
-
-        internal static void Call(TweenCallback callback)
-        {
-            if (callback == null) return;
-            try
-            {
-                callback();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-        }
-    }
-
-    public abstract class Tweener : Tween
-    {
-    }
-
-    sealed class FloatTweener : Tweener
+    public class Tweener
     {
         readonly DOGetter<float> m_Getter;
         readonly DOSetter<float> m_Setter;
@@ -54,8 +27,11 @@ namespace DG.Tweening
         float m_Start;
         float m_Elapsed;
         bool m_Started;
+        internal TweenCallback onUpdate;
+        internal TweenCallback onComplete;
+        internal bool active = true;
 
-        internal FloatTweener(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        internal Tweener(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
             m_Getter = getter;
             m_Setter = setter;
@@ -63,7 +39,7 @@ namespace DG.Tweening
             m_Duration = duration;
         }
 
-        internal override void Step(float deltaTime)
+        internal void Step(float deltaTime)
         {
             if (!m_Started)
             {
@@ -81,17 +57,30 @@ namespace DG.Tweening
             }
         }
 
-        internal override void Finish()
+        internal void Finish()
         {
             m_Setter(m_End);
             Call(onUpdate);
             Call(onComplete);
         }
+
+        static void Call(TweenCallback callback)
+        {
+            if (callback == null) return;
+            try
+            {
+                callback();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
     }
 
     public static class DOTween
     {
-        static readonly List<Tween> s_Tweens = new List<Tween>();
+        static readonly List<Tweener> s_Tweens = new List<Tweener>();
 
         static DOTween()
         {
@@ -100,29 +89,28 @@ namespace DG.Tweening
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
-            FloatTweener tween = new FloatTweener(getter, setter, endValue, duration);
+            Tweener tween = new Tweener(getter, setter, endValue, duration);
             s_Tweens.Add(tween);
             return tween;
         }
 
-        static void Update(float unscaledDeltaTime)
+        static void Update(float deltaTime)
         {
-            float dt = Time.deltaTime;
-            foreach (Tween tween in s_Tweens.ToArray())
-                if (tween.active) tween.Step(dt);
+            foreach (Tweener tween in s_Tweens.ToArray())
+                if (tween.active) tween.Step(deltaTime);
             s_Tweens.RemoveAll(t => !t.active);
         }
     }
 
     public static class TweenSettingsExtensions
     {
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
+        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tweener
         {
             t.onUpdate = action;
             return t;
         }
 
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
+        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tweener
         {
             t.onComplete = action;
             return t;
@@ -131,7 +119,7 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tweener t, bool complete = false)
         {
             if (!t.active) return;
             t.active = false;

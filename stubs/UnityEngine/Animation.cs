@@ -15,7 +15,6 @@ namespace UnityEngine
 
     public class AnimatorControllerParameter
     {
-        public string name { get; set; }
     }
 
     /// <summary>One state of a controller's base layer (asset data of the stand-in): the clip it plays, and the

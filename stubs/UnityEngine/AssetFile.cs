@@ -18,6 +18,7 @@ namespace UnityEngine
         const string ManifestAssetName = "AssetBundleManifest";
         static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
         static readonly string[] s_RectKeys = { "rect", "anchoredPosition", "sizeDelta", "anchorMin", "anchorMax", "pivot" };
+        static readonly JsonDocumentOptions s_JsonOptions = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
         static readonly string[] s_NodeKeys = { "type", "name", "active", "layer", "tag", "position", "rotation", "scale", "children", "components" };
 
         readonly string m_Source;
@@ -34,7 +35,7 @@ namespace UnityEngine
         internal static AssetFile Read(string json, string source)
         {
             AssetFile file = new AssetFile(source);
-            using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+            using (JsonDocument doc = JsonDocument.Parse(json, s_JsonOptions))
             {
                 JsonElement root = doc.RootElement;
                 JsonElement assets, manifest;
@@ -49,7 +50,7 @@ namespace UnityEngine
         internal static Object ReadSingle(string path, string defaultName)
         {
             AssetFile file = new AssetFile(path);
-            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path), s_JsonOptions))
                 file.m_Entries.Add(doc.RootElement.Clone());
             Object asset = file.Build(0);
             if (!HasKey(file.m_Entries[0], "name")) asset.name = defaultName;

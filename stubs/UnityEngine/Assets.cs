@@ -35,11 +35,8 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
 
         /// <summary>The Resources folder: path "a/b" loads the asset file "a/b.json" in it (the format of one asset of a bundle file).</summary>
-        public static string Folder { get; set; }
+        static string Root { get { return Path.Combine(Application.dataPath, "Resources"); } }
 
-        static string Root { get { return Folder ?? Path.Combine(Application.dataPath, "Resources"); } }
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -59,7 +56,7 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets()
         {
             AsyncOperation op = new AsyncOperation();
-            op.Complete();
+            op.isDone = true;
             return op;
         }
     }
@@ -175,7 +172,7 @@ namespace UnityEngine
         internal void Finish(AssetBundle bundle)
         {
             assetBundle = bundle;
-            Complete();
+            isDone = true;
         }
     }
 
@@ -186,7 +183,7 @@ namespace UnityEngine
         internal void Finish(Object loaded)
         {
             asset = loaded;
-            Complete();
+            isDone = true;
         }
     }
 

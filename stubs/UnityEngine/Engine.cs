@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. The launcher and the tests call Engine.Frame once per frame, as
 // Unity's player does: it sends the script messages (Awake, OnEnable, Start, FixedUpdate, Update,
-// LateUpdate, OnGUI, OnDisable, OnDestroy), runs coroutines, Invoke calls and the work that awaits
-// post back to the main thread, and destroys what Destroy scheduled, at the end of the frame.
+// LateUpdate, OnGUI, OnDisable, OnDestroy), runs coroutines and the work that awaits post back to the
+// main thread, and destroys what Destroy scheduled, at the end of the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<Behaviour> s_Live = new List<Behaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_Destroy = new List<KeyValuePair<Object, float>>();
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
         static float s_FixedAccumulator;
 
@@ -27,14 +26,6 @@ namespace UnityEngine
         public static event Action GUIPassStarting;
         /// <summary>Called when the IMGUI pass of a frame ends.</summary>
         public static event Action GUIPassEnded;
-
-        class InvokeEntry
-        {
-            public MonoBehaviour Target;
-            public string Method;
-            public float At;
-            public float Repeat;
-        }
 
         /// <summary>Runs one frame of deltaTime seconds.</summary>
         public static void Frame(float deltaTime)
@@ -48,32 +39,20 @@ namespace UnityEngine
                 s_FixedAccumulator -= Time.fixedDeltaTime;
                 Time.BeginFixedStep();
                 Send("FixedUpdate");
-                Resume(typeof(WaitForFixedUpdate));
                 Time.EndFixedStep();
             }
             Input.BeginFrame();
             Send("Update");
-            RunInvokes();
-            Resume(null);
+            Resume();
             UnitySynchronizationContext.ExecuteTasks();
             Send("LateUpdate");
             if (FrameTicked != null) FrameTicked(deltaTime);
             if (GUIPassStarting != null) GUIPassStarting();
             Send("OnGUI");
             if (GUIPassEnded != null) GUIPassEnded();
-            Resume(typeof(WaitForEndOfFrame));
             Input.EndFrame();
             RunDestroys();
         }
-
-        /// <summary>Runs frames of the given length for the given game time.</summary>
-        public static void Run(float seconds, float deltaTime)
-        {
-            for (float t = 0f; t < seconds; t += deltaTime) Frame(deltaTime);
-        }
-
-        /// <summary>Sends OnApplicationPause to every live script.</summary>
-        public static void Pause(bool paused) { Send("OnApplicationPause", paused); }
 
         /// <summary>Sends OnApplicationQuit to every live script, as the player does when it closes.</summary>
         public static void Quit() { Send("OnApplicationQuit"); }
@@ -83,7 +62,7 @@ namespace UnityEngine
         {
             foreach (GameObject g in GameObject.s_Roots.ToArray()) g.DestroyNow();
             GameObject.s_Roots.Clear();
-            s_Awoken.Clear(); s_Started.Clear(); s_Live.Clear(); s_Coroutines.Clear(); s_Destroy.Clear(); s_Invokes.Clear();
+            s_Awoken.Clear(); s_Started.Clear(); s_Live.Clear(); s_Coroutines.Clear(); s_Destroy.Clear();
             s_FixedAccumulator = 0f;
             Time.Reset();
             Input.Reset();
@@ -121,7 +100,6 @@ namespace UnityEngine
             s_Started.Remove(c);
             Behaviour b = c as Behaviour;
             if (b != null) s_Live.Remove(b);
-            s_Invokes.RemoveAll(i => i.Target == c);
         }
 
         internal static void ScheduleDestroy(Object obj, float delay)
@@ -140,7 +118,7 @@ namespace UnityEngine
             foreach (Behaviour b in s_Live.ToArray())
             {
                 if (!b.isActiveAndEnabled) continue;
-                if (message != "OnApplicationQuit" && message != "OnApplicationPause" && s_Started.Add(b)) Invoke(b, "Start", null);
+                if (message != "OnApplicationQuit" && s_Started.Add(b)) Invoke(b, "Start", null);
                 Invoke(b, message, arg);
             }
         }
@@ -184,46 +162,32 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, object routine)
-        {
-            foreach (Coroutine co in s_Coroutines.ToArray())
-                if (co.m_Owner == owner && (co == routine || co.m_Root == routine)) { co.m_Done = true; s_Coroutines.Remove(co); }
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in s_Coroutines.ToArray())
                 if (co.m_Owner == owner) { co.m_Done = true; s_Coroutines.Remove(co); }
         }
 
-        // phase: null for the Update pass, or the yield type that is due.
-        static void Resume(Type phase)
+        static void Resume()
         {
             foreach (Coroutine co in s_Coroutines.ToArray())
             {
                 if (co.m_Done) continue;
                 if (co.m_Owner == null || !co.m_Owner.isActiveAndEnabled) { s_Coroutines.Remove(co); co.m_Done = true; continue; }
-                if (!IsDue(co, phase)) continue;
+                if (!IsDue(co)) continue;
                 Step(co);
             }
         }
 
-        static bool IsDue(Coroutine co, Type phase)
+        static bool IsDue(Coroutine co)
         {
             object w = co.m_Waiting;
-            if (w is WaitForEndOfFrame || w is WaitForFixedUpdate) return phase == w.GetType();
-            if (phase != null) return false;
-            if (w == null) return true;
-            WaitTimer timer = w as WaitTimer;
-            if (timer != null) return Time.time >= timer.Until;
             Coroutine inner = w as Coroutine;
             if (inner != null) return inner.m_Done;
             AsyncOperation op = w as AsyncOperation;
             if (op != null) return op.isDone;
             return true;
         }
-
-        class WaitTimer { public float Until; }
 
         static void Step(Coroutine co)
         {
@@ -244,8 +208,6 @@ namespace UnityEngine
                 if (!more)
                 {
                     co.m_Stack.Pop();
-                    if (top is CustomYieldInstruction) continue;
-                    if (co.m_Stack.Count == 0) break;
                     continue;
                 }
                 object y = top.Current;
@@ -254,8 +216,7 @@ namespace UnityEngine
                     co.m_Stack.Push((IEnumerator)y);
                     continue;
                 }
-                WaitForSeconds wfs = y as WaitForSeconds;
-                co.m_Waiting = wfs != null ? new WaitTimer { Until = Time.time + wfs.m_Seconds } : y;
+                co.m_Waiting = y;
                 if (top is CustomYieldInstruction) co.m_Waiting = null;
                 return;
             }
@@ -266,29 +227,6 @@ namespace UnityEngine
         {
             co.m_Done = true;
             s_Coroutines.Remove(co);
-        }
-
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
-        {
-            s_Invokes.Add(new InvokeEntry { Target = target, Method = method, At = Time.time + time, Repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            s_Invokes.RemoveAll(i => i.Target == target && (method == null || i.Method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return s_Invokes.Any(i => i.Target == target && i.Method == method);
-        }
-
-        static void RunInvokes()
-        {
-            foreach (InvokeEntry i in s_Invokes.ToArray())
-            {
-                if (Time.time < i.At || !s_Invokes.Contains(i)) continue;
-                if (i.Repeat > 0f) i.At += i.Repeat; else s_Invokes.Remove(i);
-                if (i.Target != null && i.Target.isActiveAndEnabled) Invoke(i.Target, i.Method, null);
-            }
         }
 
         static void RunDestroys()

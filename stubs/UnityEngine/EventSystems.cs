@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.EventSystems: event data, EventTrigger and its entries, and, in place of the
-// player's touch (no screen here), UIInput: the launcher or a test clicks, presses, drags and types on a
-// UI object. As in Unity, a pointer event goes to the nearest object up the hierarchy (the target itself
+// player's touch (no screen here), UIInput: the launcher or a test clicks and types on a UI object. As in Unity, a pointer event goes to the nearest object up the hierarchy (the target itself
 // first) that handles it, and only active, enabled and interactable components answer.
 using System;
 using System.Collections.Generic;
@@ -76,33 +75,10 @@ namespace UnityEngine.EventSystems
         /// </summary>
         public static bool Click(GameObject target)
         {
-            return Click(target, Vector2.zero);
-        }
-
-        public static bool Click(GameObject target, Vector2 position)
-        {
             if (target == null || !target.activeInHierarchy) return false;
-            bool down = PointerDown(target, position);
-            bool up = PointerUp(target, position);
-            return Send(target, EventTriggerType.PointerClick, position) || down || up;
-        }
-
-        /// <summary>The pointer goes down on the target (EventTrigger PointerDown entries).</summary>
-        public static bool PointerDown(GameObject target, Vector2 position)
-        {
-            return Send(target, EventTriggerType.PointerDown, position);
-        }
-
-        /// <summary>The pointer goes up on the target (EventTrigger PointerUp entries).</summary>
-        public static bool PointerUp(GameObject target, Vector2 position)
-        {
-            return Send(target, EventTriggerType.PointerUp, position);
-        }
-
-        /// <summary>The pointer, held down, moves to the position (EventTrigger Drag entries).</summary>
-        public static bool Drag(GameObject target, Vector2 position)
-        {
-            return Send(target, EventTriggerType.Drag, position);
+            bool down = Send(target, EventTriggerType.PointerDown);
+            bool up = Send(target, EventTriggerType.PointerUp);
+            return Send(target, EventTriggerType.PointerClick) || down || up;
         }
 
         /// <summary>Types text into the nearest InputField up from the target, replacing its text.</summary>
@@ -124,19 +100,18 @@ namespace UnityEngine.EventSystems
         // Unity's rule: the event goes to the first object, from the target up, that has a handler for it
         // (an enabled EventTrigger handles every pointer event; an enabled Selectable handles down and up,
         // a Button or Toggle also the click), and to every handler on that object.
-        static bool Send(GameObject target, EventTriggerType type, Vector2 position)
+        static bool Send(GameObject target, EventTriggerType type)
         {
             if (target == null || !target.activeInHierarchy) return false;
-            PointerEventData data = new PointerEventData { position = position, pointerId = -1 };
+            PointerEventData data = new PointerEventData();
             for (Transform t = target.transform; t != null; t = t.parent)
             {
                 GameObject go = t.gameObject;
                 EventTrigger trigger = go.GetComponent<EventTrigger>();
                 if (trigger != null && !trigger.isActiveAndEnabled) trigger = null;
                 List<Selectable> selectables = new List<Selectable>();
-                if (type != EventTriggerType.Drag)
-                    foreach (Selectable s in go.GetComponents<Selectable>())
-                        if (s.isActiveAndEnabled && (type != EventTriggerType.PointerClick || s is Button || s is Toggle)) selectables.Add(s);
+                foreach (Selectable s in go.GetComponents<Selectable>())
+                    if (s.isActiveAndEnabled && (type != EventTriggerType.PointerClick || s is Button || s is Toggle)) selectables.Add(s);
                 if (trigger == null && selectables.Count == 0) continue;
 
                 bool acted = false;

@@ -1,9 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIUtility, GUISkin). Nothing is drawn: each
 // OnGUI pass records the controls it lays out (windows, labels, buttons, toggles, text fields, grid items),
 // and the launcher or a test acts on them for the next pass: GUI.Click(label) makes the first clickable
-// control with that label answer as clicked, GUI.Click(index) / GUI.Type(index, text) act on the control
-// at that place in the pass. GUI.LastPass lists what the last pass drew.
-using System;
+// control with that label answer as clicked, GUI.Type(index, text) types into the text field at that place
+// in the pass. GUI.LastPass lists what the last pass drew.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -20,8 +19,6 @@ namespace UnityEngine
         public string Text { get; internal set; }
         /// <summary>The toggle state ("on"/"off"), the text of a text field, "selected" for the chosen grid item.</summary>
         public string Value { get; internal set; }
-        /// <summary>The id of the window it is drawn in, or -1.</summary>
-        public int Window { get; internal set; }
 
         public override string ToString()
         {
@@ -35,15 +32,11 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         static readonly List<string> s_PendingLabels = new List<string>();
-        static readonly List<int> s_PendingIndices = new List<int>();
         static readonly Dictionary<int, string> s_PendingTexts = new Dictionary<int, string>();
         static List<string> s_Labels = new List<string>();
-        static List<int> s_Indices = new List<int>();
         static Dictionary<int, string> s_Texts = new Dictionary<int, string>();
         static List<GUIControl> s_Pass = new List<GUIControl>();
         static List<GUIControl> s_LastPass = new List<GUIControl>();
-        static readonly List<string> s_Missed = new List<string>();
-        static int s_Window = -1;
 
         static GUI()
         {
@@ -55,39 +48,28 @@ namespace UnityEngine
 
         /// <summary>Clicks, in the next pass, the first button, toggle or grid item with this label (rich-text tags may be left out).</summary>
         public static void Click(string label) { s_PendingLabels.Add(label); }
-        /// <summary>Clicks, in the next pass, the control at this place of the pass (see LastPass).</summary>
-        public static void Click(int control) { s_PendingIndices.Add(control); }
         /// <summary>Types text, in the next pass, into the text field at this place of the pass.</summary>
         public static void Type(int control, string text) { s_PendingTexts[control] = text ?? ""; }
         /// <summary>The controls drawn by the last IMGUI pass, in order.</summary>
         public static IReadOnlyList<GUIControl> LastPass { get { return s_LastPass; } }
-        /// <summary>The clicks and typing of the last pass that found no control.</summary>
-        public static IReadOnlyList<string> MissedInLastPass { get { return s_Missed; } }
 
         static void BeginPass()
         {
             s_Labels = new List<string>(s_PendingLabels);
-            s_Indices = new List<int>(s_PendingIndices);
             s_Texts = new Dictionary<int, string>(s_PendingTexts);
             s_PendingLabels.Clear();
-            s_PendingIndices.Clear();
             s_PendingTexts.Clear();
             s_Pass = new List<GUIControl>();
-            s_Window = -1;
         }
 
         static void EndPass()
         {
             s_LastPass = s_Pass;
-            s_Missed.Clear();
-            foreach (string l in s_Labels) s_Missed.Add(l);
-            foreach (int i in s_Indices) s_Missed.Add("#" + i);
-            foreach (KeyValuePair<int, string> t in s_Texts) s_Missed.Add("#" + t.Key + " <- " + t.Value);
         }
 
         internal static GUIControl Record(string kind, string text, string value)
         {
-            GUIControl c = new GUIControl { Index = s_Pass.Count, Kind = kind, Text = text ?? "", Value = value, Window = s_Window };
+            GUIControl c = new GUIControl { Index = s_Pass.Count, Kind = kind, Text = text ?? "", Value = value };
             s_Pass.Add(c);
             return c;
         }
@@ -96,7 +78,6 @@ namespace UnityEngine
         internal static bool Clicked(string kind, string text, string value)
         {
             GUIControl c = Record(kind, text, value);
-            if (s_Indices.Remove(c.Index)) return true;
             string plain = StripTags(c.Text);
             int at = s_Labels.FindIndex(l => l == c.Text || l == plain);
             if (at < 0) return false;
@@ -124,16 +105,7 @@ namespace UnityEngine
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
             Record("Window", text, null);
-            int outer = s_Window;
-            s_Window = id;
-            try
-            {
-                func(id);
-            }
-            finally
-            {
-                s_Window = outer;
-            }
+            func(id);
             return clientRect;
         }
 
@@ -142,22 +114,16 @@ namespace UnityEngine
         public static void FocusWindow(int windowID) { }
     }
 
+    /// <summary>A layout option: nothing is laid out here.</summary>
     public sealed class GUILayoutOption
     {
-        internal readonly string m_Type;
-        internal readonly float m_Value;
-
-        internal GUILayoutOption(string type, float value)
-        {
-            m_Type = type;
-            m_Value = value;
-        }
+        internal GUILayoutOption() { }
     }
 
     public static class GUILayout
     {
-        public static GUILayoutOption Width(float width) { return new GUILayoutOption("Width", width); }
-        public static GUILayoutOption Height(float height) { return new GUILayoutOption("Height", height); }
+        public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+        public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 
         public static void Label(string text, params GUILayoutOption[] options) { GUI.Record("Label", text, null); }
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked("Button", text, null); }

@@ -22,18 +22,14 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri); }
 
-        public string url { get { return m_Url; } }
         /// <summary>Seconds; 0 means no limit.</summary>
         public int timeout { get; set; }
         public bool isDone { get { return m_Done; } }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public AsyncOperation Send() { Run(); return null; }
-        public AsyncOperation SendWebRequest() { Run(); return null; }
 
         async void Run()
         {
@@ -44,20 +40,14 @@ namespace UnityEngine.Networking
                     if (timeout > 0) cts.CancelAfter(TimeSpan.FromSeconds(timeout));
                     using (HttpResponseMessage response = await s_Client.GetAsync(m_Url, cts.Token).ConfigureAwait(false))
                     {
-                        responseCode = (long)response.StatusCode;
                         downloadHandler.text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                        if (responseCode >= 400)
-                        {
-                            isHttpError = true;
-                            error = "HTTP/1.1 " + responseCode;
-                        }
+                        isHttpError = (int)response.StatusCode >= 400;
                     }
                 }
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
             {
                 isNetworkError = true;
-                error = e.Message;
             }
             m_Done = true;
         }

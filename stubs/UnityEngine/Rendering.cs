@@ -35,7 +35,6 @@ namespace UnityEngine
             get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
             set { if (m_Materials.Length > 0) m_Materials[0] = value; else m_Materials = new[] { value }; }
         }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = (Material[])value.Clone(); } }
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
@@ -54,12 +53,9 @@ namespace UnityEngine
         public void Clear() { }
     }
 
-    public sealed class Mesh : Object { }
 
     public sealed class MeshFilter : Component
     {
-        public Mesh mesh { get; set; } = new Mesh();
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public class ParticleSystem : Component
@@ -94,7 +90,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+    public enum LightShadows { None = 0 }
 
     public class Light : Behaviour
     {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.WWW: downloads the content of a URL. file:// URLs and plain paths are read from
 // disk at once; http(s) URLs are fetched in the background over System.Net.Http, and isDone turns true when
-// the answer (or the failure, in error) is in. A coroutine may yield on it until it is done.
+// the answer (or the failure: no content) is in. A coroutine may yield on it until it is done.
 // Partial: other files of this stand-in may add members (such as the asset-bundle ones).
 using System;
 using System.IO;
@@ -15,7 +15,6 @@ namespace UnityEngine
 
         readonly Task<byte[]> m_Download;
         byte[] m_Bytes;
-        string m_Error;
         bool m_Done;
 
         public WWW(string url)
@@ -32,9 +31,9 @@ namespace UnityEngine
             {
                 m_Bytes = File.ReadAllBytes(path);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                m_Error = e.Message;
+                // no content, as for a failed download
             }
             m_Done = true;
         }
@@ -49,8 +48,6 @@ namespace UnityEngine
                 {
                     if (m_Download.Status == TaskStatus.RanToCompletion)
                         m_Bytes = m_Download.Result;
-                    else
-                        m_Error = m_Download.Exception != null ? m_Download.Exception.GetBaseException().Message : "canceled";
                     m_Done = true;
                 }
                 return m_Done;
@@ -72,9 +69,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, skip, data.Length - skip);
             }
         }
-
-        /// <summary>Why the download failed, or null.</summary>
-        public string error { get { return isDone ? m_Error : null; } }
 
         public override bool keepWaiting { get { return !isDone; } }
 

@@ -1,7 +1,6 @@
 // Stand-in for the behaviac runtime: Agent, the object a behaviour tree runs on. An agent loads trees from
 // the workspace (btload), picks the one to run (btsetcurrent) and runs one tick of it per btexec call; the
 // tree's nodes call the agent's own members.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -9,10 +8,7 @@ namespace behaviac
 {
     public class Agent
     {
-        static readonly Dictionary<string, Type> ms_instanceNames = new Dictionary<string, Type>();
-
         readonly Dictionary<string, BehaviorTreeTask> m_behaviorTreeTasks = new Dictionary<string, BehaviorTreeTask>();
-        readonly Dictionary<uint, object> m_variables = new Dictionary<uint, object>();
         BehaviorTreeTask m_currentBT;
         string m_name = "";
 
@@ -74,17 +70,13 @@ namespace behaviac
             return m_currentBT.Exec(this);
         }
 
-        /// <summary>Sets the member property registered under that id, or else a variable the agent keeps.</summary>
+        /// <summary>Sets the member property registered under that id (nothing reads other variables back).</summary>
         public void SetVariable<T>(string variableName, uint variableId, T value)
         {
             CMemberProperty<T> property = AgentMeta.FindMemberProperty(variableId, variableName) as CMemberProperty<T>;
             if (property != null)
             {
                 property.SetValue(this, value);
-            }
-            else
-            {
-                m_variables[variableId] = value;
             }
         }
 
@@ -118,14 +110,13 @@ namespace behaviac
             vector.Remove(element);
         }
 
+        /// <summary>The trees name no agent instances here: the name is not kept.</summary>
         public static void RegisterInstanceName<T>(string instanceName) where T : Agent
         {
-            ms_instanceNames[instanceName] = typeof(T);
         }
 
         public static void UnRegisterInstanceName<T>(string instanceName) where T : Agent
         {
-            ms_instanceNames.Remove(instanceName);
         }
     }
 }

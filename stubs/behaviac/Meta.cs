@@ -1,6 +1,7 @@
 // Stand-in for the behaviac runtime: the meta the designer exports (BehaviorLoaderImplement registers it):
 // agent metas with their member properties and methods, the registered type names, and the comparers of
-// the exported enum types.
+// the exported enum types. Only the member properties are kept: the generated nodes call the agents'
+// methods and compare values themselves, so nothing looks up a method, a type name or a comparer.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,9 +26,6 @@ namespace behaviac
 
     public interface IMethod
     {
-        IMethod Clone();
-        void Load(string instance, string[] paramStrs);
-        void Run(Agent self);
     }
 
     public class AgentMeta
@@ -35,15 +33,10 @@ namespace behaviac
         public static uint TotalSignature;
         public static Dictionary<uint, AgentMeta> _AgentMetas_ = new Dictionary<uint, AgentMeta>();
 
-        static readonly Dictionary<string, Type> ms_typeNames = new Dictionary<string, Type>();
-
-        readonly uint m_signature;
         readonly Dictionary<uint, IProperty> m_memberProperties = new Dictionary<uint, IProperty>();
-        readonly Dictionary<uint, IMethod> m_methods = new Dictionary<uint, IMethod>();
 
         public AgentMeta(uint signature)
         {
-            m_signature = signature;
         }
 
         public void RegisterMemberProperty(uint propId, IProperty property)
@@ -53,17 +46,14 @@ namespace behaviac
 
         public void RegisterMethod(uint methodId, IMethod method)
         {
-            m_methods[methodId] = method;
         }
 
         public static void Register<T>(string typeName)
         {
-            ms_typeNames[typeName] = typeof(T);
         }
 
         public static void UnRegister<T>(string typeName)
         {
-            ms_typeNames.Remove(typeName);
         }
 
         /// <summary>A method parameter: the member property of that name, or else a constant of type T.</summary>
@@ -133,11 +123,6 @@ namespace behaviac
             get { return m_name; }
         }
 
-        public T GetValue(Agent self)
-        {
-            return m_getter(self);
-        }
-
         public void SetValue(Agent self, T value)
         {
             m_setter(self, value);
@@ -149,32 +134,19 @@ namespace behaviac
         }
     }
 
+    /// <summary>An item of an array member: no node reads or sets one, only its name is kept.</summary>
     public class CMemberArrayItemProperty<T> : IProperty
     {
         readonly string m_name;
-        readonly Action<Agent, T, int> m_setter;
-        readonly Func<Agent, int, T> m_getter;
 
         public CMemberArrayItemProperty(string name, Action<Agent, T, int> setter, Func<Agent, int, T> getter)
         {
             m_name = name;
-            m_setter = setter;
-            m_getter = getter;
         }
 
         public string Name
         {
             get { return m_name; }
-        }
-
-        public T GetValue(Agent self, int index)
-        {
-            return m_getter(self, index);
-        }
-
-        public void SetValue(Agent self, T value, int index)
-        {
-            m_setter(self, value, index);
         }
     }
 
@@ -330,11 +302,8 @@ namespace behaviac
 
     public static class ComparerRegister
     {
-        static readonly Dictionary<Type, object> ms_comparers = new Dictionary<Type, object>();
-
         public static void RegisterType<T, TCOMPARER>() where TCOMPARER : ICompareValue<T>, new()
         {
-            ms_comparers[typeof(T)] = new TCOMPARER();
         }
     }
 }
