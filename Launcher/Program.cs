@@ -60,7 +60,7 @@ namespace Launcher
             float waitUntil = 0f;
             var clock = System.Diagnostics.Stopwatch.StartNew();
             double next = 0;
-            while (!Application.QuitRequested)
+            while (true)
             {
                 if (Time.time >= waitUntil)
                 {

@@ -96,11 +96,8 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         /// <summary>The URLs OpenURL was asked to open (no browser here).</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
-        /// <summary>True once Quit was called; the launcher stops its frame loop.</summary>
-        public static bool QuitRequested { get; private set; }
 
         public static void OpenURL(string url) { OpenedUrls.Add(url); }
-        public static void Quit() { QuitRequested = true; }
 
         internal static void RaiseLog(string condition, string stack, LogType type)
         {

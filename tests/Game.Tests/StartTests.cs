@@ -106,6 +106,9 @@ namespace Game.Tests
                 Assert.NotNull(Module.FindModule<Assets.Target.App.Game.Modules.SyncLogicTestModule>());
                 Assert.NotNull(Module.FindModule<UT_Modules.LocalNotificationModule>());
                 Assert.Null(Module.FindModule<Assets.Target.App.Game.Modules.LoadingModule>());
+                // the debug console is registered, and the plugins were set up through their SDKs
+                Assert.IsType<PrinoVio.EngineWindow>(DALRITRO.View.RenderWindowMgr.Instance.FindWindow(PrinoVio.RenderWindowType.Main));
+                Assert.Contains(Facebook.Unity.FB.InitCalls, c => c.AppId == Config.PluginConfig.FACEBOOK_APP_ID);
 
                 GameObject game = GameObject.Find("Game");
                 Assert.NotNull(game.transform.Find("窗体").GetComponent<Canvas>().worldCamera);
