@@ -20,7 +20,8 @@ namespace DALRITRO.UnityExtention
             int nIndex = filePath.LastIndexOf('/');
             string strFileName = filePath.Substring(nIndex + 1);
             // 获取不带后缀的文件名
-            nIndex = strFileName.LastIndexOf(fileType);
+            // Mono's LastIndexOf("") is the last index, .NET's the length: the whole name either way
+            nIndex = fileType.Length == 0 ? strFileName.Length - 1 : strFileName.LastIndexOf(fileType);
             strFileName = strFileName.Substring(0, nIndex + 1);
             return strFileName;
         }

@@ -32,6 +32,8 @@ namespace Assets.Target.Common.Controllers.Joystick
         private IJoystickController m_iJoystickController = null;
         private bool m_fixedToucher = false;
         private Action<UnityEngine.GameObject, Vector2, bool> m_haloEvent = null;
+        // 键盘等的按压输入, 每帧交给 PressKey
+        private Action<Action<float, float>> m_pressEvent = null;
         private UnityEngine.GameObject m_halo;
         public Canvas Canvas
         {
@@ -249,6 +251,7 @@ namespace Assets.Target.Common.Controllers.Joystick
             m_fixedToucher = fixedToucher;
             FixedCamera = fixedCamera;
             m_haloEvent = haloEvent;
+            m_pressEvent = pressEvent;
             m_escapeTime = 0.0f;
 
             m_halo = gameObject.FindChildByPath("halo");
@@ -288,6 +291,7 @@ namespace Assets.Target.Common.Controllers.Joystick
         {
             if (!m_isTouched)
             {
+                m_pressEvent?.Invoke(PressKey);
                 if (m_escapeTime >= 0.0f && m_escapeTime < m_tweenTime)
                 {
                     m_escapeTime += deltaTime;
