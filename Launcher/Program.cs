@@ -4,9 +4,10 @@
 //
 //   dotnet run --project Launcher -- [--data DIR] [--persistent DIR] [--endpoint URL] [--fps N] [Toggle=value ...]
 //   (--endpoint: the json.php address of the game server, default http://127.0.0.1:8080/json.php)
+//   dotnet run --project Launcher -- --scene car [--fps N]   (the car screens' scene instead of Game: CarScene.cs)
 //
 // Commands: click <path or IMGUI label> | type <path> <text> | key <KeyCode> | axis <name> <value>
-//           | wait <seconds> | show | quit
+//           | drag <path> <dx> <dy> | where <path> | wait <seconds> | show | quit
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,6 +32,7 @@ namespace Launcher
             // the game server stand-in's default address: no run goes to the address written in the code
             string endpoint = "http://127.0.0.1:8080/json.php";
             int fps = 40;
+            string sceneName = null;
             List<string> toggles = new List<string>();
             for (int i = 0; i < args.Length; i++)
             {
@@ -40,11 +42,12 @@ namespace Launcher
                     case "--persistent": persistent = Path.GetFullPath(args[++i]); break;
                     case "--endpoint": endpoint = args[++i]; break;
                     case "--fps": fps = int.Parse(args[++i]); break;
+                    case "--scene": sceneName = args[++i]; break;
                     default: toggles.Add(args[i]); break;
                 }
             }
 
-            Scene scene = Scene.Start(data, persistent, endpoint, toggles);
+            Scene scene = sceneName == "car" ? Scene.StartCar() : Scene.Start(data, persistent, endpoint, toggles);
             float dt = 1f / fps;
 
             // stdin is read on its own thread; the commands run on the main thread, between frames
@@ -87,7 +90,7 @@ namespace Launcher
     }
 
     /// <summary>The scene with the game object, and what a player does on it.</summary>
-    public sealed class Scene
+    public sealed partial class Scene
     {
         readonly TextWriter mOut;
 
@@ -160,6 +163,17 @@ namespace Launcher
                         Input.SetAxis(parts[0], float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     }
+                case "drag":
+                    {
+                        string[] parts = rest.Split(' ');
+                        GameObject target = Find(parts[0]);
+                        var delta = new Vector2(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture));
+                        if (target == null || !UIInput.Drag(target, delta)) mOut.WriteLine("nothing to drag: " + parts[0]);
+                        break;
+                    }
+                case "where":
+                    Where(rest);
+                    break;
                 case "wait":
                     wait = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
                     break;

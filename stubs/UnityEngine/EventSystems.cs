@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems: event data, EventTrigger and its entries, and, in place of the
-// player's touch (no screen here), UIInput: the launcher or a test clicks and types on a UI object. As in Unity, a pointer event goes to the nearest object up the hierarchy (the target itself
+// player's touch (no screen here), UIInput: the launcher or a test clicks, drags and types on a UI object. As in Unity, a pointer event goes to the nearest object up the hierarchy (the target itself
 // first) that handles it, and only active, enabled and interactable components answer.
 using System;
 using System.Collections.Generic;
@@ -81,6 +81,33 @@ namespace UnityEngine.EventSystems
             return Send(target, EventTriggerType.PointerClick) || down || up;
         }
 
+        /// <summary>
+        /// A drag: pointer down on the target's screen point, a move of (dx, dy) screen pixels, and up there;
+        /// each goes to the nearest handler from the target up. True when anything answered.
+        /// </summary>
+        public static bool Drag(GameObject target, Vector2 delta)
+        {
+            if (target == null || !target.activeInHierarchy) return false;
+            Vector2 from = ScreenPoint(target.transform);
+            bool down = Send(target, EventTriggerType.PointerDown, from);
+            bool drag = Send(target, EventTriggerType.Drag, from + delta);
+            bool up = Send(target, EventTriggerType.PointerUp, from + delta);
+            return down || drag || up;
+        }
+
+        // where the object is seen: its position through the camera of its canvas (none: an overlay canvas,
+        // where screen and world coincide)
+        static Vector2 ScreenPoint(Transform target)
+        {
+            Camera cam = null;
+            for (Transform t = target; t != null && cam == null; t = t.parent)
+            {
+                Canvas canvas = t.gameObject.GetComponent<Canvas>();
+                if (canvas != null) cam = canvas.worldCamera;
+            }
+            return cam == null ? (Vector2)target.position : (Vector2)cam.WorldToScreenPoint(target.position);
+        }
+
         /// <summary>Types text into the nearest InputField up from the target, replacing its text.</summary>
         public static bool Type(GameObject target, string text)
         {
@@ -100,10 +127,10 @@ namespace UnityEngine.EventSystems
         // Unity's rule: the event goes to the first object, from the target up, that has a handler for it
         // (an enabled EventTrigger handles every pointer event; an enabled Selectable handles down and up,
         // a Button or Toggle also the click), and to every handler on that object.
-        static bool Send(GameObject target, EventTriggerType type)
+        static bool Send(GameObject target, EventTriggerType type, Vector2 position = default(Vector2))
         {
             if (target == null || !target.activeInHierarchy) return false;
-            PointerEventData data = new PointerEventData();
+            PointerEventData data = new PointerEventData { position = position };
             for (Transform t = target.transform; t != null; t = t.parent)
             {
                 GameObject go = t.gameObject;
@@ -111,7 +138,7 @@ namespace UnityEngine.EventSystems
                 if (trigger != null && !trigger.isActiveAndEnabled) trigger = null;
                 List<Selectable> selectables = new List<Selectable>();
                 foreach (Selectable s in go.GetComponents<Selectable>())
-                    if (s.isActiveAndEnabled && (type != EventTriggerType.PointerClick || s is Button || s is Toggle)) selectables.Add(s);
+                    if (s.isActiveAndEnabled && type != EventTriggerType.Drag && (type != EventTriggerType.PointerClick || s is Button || s is Toggle)) selectables.Add(s);
                 if (trigger == null && selectables.Count == 0) continue;
 
                 bool acted = false;
