@@ -5,7 +5,7 @@
 //   dotnet run --project Launcher -- [--data DIR] [--persistent DIR] [--endpoint URL] [--fps N] [Toggle=value ...]
 //   (--endpoint: the json.php address of the game server, default http://127.0.0.1:8080/json.php)
 //
-// Commands: click <path or IMGUI label> | type <path> <text> | key <KeyCode> | axis <name> <value>
+// Commands: click <path or IMGUI label or #N> | type <path or #N> <text> | key <KeyCode> | axis <name> <value>
 //           | wait <seconds> | show | quit
 using System;
 using System.Collections.Concurrent;
@@ -129,7 +129,9 @@ namespace Launcher
                 case "click":
                     {
                         GameObject target = Find(rest);
-                        if (target != null) UIInput.Click(target);
+                        int control;
+                        if (rest.StartsWith("#") && int.TryParse(rest.Substring(1), out control)) GUI.Click(control);
+                        else if (target != null) UIInput.Click(target);
                         else GUI.Click(rest);
                         break;
                     }
@@ -141,7 +143,7 @@ namespace Launcher
                         if (target != null) UIInput.Type(target, text);
                         else
                         {
-                            GUIControl field = GUI.LastPass.FirstOrDefault(c => c.Kind == "TextField" && c.Text == parts[0]);
+                            GUIControl field = GUI.LastPass.FirstOrDefault(c => c.Kind == "TextField" && "#" + c.Index == parts[0]);
                             if (field != null) GUI.Type(field.Index, text);
                             else mOut.WriteLine("no such field: " + parts[0]);
                         }
@@ -213,7 +215,7 @@ namespace Launcher
                 }
             }
             foreach (GUIControl c in GUI.LastPass)
-                mOut.WriteLine("imgui {0} {1} {2}", c.Kind, c.Text, c.Value ?? "");
+                mOut.WriteLine("imgui #{0} {1} {2} {3}", c.Index, c.Kind, c.Text, c.Value ?? "");
         }
     }
 }

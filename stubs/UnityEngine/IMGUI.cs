@@ -1,8 +1,9 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIUtility, GUISkin). Nothing is drawn: each
 // OnGUI pass records the controls it lays out (windows, labels, buttons, toggles, text fields, grid items),
 // and the launcher or a test acts on them for the next pass: GUI.Click(label) makes the first clickable
-// control with that label answer as clicked, GUI.Type(index, text) types into the text field at that place
-// in the pass. GUI.LastPass lists what the last pass drew.
+// control with that label answer as clicked, GUI.Click(index) the control at that place in the pass,
+// GUI.Type(index, text) types into the text field at that place. GUI.LastPass lists what the last pass drew.
+// As in Unity, GUI.Window only registers a window: its function runs after OnGUI has returned.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -32,8 +33,11 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         static readonly List<string> s_PendingLabels = new List<string>();
+        static readonly List<int> s_PendingIndexes = new List<int>();
         static readonly Dictionary<int, string> s_PendingTexts = new Dictionary<int, string>();
+        static readonly List<(int id, WindowFunction func, string title)> s_Windows = new List<(int, WindowFunction, string)>();
         static List<string> s_Labels = new List<string>();
+        static List<int> s_Indexes = new List<int>();
         static Dictionary<int, string> s_Texts = new Dictionary<int, string>();
         static List<GUIControl> s_Pass = new List<GUIControl>();
         static List<GUIControl> s_LastPass = new List<GUIControl>();
@@ -48,6 +52,8 @@ namespace UnityEngine
 
         /// <summary>Clicks, in the next pass, the first button, toggle or grid item with this label (rich-text tags may be left out).</summary>
         public static void Click(string label) { s_PendingLabels.Add(label); }
+        /// <summary>Clicks, in the next pass, the button, toggle or grid item at this place of the pass.</summary>
+        public static void Click(int control) { s_PendingIndexes.Add(control); }
         /// <summary>Types text, in the next pass, into the text field at this place of the pass.</summary>
         public static void Type(int control, string text) { s_PendingTexts[control] = text ?? ""; }
         /// <summary>The controls drawn by the last IMGUI pass, in order.</summary>
@@ -56,14 +62,24 @@ namespace UnityEngine
         static void BeginPass()
         {
             s_Labels = new List<string>(s_PendingLabels);
+            s_Indexes = new List<int>(s_PendingIndexes);
             s_Texts = new Dictionary<int, string>(s_PendingTexts);
             s_PendingLabels.Clear();
+            s_PendingIndexes.Clear();
             s_PendingTexts.Clear();
             s_Pass = new List<GUIControl>();
         }
 
         static void EndPass()
         {
+            // the windows registered during OnGUI lay out their content now, each with its title first
+            foreach (var w in s_Windows)
+            {
+                Record("Window", w.title, null);
+                try { w.func(w.id); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
+            s_Windows.Clear();
             s_LastPass = s_Pass;
         }
 
@@ -78,6 +94,7 @@ namespace UnityEngine
         internal static bool Clicked(string kind, string text, string value)
         {
             GUIControl c = Record(kind, text, value);
+            if (s_Indexes.Remove(c.Index)) return true;
             string plain = StripTags(c.Text);
             int at = s_Labels.FindIndex(l => l == c.Text || l == plain);
             if (at < 0) return false;
@@ -101,11 +118,10 @@ namespace UnityEngine
             return Regex.Replace(s, "</?(color|b|i|size)(=[^>]*)?>", "");
         }
 
-        /// <summary>Draws a window: the function lays out its content at once.</summary>
+        /// <summary>Registers a window: its function lays out its content after OnGUI has returned.</summary>
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
-            Record("Window", text, null);
-            func(id);
+            s_Windows.Add((id, func, text));
             return clientRect;
         }
 
