@@ -91,6 +91,15 @@ public class EngineWindow : RenderWindow
             window.Show();
             Hide();
         }
+
+        if (GUILayout.Button("模块", GUILayout.Height(height)))
+        {
+            ModuleStateWindow window = RenderWindowMgr.Instance.RegisterWindow<ModuleStateWindow>(
+                RenderWindowType.ModuleState, "模块状态", 280, 500);
+            window.GoBackId = RenderWindowType.Main;
+            window.Show();
+            Hide();
+        }
     }
 }
 }

@@ -15,5 +15,6 @@ public static class RenderWindowType
     public const int Tutorial = 8;
     public const int ObjectCache = 9;
     public const int BattleReplay = 10;
+    public const int ModuleState = 11;
 }
 }
