@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. The launcher and the tests call Engine.Frame once per frame, as
 // Unity's player does: it sends the script messages (Awake, OnEnable, Start, FixedUpdate, Update,
-// LateUpdate, OnGUI, OnDisable, OnDestroy), runs coroutines and the work that awaits post back to the
-// main thread, and destroys what Destroy scheduled, at the end of the frame.
+// LateUpdate, OnRenderObject, OnGUI, OnDisable, OnDestroy), runs coroutines and the work that awaits post
+// back to the main thread, and destroys what Destroy scheduled, at the end of the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,6 +47,7 @@ namespace UnityEngine
             UnitySynchronizationContext.ExecuteTasks();
             Send("LateUpdate");
             if (FrameTicked != null) FrameTicked(deltaTime);
+            Send("OnRenderObject");
             if (GUIPassStarting != null) GUIPassStarting();
             Send("OnGUI");
             if (GUIPassEnded != null) GUIPassEnded();
