@@ -179,7 +179,8 @@ namespace UnityEngine
                 go.transform.m_Parent = parent.transform;
                 parent.transform.m_Children.Add(go.transform);
             }
-            if (node.TryGetProperty("layer", out v)) go.layer = v.GetInt32();
+            // a layer by number, or by name (numbered as the project names it: LayerMask.NameToLayer)
+            if (node.TryGetProperty("layer", out v)) go.layer = v.ValueKind == JsonValueKind.String ? LayerMask.NameToLayer(v.GetString()) : v.GetInt32();
             if (node.TryGetProperty("tag", out v)) go.tag = v.GetString();
 
             Transform tr = go.transform;

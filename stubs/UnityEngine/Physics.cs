@@ -178,7 +178,7 @@ namespace UnityEngine
             List<RaycastHit> hits = new List<RaycastHit>();
             foreach (Collider c in Collider.s_Colliders.ToArray())
             {
-                if (c.gameObject == null || !c.gameObject.activeInHierarchy || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (c.gameObject == null || !c.gameObject.activeInHierarchy || !InScene(c.transform) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 Vector3 normal;
                 float distance = c.Sweep(ray.origin, ray.direction, radius, maxDistance, out normal);
                 if (distance < 0f) continue;
@@ -192,6 +192,13 @@ namespace UnityEngine
                 hits.Add(new RaycastHit { point = ray.GetPoint(distance) - normal * radius, normal = normal, distance = distance, collider = c });
             }
             return hits.OrderBy(h => h.distance).ToList();
+        }
+
+        // a prefab's colliders stand outside the scene: only its copies are hit
+        static bool InScene(Transform t)
+        {
+            while (t.parent != null) t = t.parent;
+            return GameObject.s_Roots.Contains(t.gameObject);
         }
 
         static int Copy(List<RaycastHit> hits, RaycastHit[] results)
