@@ -36,7 +36,7 @@ namespace DALRITRO.App
 
         static readonly List<Module> s_modules = new List<Module>();
 
-        public static T RegisterModule<T>(bool show = true) where T : Module, new()
+        public static T RegisterModule<T>(bool show = false) where T : Module, new()
         {
             T module = FindModule<T>();
             if (module == null)

@@ -19,16 +19,16 @@ namespace DALRITRO.Basic.Cache {
 
         public int RunningCount { get { return mRunning.Count; } }
 
-        // 有回收的对象则重置后复用, 否则新建
+        // 有回收的对象则复用, 否则新建; 发出前都重置
         internal IRecyclable CreateOrReuse(ObjectCache owner) {
             IRecyclable obj;
             if (mRecycled.Count > 0) {
                 obj = mRecycled.Pop();
-                obj.Reset();
             } else {
                 obj = (IRecyclable)Activator.CreateInstance(CachedObjectType);
                 obj.SetCache(owner);
             }
+            obj.Reset();
             mRunning.Add(obj);
             return obj;
         }

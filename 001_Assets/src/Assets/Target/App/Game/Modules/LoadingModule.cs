@@ -65,7 +65,7 @@ namespace Assets.Target.App.Game.Modules
                 tutorial.Begin( () =>
                   {
                       UnRegisterModule<UT_Modules.TutorialModule>();
-                      RegisterModule<UT_Modules.GameLobbyModule>();
+                      RegisterModule<UT_Modules.GameLobbyModule>(true);
                       UnRegisterModule<LoadingModule>();
                   });
             }

@@ -184,7 +184,7 @@ namespace selritor.sync.controllers.game
 			SceneHelper.SetMainCameraEnable(false);
 			SceneHelper.SetMainLightEnable(false);
 
-			DALRITRO.Basic.BundleResource.Scene.Destroy("BilliardsTable_1");
+			DALRITRO.Basic.BundleResource.Scene.Destroy("TestScene_1");
 		}
 
 		public void Tick(float delta)
