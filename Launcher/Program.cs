@@ -6,7 +6,7 @@
 //   (--endpoint: the json.php address of the game server, default http://127.0.0.1:8080/json.php)
 //
 // Commands: click <path or IMGUI label> | type <path> <text> | key <KeyCode> | axis <name> <value>
-//           | wait <seconds> | show | quit
+//           | mouse <x> <y> | hold <KeyCode> | release <KeyCode> | wait <seconds> | show | quit
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -160,6 +160,19 @@ namespace Launcher
                         Input.SetAxis(parts[0], float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     }
+                // the hand on the mouse and keys: a point on the screen, a key (or Mouse0) held down until released
+                case "mouse":
+                    {
+                        string[] parts = rest.Split(' ');
+                        Input.MoveMouse(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+                        break;
+                    }
+                case "hold":
+                    Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                    break;
+                case "release":
+                    Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                    break;
                 case "wait":
                     wait = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
                     break;

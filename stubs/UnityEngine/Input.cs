@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Input: the keyboard and axes are fed by the launcher (or a test) through
-// Press/Release/SetAxis; GetKeyDown is true for the frame a key went down. The mouse stays at the origin.
+// Press/Release/SetAxis; GetKeyDown is true for the frame a key went down. The mouse is where MoveMouse put it
+// (screen pixels from the bottom left); its left button is the key Mouse0.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,7 +18,9 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_PendingUp = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        static Vector3 s_MousePosition;
+
+        public static Vector3 mousePosition { get { return s_MousePosition; } }
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
@@ -30,6 +33,8 @@ namespace UnityEngine
         public static void Release(KeyCode key) { s_PendingUp.Add(key); }
         /// <summary>Sets an axis ("Horizontal", "Vertical", ...) until it is set again.</summary>
         public static void SetAxis(string axisName, float value) { s_Axes[axisName] = Mathf.Clamp(value, -1f, 1f); }
+        /// <summary>Puts the mouse at a screen point until it is moved again.</summary>
+        public static void MoveMouse(float x, float y) { s_MousePosition = new Vector3(x, y, 0f); }
 
         internal static void BeginFrame()
         {
@@ -46,7 +51,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_Held.Clear(); s_Down.Clear(); s_PendingDown.Clear(); s_PendingUp.Clear(); s_Axes.Clear();
+            s_Held.Clear(); s_Down.Clear(); s_PendingDown.Clear(); s_PendingUp.Clear(); s_Axes.Clear(); s_MousePosition = Vector3.zero;
         }
     }
 }
