@@ -44,15 +44,21 @@ namespace Game.Tests
         /// </summary>
         internal static void Boot(Action check, params string[] toggles)
         {
+            Boot(scene => check(), toggles);
+        }
+
+        /// <summary>The same, handing the launcher's scene to check (the player's commands go through it).</summary>
+        internal static void Boot(Action<Launcher.Scene> check, params string[] toggles)
+        {
             FieldInfo[] fields = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
             object[] saved = Array.ConvertAll(fields, f => f.GetValue(null));
             Engine.Reset();
             UseStreamingAssets(Path.Combine(RepoAssets(), "StreamingAssets"));
             try
             {
-                Launcher.Scene.Start(RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"), NoServerEndpoint(), toggles, TextWriter.Null);
+                Launcher.Scene scene = Launcher.Scene.Start(RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"), NoServerEndpoint(), toggles, TextWriter.Null);
                 for (int i = 0; i < 10; i++) Engine.Frame(0.025f);
-                check();
+                check(scene);
             }
             finally
             {
