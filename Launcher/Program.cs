@@ -7,7 +7,8 @@
 //   dotnet run --project Launcher -- --scene car [--fps N]   (the car screens' scene instead of Game: CarScene.cs)
 //
 // Commands: click <path or IMGUI label or #N> | type <path or #N> <text> | key <KeyCode> | axis <name> <value>
-//           | drag <path> <dx> <dy> | where <path> | wait <seconds> | show | quit
+//           | drag <path> <dx> <dy> | where <path> | mouse <x> <y> | hold <KeyCode> | release <KeyCode>
+//           | wait <seconds> | show | quit
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -175,6 +176,19 @@ namespace Launcher
                     }
                 case "where":
                     Where(rest);
+                    break;
+                // the hand on the mouse and keys: a point on the screen, a key (or Mouse0) held down until released
+                case "mouse":
+                    {
+                        string[] parts = rest.Split(' ');
+                        Input.MoveMouse(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+                        break;
+                    }
+                case "hold":
+                    Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                    break;
+                case "release":
+                    Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
                     break;
                 case "wait":
                     wait = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
