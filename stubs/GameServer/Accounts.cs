@@ -184,6 +184,7 @@ namespace GameServer
                     Uid = mNextUid++,
                     Score = mOptions.StartScore,
                     Rainbow = mOptions.StartRainbow,
+                    TutorialStage = mOptions.StartTutorialStage,
                     RegTime = now,
                     Country = Str(p, "lang") ?? string.Empty,
                 };

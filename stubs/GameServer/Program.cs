@@ -22,6 +22,7 @@ namespace GameServer
         public int MatchWaitSeconds = 3;
         public float StartScore;
         public float StartRainbow;
+        public int StartTutorialStage;
         public string ForceUpdateUrl;
         public string TipUpdateUrl;
         public bool ShortKeys;
@@ -51,6 +52,7 @@ namespace GameServer
                     case "--match-wait": o.MatchWaitSeconds = int.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--start-score": o.StartScore = float.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--start-rainbow": o.StartRainbow = float.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "--start-tutorial-stage": o.StartTutorialStage = int.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--force-update": o.ForceUpdateUrl = value; break;
                     case "--tip-update": o.TipUpdateUrl = value; break;
                     default: throw new ArgumentException("unknown option " + name);
@@ -76,7 +78,7 @@ namespace GameServer
             {
                 Console.Error.WriteLine(e.Message);
                 Console.Error.WriteLine("options: --http-port N --sfs-port N --data DIR --battle-seconds N --match-wait N"
-                    + " --start-score N --start-rainbow N --force-update URL --tip-update URL --short-keys");
+                    + " --start-score N --start-rainbow N --start-tutorial-stage N --force-update URL --tip-update URL --short-keys");
                 return 2;
             }
 
