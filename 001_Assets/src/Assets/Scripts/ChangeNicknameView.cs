@@ -98,6 +98,10 @@ namespace Target.App.Game.Views
             {
                 sys.ChangeNickname(m_inptName.text);
             }
+            else
+            {
+                DALRITRO.App.Module.FindModule<UT_Modules.GameLobbyModule>()?.ChangeNickname(this, m_inptName.text);
+            }
         }
         public void SetInteractable(bool active)
         {

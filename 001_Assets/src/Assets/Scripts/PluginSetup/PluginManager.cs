@@ -73,6 +73,7 @@ namespace DALRITRO.PluginSetup
             mInvokers.Add(new PluginInvokerBugly());
             mInvokers.Add(new PluginInvokerFacebook());
             mInvokers.Add(new PluginInvokerAppsFlyer());
+            mInvokers.Add(new PluginInvokerHelpshift());
         }
 
         /// <summary>

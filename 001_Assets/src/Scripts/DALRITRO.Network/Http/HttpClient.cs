@@ -166,6 +166,7 @@ namespace DALRITRO.Network.Http
                 CriticalEvent.Trace(CriticalEventType.Network, string.Format("Error:[{0}]", e.ToString()));
                 SCLogger.LogError("HttpClient.getResponse:Error{0}", e.ToString());
                 response.IsHttpError = true;
+                response.ErrorMessage = e.Message;
             }
 
             command.notifyResponse(response);

@@ -40,6 +40,52 @@ namespace UT_Modules
             ChangeNicknameWindow window = UIView.Create<ChangeNicknameWindow>();
         }
 
+        // GameLobbySystem.ChangeNickname of the systems flow, through this flow's HttpClient
+        public void ChangeNickname(ChangeNicknameWindow window, string nickName)
+        {
+            string name = nickName.Trim();
+            if (name.Length <= 0 || name.Length > 12 || !new System.Text.RegularExpressions.Regex("^[a-zA-Z0-9]*$").IsMatch(name))
+            {
+                OnHttpFail(CHANGE_NICKNAME_ERROR_ALERT);
+                return;
+            }
+            window.SetInteractable(false);
+            HttpCommand cmd = new HttpCommand();
+            cmd.Name = "cn";
+            cmd.Params["uid"] = HttpClient.singleton.Session.UserId;
+            cmd.Params["nickname"] = nickName;
+            cmd.OnResponse = (HttpResponse response) =>
+            {
+                if (window.IsUnloaded)
+                    return;
+                if (response.IsHttpError)
+                {
+                    OnHttpFail("http error.");
+                    window.SetInteractable(true);
+                    return;
+                }
+                JSONObject code = response.Data["code"];
+                JSONObject nick = response.Data["nickname"];
+                if (nick != null && nick.IsString)
+                {
+                    HttpClient.singleton.Session.Nickname = nick.ValueAsString();
+                    targetWindow.RefreshUI();
+                    window.Close();
+                    return;
+                }
+                if (code != null && code.IsNumber)
+                {
+                    OnHttpFail(code.ValueAsLong() == 56 ? CHANGE_NICKNAME_ERROR_ALERT : string.Format("server error code:{0}", code.ValueAsLong()));
+                    window.SetInteractable(true);
+                    return;
+                }
+                OnHttpFail("Unknown error");
+            };
+            HttpClient.singleton.SendCommand(cmd);
+        }
+
+        const string CHANGE_NICKNAME_ERROR_ALERT = "The name you entered contains an illegal character or exceeds the limit. Please enter again.";
+
 		public void ShowRank()
 		{
 			Module.RegisterModule<Assets.Target.App.Game.Modules.RankModule>(true);
