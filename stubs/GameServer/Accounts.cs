@@ -83,11 +83,12 @@ namespace GameServer
         private const int FIRST_ROLE = 2;
         // the coins a box costs (the lobby's COST_COIN)
         private const int BOX_COST = 100;
-        // error codes the client handles
+        // error codes the client handles ("rug": 400 no such role, 401 no upgrade; "l": 400 no such role, 404 no such item)
         private const int CODE_ROLE_NOT_FOUND = 400;
         private const int CODE_NO_UPGRADE_CONFIG = 401;
-        private const int CODE_NOT_ENOUGH_COINS = 400;
         private const int CODE_NOT_FOUND = 404;
+        // a cost the account cannot pay: the client has no alert for it (its buttons offer only what it can pay)
+        private const int CODE_NOT_ENOUGH = 405;
         private const int CODE_BAD_NICKNAME = 56;
 
         private readonly Options mOptions;
@@ -247,6 +248,10 @@ namespace GameServer
             {
                 return Code(CODE_NO_UPGRADE_CONFIG);
             }
+            if (account.Rainbow < costs[nextLevel - 1])
+            {
+                return Code(CODE_NOT_ENOUGH);
+            }
             switch (Str(p, "type"))
             {
                 case "attack": role.AttackLevel = nextLevel; break;
@@ -280,7 +285,7 @@ namespace GameServer
         {
             if (account.Score < BOX_COST)
             {
-                return Code(CODE_NOT_ENOUGH_COINS);
+                return Code(CODE_NOT_ENOUGH);
             }
             if (mTables.Items.Count == 0)
             {

@@ -7,6 +7,9 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 
+// the tests start the servers in their process
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]
+
 namespace GameServer
 {
     class Options
@@ -82,17 +85,7 @@ namespace GameServer
                 return 2;
             }
 
-            Tables tables = Tables.Load(options.DataDir);
-            var accounts = new Accounts(options, tables);
-
-            var sfs = new SfsServer(options, tables, accounts);
-            sfs.Start();
-            options.SfsPort = sfs.Port;
-
-            var http = new HttpServer(options.HttpPort, accounts);
-            http.Start();
-            options.HttpPort = http.Port;
-
+            Start(options);
             Console.WriteLine("http://{0}:{1}/json.php sfs {0}:{2}", Options.HOST, options.HttpPort, options.SfsPort);
 
             var quit = new ManualResetEvent(false);
@@ -103,6 +96,22 @@ namespace GameServer
             };
             quit.WaitOne();
             return 0;
+        }
+
+        /// <summary>Starts both servers (a port of 0 takes a free one, then the options hold the port in use); the accounts they share.</summary>
+        public static Accounts Start(Options options)
+        {
+            Tables tables = Tables.Load(options.DataDir);
+            var accounts = new Accounts(options, tables);
+
+            var sfs = new SfsServer(options, tables, accounts);
+            sfs.Start();
+            options.SfsPort = sfs.Port;
+
+            var http = new HttpServer(options.HttpPort, accounts);
+            http.Start();
+            options.HttpPort = http.Port;
+            return accounts;
         }
     }
 }
