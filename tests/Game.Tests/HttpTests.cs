@@ -138,6 +138,7 @@ namespace Game.Tests
             int thread;
             HttpResponse failed = Send(new HttpCommand { Name = "gr" }, out thread);
             Assert.True(failed.IsHttpError);
+            Assert.Contains("500", failed.ErrorMessage);
             Assert.Equal(Environment.CurrentManagedThreadId, thread);
 
             mServer.Status = 200;

@@ -79,7 +79,7 @@ namespace Game.Tests
         // A player starts the game once per process; a test run starts it again. The game's singletons that hold
         // objects of this scene let them go: the managed agents (camera, light, windows), the cache and the
         // music player; and the HTTP client drops the commands still queued (the quit queues one more).
-        static void ForgetScene()
+        internal static void ForgetScene()
         {
             FieldInfo queue = typeof(HttpClient).GetField("mCommandQueue", BindingFlags.NonPublic | BindingFlags.Instance);
             ((Queue<HttpCommand>)queue.GetValue(HttpClient.singleton)).Clear();

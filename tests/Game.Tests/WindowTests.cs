@@ -61,7 +61,7 @@ namespace Game.Tests
                 strings.CurrentLanguage = SystemLanguage.English;
                 strings.Load();
                 Assert.Equal("Drag the left stick to walk to the marked spot.", Strings.ID_5);
-                Assert.Equal(Strings.ID_13, Strings.GetString(13));
+                Assert.Equal("It is painting time! Your team is waiting for you.", Strings.GetString(13));
                 Assert.Equal("Health level 3", strings.GetStringByKey("39", 3));
                 Assert.Null(Strings.GetString("no such key"));
                 Assert.Null(strings.GetStringByKey("no such key", 3));
