@@ -37,9 +37,13 @@ namespace Game.Tests
 
             mSavedToggles = Array.ConvertAll(mToggles, f => f.GetValue(null));
             Engine.Reset();
+            // a command an earlier start left on its way gets its answer first (it would reach this start's login)
+            RunUntil(Idle);
             StartTests.UseStreamingAssets(Path.Combine(StartTests.RepoAssets(), "StreamingAssets"));
-            // one start and one login per process in the game: the tables and the roles an earlier start loaded go
+            // one start and one login per process in the game: the tables, the bundle loads and the roles an
+            // earlier start left go
             ForgetTables();
+            ForgetUnfinishedLoads();
             HttpClient.singleton.Session.UserRoles.Clear();
             mScene = Launcher.Scene.Start(StartTests.RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"),
                 "http://127.0.0.1:" + mOptions.HttpPort + "/json.php", new[] { "StandAloneSyncLogicTest=false" }, TextWriter.Null);
@@ -78,6 +82,15 @@ namespace Game.Tests
             var tables = (System.Collections.IDictionary)typeof(DALRITRO.Basic.Config.Data)
                 .GetField("m_dataList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             tables.Clear();
+        }
+
+        // a start cut short (Engine.Reset drops the loading coroutines) leaves bundles loading that no frame
+        // finishes: the next preload would wait for them; their requests, kept, give them to the next load
+        static void ForgetUnfinishedLoads()
+        {
+            var bundles = (System.Collections.IList)typeof(AssetLoader).GetField("m_BundleList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            for (int i = bundles.Count - 1; i >= 0; i--)
+                if ((bool)bundles[i].GetType().GetField("isLoading").GetValue(bundles[i])) bundles.RemoveAt(i);
         }
 
         // no command queued or on its way
