@@ -7,6 +7,9 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 
+// the tests start the servers in their process
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]
+
 namespace GameServer
 {
     class Options
@@ -22,6 +25,7 @@ namespace GameServer
         public int MatchWaitSeconds = 3;
         public float StartScore;
         public float StartRainbow;
+        public int StartTutorialStage;
         public string ForceUpdateUrl;
         public string TipUpdateUrl;
         public bool ShortKeys;
@@ -51,6 +55,7 @@ namespace GameServer
                     case "--match-wait": o.MatchWaitSeconds = int.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--start-score": o.StartScore = float.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--start-rainbow": o.StartRainbow = float.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "--start-tutorial-stage": o.StartTutorialStage = int.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--force-update": o.ForceUpdateUrl = value; break;
                     case "--tip-update": o.TipUpdateUrl = value; break;
                     default: throw new ArgumentException("unknown option " + name);
@@ -76,21 +81,11 @@ namespace GameServer
             {
                 Console.Error.WriteLine(e.Message);
                 Console.Error.WriteLine("options: --http-port N --sfs-port N --data DIR --battle-seconds N --match-wait N"
-                    + " --start-score N --start-rainbow N --force-update URL --tip-update URL --short-keys");
+                    + " --start-score N --start-rainbow N --start-tutorial-stage N --force-update URL --tip-update URL --short-keys");
                 return 2;
             }
 
-            Tables tables = Tables.Load(options.DataDir);
-            var accounts = new Accounts(options, tables);
-
-            var sfs = new SfsServer(options, tables, accounts);
-            sfs.Start();
-            options.SfsPort = sfs.Port;
-
-            var http = new HttpServer(options.HttpPort, accounts);
-            http.Start();
-            options.HttpPort = http.Port;
-
+            Start(options);
             Console.WriteLine("http://{0}:{1}/json.php sfs {0}:{2}", Options.HOST, options.HttpPort, options.SfsPort);
 
             var quit = new ManualResetEvent(false);
@@ -101,6 +96,22 @@ namespace GameServer
             };
             quit.WaitOne();
             return 0;
+        }
+
+        /// <summary>Starts both servers (a port of 0 takes a free one, then the options hold the port in use); the accounts they share.</summary>
+        public static Accounts Start(Options options)
+        {
+            Tables tables = Tables.Load(options.DataDir);
+            var accounts = new Accounts(options, tables);
+
+            var sfs = new SfsServer(options, tables, accounts);
+            sfs.Start();
+            options.SfsPort = sfs.Port;
+
+            var http = new HttpServer(options.HttpPort, accounts);
+            http.Start();
+            options.HttpPort = http.Port;
+            return accounts;
         }
     }
 }
