@@ -625,6 +625,7 @@ namespace UT_Windows
                         }
                     }
                     pos.SetData(userMap);
+                    if (userMap != null && index == ChoosePosId) ChooseMapId = userMap.Mapid;
                 });
             }
 

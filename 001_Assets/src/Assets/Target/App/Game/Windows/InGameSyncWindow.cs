@@ -62,6 +62,7 @@ namespace UT_Windows
                     rectTransform.transform.localRotation = Quaternion.Euler(eulerAngle);
                 }
             });
+            m_jMove.Canvas = windows.GetComponent<Canvas>();
         }
 
         public void InitUI(ControlPanelMode mode)
@@ -77,7 +78,7 @@ namespace UT_Windows
                     {
                         var rectTransform = halo.GetComponent<RectTransform>();
                         rectTransform.anchoredPosition = position;
-                    });
+                    }).Canvas = windows.GetComponent<Canvas>();
             }
             else
             {
