@@ -7,7 +7,7 @@
 //   dotnet run --project Launcher -- --scene car [--fps N]   (the car screens' scene instead of Game: CarScene.cs)
 //
 // Commands: click <path or IMGUI label or #N> | type <path or #N> <text> | key <KeyCode> | axis <name> <value>
-//           | drag <path> <dx> <dy> | where <path> | mouse <x> <y> | hold <KeyCode> | release <KeyCode>
+//           | drag <path> <dx> <dy> [<seconds>] | where <path> | mouse <x> <y> | hold <KeyCode> | release <KeyCode>
 //           | wait <seconds> | show | quit
 using System;
 using System.Collections.Concurrent;
@@ -94,6 +94,8 @@ namespace Launcher
     public sealed partial class Scene
     {
         readonly TextWriter mOut;
+        // a finger kept down by `drag ... <seconds>`
+        Func<bool> mLift;
 
         Scene(TextWriter output) { mOut = output; }
 
@@ -125,6 +127,11 @@ namespace Launcher
         public bool Run(string line, out float wait)
         {
             wait = 0f;
+            if (mLift != null)
+            {
+                mLift();
+                mLift = null;
+            }
             string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) return true;
             string rest = words.Length > 1 ? words[1].Trim() : "";
@@ -171,7 +178,14 @@ namespace Launcher
                         string[] parts = rest.Split(' ');
                         GameObject target = Find(parts[0]);
                         var delta = new Vector2(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture));
-                        if (target == null || !UIInput.Drag(target, delta)) mOut.WriteLine("nothing to drag: " + parts[0]);
+                        if (parts.Length > 3)
+                        {
+                            // the finger stays down there for that long, and is lifted before the next command
+                            mLift = UIInput.Press(target, delta);
+                            if (mLift == null) mOut.WriteLine("nothing to drag: " + parts[0]);
+                            else wait = float.Parse(parts[3], System.Globalization.CultureInfo.InvariantCulture);
+                        }
+                        else if (target == null || !UIInput.Drag(target, delta)) mOut.WriteLine("nothing to drag: " + parts[0]);
                         break;
                     }
                 case "where":

@@ -87,12 +87,22 @@ namespace UnityEngine.EventSystems
         /// </summary>
         public static bool Drag(GameObject target, Vector2 delta)
         {
-            if (target == null || !target.activeInHierarchy) return false;
+            Func<bool> lift = Press(target, delta);
+            return lift != null && lift();
+        }
+
+        /// <summary>
+        /// A drag whose finger stays down: pointer down on the target's screen point and a move of (dx, dy).
+        /// The function returned lifts it there (pointer up) and tells whether anything answered; null when the
+        /// target is not active.
+        /// </summary>
+        public static Func<bool> Press(GameObject target, Vector2 delta)
+        {
+            if (target == null || !target.activeInHierarchy) return null;
             Vector2 from = ScreenPoint(target.transform);
             bool down = Send(target, EventTriggerType.PointerDown, from);
             bool drag = Send(target, EventTriggerType.Drag, from + delta);
-            bool up = Send(target, EventTriggerType.PointerUp, from + delta);
-            return down || drag || up;
+            return () => Send(target, EventTriggerType.PointerUp, from + delta) | down | drag;
         }
 
         // where the object is seen: its position through the camera of its canvas (none: an overlay canvas,
