@@ -602,6 +602,7 @@ namespace DALRITRO.Basic.BundleResource
             if (isCreated)
             {
                 Detach();
+                m_Parent?.RemoveChild(name, false);
                 OnDestroy();
                 if (m_supportCache && m_realObject != null && TCache.Retain(m_bundleName, m_realObject, m_cacheCapcity, m_delayTime))
                 {//缓存
