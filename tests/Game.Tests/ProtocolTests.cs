@@ -212,6 +212,37 @@ namespace Game.Tests
             Assert.Equal((3, 0), (reused.getId(), reused.getAct().Count));
         }
 
+        // the other messages with a list, decoded from the cache as BattleRoomAgent does: a reused one whose new
+        // message carries an empty list holds an empty list, not the one it held before it was recycled
+        [Fact]
+        public void Recycled_messages_with_a_list_reused_for_an_empty_list_hold_none()
+        {
+            var cache = new ObjectCache();
+            var hash = new Req_TurnSyncVarify();
+            hash.getLogicobjects().Add(new LogicObjectHash());
+            var error = new s2c_hashError();
+            error.getInfo().Add(hash);
+            var result = new s2c_BattleResult();
+            result.getResult().Add(new UserBattleStat());
+            var actions = new Req_Actions();
+            actions.getActs().Add(Action(1, 2, 3, 4));
+
+            Assert.Empty(ReusedForEmpty(error, cache).getInfo());
+            Assert.Empty(ReusedForEmpty(result, cache).getResult());
+            Assert.Empty(ReusedForEmpty(actions, cache).getActs());
+            Assert.Empty(ReusedForEmpty(hash, cache).getLogicobjects());
+        }
+
+        // the message received, recycled, and received again in its empty form (a new one of its type)
+        private static T ReusedForEmpty<T>(T full, ObjectCache cache) where T : SFSMessage, new()
+        {
+            var msg = Receive<T>(Send(full), cache);
+            msg.Recycle();
+            var reused = Receive<T>(Send(new T()), cache);
+            Assert.Same(msg, reused);
+            return reused;
+        }
+
         [Fact]
         public void A_room_user_is_read_from_its_variables_under_the_keys_ProtocolSpec_chooses()
         {

@@ -71,11 +71,11 @@ public override void read(IEntityDataReader reader)
 	base.read(reader);
 	Playerid = (int)reader.readint(GetKey("Playerid", useShortKey));
 	var subActReader = reader.getSubArrayReaderByName(GetKey("Acts", useShortKey));
+	this.Acts.Clear();
 	if(subActReader!=null && !subActReader.isEmpty())
 	{
 	
 		    subActReader.reset();
-	        this.Acts.Clear();
 			do
 			{
 				UserAction item =new UserAction();

@@ -135,11 +135,11 @@ public override void read(IEntityDataReader reader)
 	Turndatahash = (int)reader.readint(GetKey("Turndatahash", useShortKey));
 	Logichash = (int)reader.readint(GetKey("Logichash", useShortKey));
 	var subLogicobjectReader = reader.getSubArrayReaderByName(GetKey("Logicobjects", useShortKey));
+	this.Logicobjects.Clear();
 	if(subLogicobjectReader!=null && !subLogicobjectReader.isEmpty())
 	{
 	
 		    subLogicobjectReader.reset();
-	        this.Logicobjects.Clear();
 			do
 			{
 				LogicObjectHash item =new LogicObjectHash();

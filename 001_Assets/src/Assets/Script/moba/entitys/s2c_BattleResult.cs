@@ -87,11 +87,11 @@ public override void read(IEntityDataReader reader)
 	Blue = (int)reader.readint(GetKey("Blue", useShortKey));
 	Red = (int)reader.readint(GetKey("Red", useShortKey));
 	var subResultReader = reader.getSubArrayReaderByName(GetKey("Result", useShortKey));
+	this.Result.Clear();
 	if(subResultReader!=null && !subResultReader.isEmpty())
 	{
 	
 		    subResultReader.reset();
-	        this.Result.Clear();
 			do
 			{
 				UserBattleStat item =new UserBattleStat();

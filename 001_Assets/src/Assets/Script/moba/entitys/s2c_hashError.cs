@@ -71,11 +71,11 @@ public override void read(IEntityDataReader reader)
 	base.read(reader);
 	Id = (int)reader.readint(GetKey("Id", useShortKey));
 	var subInfoReader = reader.getSubArrayReaderByName(GetKey("Info", useShortKey));
+	this.Info.Clear();
 	if(subInfoReader!=null && !subInfoReader.isEmpty())
 	{
 	
 		    subInfoReader.reset();
-	        this.Info.Clear();
 			do
 			{
 				Req_TurnSyncVarify item =new Req_TurnSyncVarify();
