@@ -115,6 +115,9 @@ namespace GameServer
         private readonly Dictionary<int, Queue<ISFSObject>> mActions = new Dictionary<int, Queue<ISFSObject>>();
         private readonly Dictionary<int, Dictionary<int, ISFSObject>> mHashes = new Dictionary<int, Dictionary<int, ISFSObject>>();
         private readonly HashSet<int> mHashErrors = new HashSet<int>();
+        // by player id (a robot's inputs come from the client of its parent), the inputs with each button held:
+        // move, fire, sneak, trick (InputButton 1, 2, 4, 8)
+        private readonly SortedDictionary<int, int[]> mButtonCounts = new SortedDictionary<int, int[]>();
 
         public BattleRoom(SfsServer server, Options options, Tables tables, Accounts accounts, int id, string name, bool namedByClient, int model, int mapId, long nowMs)
         {
@@ -426,7 +429,8 @@ namespace GameServer
             var over = new SFSObject();
             over.PutLong(K("T", "a"), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             Broadcast("s2c_BattleOver", over);
-            Console.WriteLine("sfs room {0}: battle over after {1} turns", Name, mTurnsSent);
+            Console.WriteLine("sfs room {0}: battle over after {1} turns; inputs moving/firing/sneaking/tricking by player {2}", Name, mTurnsSent,
+                string.Join(" ", mButtonCounts.Select(c => c.Key + ":" + string.Join("/", c.Value))));
             CheckReports();
         }
 
@@ -519,6 +523,17 @@ namespace GameServer
                                 mActions[playerId] = queue;
                             }
                             queue.Enqueue(act);
+                            int[] counts;
+                            if (!mButtonCounts.TryGetValue(playerId, out counts))
+                            {
+                                counts = new int[4];
+                                mButtonCounts[playerId] = counts;
+                            }
+                            int buttons = act.GetInt(K("Buttonclickstate", "b"));
+                            for (int b = 0; b < counts.Length; b++)
+                            {
+                                counts[b] += (buttons >> b) & 1;
+                            }
                         }
                     }
                     break;
