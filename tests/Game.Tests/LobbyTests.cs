@@ -20,7 +20,7 @@ namespace Game.Tests
     // past the tutorial, the start goes through loading and login to GameLobbyModule; the lobby's jobs run through the
     // launcher's clicks, each ending in what the code computes from the server's answer.
     [Collection("Engine")]
-    public class LobbyTests : IDisposable
+    public partial class LobbyTests : IDisposable
     {
         readonly GameServer.Options mOptions;
         readonly GameServer.Accounts mAccounts;
@@ -32,7 +32,8 @@ namespace Game.Tests
         {
             mOptions = GameServer.Options.Parse(new[] {
                 "--http-port", "0", "--sfs-port", "0", "--data", Path.Combine(StartTests.RepoAssets(), "StreamingAssets", "data"),
-                "--start-tutorial-stage", "5", "--start-score", "250", "--start-rainbow", "150" });
+                "--start-tutorial-stage", "5", "--start-score", "250", "--start-rainbow", "150",
+                "--battle-seconds", "3", "--match-wait", "0" });
             mAccounts = GameServer.Server.Start(mOptions);
 
             mSavedToggles = Array.ConvertAll(mToggles, f => f.GetValue(null));
