@@ -22,6 +22,10 @@ namespace Game.Tests
             RunUntil(() => Module.FindModule<RobotControllerModule>() != null);
             Assert.Null(Window("GameLobbyWindow"));
             Assert.Equal(5, Module.FindModule<RobotControllerModule>().GetRobots().Count);
+            // the prepare view had a head card for each of the six: the player first, its side left
+            Transform prepare = Window("BattlePrepareView");
+            Assert.Equal(new[] { Account.Nickname, "Robot2", "Robot3", "Robot4", "Robot5", "Robot6" },
+                new[] { "Left1", "Left2", "Left3", "Right1", "Right2", "Right3" }.Select(s => TextOf(prepare, "PlayerHeadLine" + s + "/Text")));
 
             // the player's finger on the move joystick, pushed up: the self role walks north
             LogicRole self = LogicRole.Self;
