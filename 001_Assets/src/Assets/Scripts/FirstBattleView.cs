@@ -81,6 +81,15 @@ namespace Target.App.Game.Views
                 _img_hand = Root.transform.Find( "btn_play/hand/img_hand" )?.gameObject;
         }
 
+        protected override void OnInitializeComponent()
+        {
+            ListenButtonClick(_btn_play, (button, args) =>
+            {
+                SetPlayButtonEnable(false);
+                DALRITRO.App.Module.FindModule<UT_Modules.FirstBattleModule>().DoMatch();
+            });
+        }
+
         public void SetPlayButtonEnable(bool enabled)
         {
             _btn_play.GetComponent<Button>().enabled = enabled;
