@@ -58,7 +58,7 @@ namespace UT_Windows
                     var haloEuler = new Vector3(0f, 0f, Mathf.Atan2(position.y, position.x) * Mathf.Rad2Deg);
                     haloRectTransform.transform.localRotation = Quaternion.Euler(haloEuler);
                 }
-            });
+            }).Canvas = windows.GetComponent<Canvas>();
 
             InitUI();
         }
