@@ -141,8 +141,8 @@ namespace Game.Tests
 
             // after the assault's 15 s, the tutorial result: the painted shares of both sides, then its back button
             Play(() => Shown("OverWindow/stage1/btn_back"), 20f);
-            float mine = float.Parse(Window("OverWindow/stage1/txt_left").GetComponent<Text>().text.TrimEnd('%'));
-            float theirs = float.Parse(Window("OverWindow/stage1/txt_right").GetComponent<Text>().text.TrimEnd('%'));
+            float mine = float.Parse(Window("OverWindow/stage1/txt_left").GetComponent<Text>().text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture);
+            float theirs = float.Parse(Window("OverWindow/stage1/txt_right").GetComponent<Text>().text.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture);
             Assert.Equal(100f, mine + theirs, 2);
             Assert.True(mine > 0f && theirs > 0f);
 
