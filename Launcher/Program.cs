@@ -117,7 +117,9 @@ namespace Launcher
             if (endpoint != null) HttpClient.singleton.Endpoint = endpoint;
 
             GameObject root = new GameObject("Game");
-            root.AddComponent<Game>();
+            Game game = root.AddComponent<Game>();
+            // the systems architecture's own HTTP client too, before the first frame starts its login
+            if (endpoint != null) game.Systems.Acquire<Assets.Target.App.Game.Systems.Net.NetSystem>().HTTP.Endpoint = endpoint;
             return new Scene(output ?? Console.Out);
         }
 

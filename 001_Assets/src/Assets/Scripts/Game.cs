@@ -44,6 +44,7 @@ public class Game : AppBase
 		DALRITRO.Basic.Config.Data.Register();
 		if (DebugToggles.UseApp_System_Module_Arch)
 		{
+			GameModule.LoadTables();
 			Systems.Acquire<Assets.Target.App.Game.Systems.Login.LoginSystem>().ShowLoading();
 		}
 		else
@@ -94,7 +95,11 @@ public class Game : AppBase
 
 	void UpdateModules(float deltaTime)
 	{
-		Module.Update(deltaTime);
+		// the systems architecture's BattleSystem ticks the modules it registers (BattleSystem.OnUpdate)
+		if (!DebugToggles.UseApp_System_Module_Arch)
+		{
+			Module.Update(deltaTime);
+		}
 
 		DALRITRO.Basic.BundleResource.Manager<DALRITRO.Basic.BundleResource.Agent>.singleton.Update(deltaTime);
 		DALRITRO.Basic.BundleResource.TCache.Recovery();

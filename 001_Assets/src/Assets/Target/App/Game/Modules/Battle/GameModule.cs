@@ -17,6 +17,23 @@ namespace UT_Modules
 	{
 		protected override void OnLoad ()
 		{
+			LoadTables();
+
+            if (DebugToggles.StandAloneSyncLogicTest)
+            {
+                RegisterModule<Assets.Target.App.Game.Modules.SyncLogicTestModule> (true);
+            }
+            else
+            {
+                RegisterModule<Assets.Target.App.Game.Modules.LoadingModule> (true);
+            }
+
+			RegisterModule<LocalNotificationModule>(false);
+        }
+
+		// the tables: the systems architecture, which has no GameModule, loads them too (Game.OnLoad)
+		public static void LoadTables ()
+		{
 			Data.Load<AssetConfig, XmlConfig> ();
 			Data.Load<DColor, XmlConfig> ();
 			Data.Load<DProfession, XmlConfig> ();
@@ -30,17 +47,6 @@ namespace UT_Modules
             Data.Load<DRoleTxt, XmlConfig>();
 
             Data.Load<DDisplayColorSchema, XmlConfig>();
-
-            if (DebugToggles.StandAloneSyncLogicTest)
-            {
-                RegisterModule<Assets.Target.App.Game.Modules.SyncLogicTestModule> (true);
-            }
-            else
-            {
-                RegisterModule<Assets.Target.App.Game.Modules.LoadingModule> (true);
-            }
-
-			RegisterModule<LocalNotificationModule>(false);
         }
 
         protected override void OnUpdate(float deltaTime)

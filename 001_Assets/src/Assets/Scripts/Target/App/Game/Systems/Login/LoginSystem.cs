@@ -324,7 +324,7 @@ namespace Assets.Target.App.Game.Systems.Login
             {
                 var mapdata = userMapData[i];
                 var uMap = handleUserMap(mapdata);
-                session.User.UserMaps[uMap.Mapid] = uMap;
+                session.User.UserMaps[uMap.Pos] = uMap;
             }
 
             //UserRole

@@ -28,6 +28,7 @@ namespace Assets.Target.App.Game.Systems.Net
         public string Endpoint
         {
             get { return mEndpoint; }
+            set { mEndpoint = value; }
         }
 
         public int DefaultTimeout
