@@ -23,6 +23,13 @@ public static class RequestHelper
             reqParams.setNetavg((int)DALRITRO.Network.BattleRoomAgent.singleton.Statistic.DelayStatistic.Avg);
         }
 
-        DALRITRO.Network.BattleRoomAgent.singleton.sendRequest<com.selritor.moba.entitys.Req_BattleReport>(reqParams);
+        if (Assets.Target.Common.Tools.DebugToggles.UseApp_System_Module_Arch)
+        {
+            DALRITRO.App.AppBase.Instance.Systems.Acquire<BattleSystem>().m_BattleRoomAgent.sendRequest(reqParams);
+        }
+        else
+        {
+            DALRITRO.Network.BattleRoomAgent.singleton.sendRequest<com.selritor.moba.entitys.Req_BattleReport>(reqParams);
+        }
     }
 }

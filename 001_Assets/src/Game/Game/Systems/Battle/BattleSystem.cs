@@ -172,6 +172,7 @@ public class BattleSystem : BaseSystem
         mRobotControllerModule = null;
 
         DALRITRO.App.Module.UnRegisterModule<InGameUIModule>();
+        DALRITRO.App.Module.UnRegisterModule<OverModule>();
 
         if (m_BattleMapView != null)
         {
@@ -842,6 +843,8 @@ public class BattleSystem : BaseSystem
                     {
                         m_BattleMapView.Close();
                     }
+                    // the paint result goes to the room as OverModule reports it (RequestHelper sends through this agent here)
+                    DALRITRO.App.Module.RegisterModule<OverModule>().CalculateBattleResult(null);
                     m_BattleRoomAgent.IgnoreRequest = true;
 
                     DALRITRO.App.Module.UnRegisterModule<RobotControllerModule>();

@@ -126,9 +126,16 @@ namespace Target.App.Game.Views
             Disposables.Add(Observable.EveryUpdate().Subscribe(OnUpdate));
         }
 
+        // the room's self player: in the systems architecture (opened by BattleSystem) that of BattleSystem's agent
+        MMO_User PlayerSelf
+        {
+            get { BattleSystem battleSystem = OwnerSystem as BattleSystem; return battleSystem != null ? battleSystem.m_BattleRoomAgent.PlayerSelf : BattleRoomAgent.singleton.PlayerSelf; }
+        }
+
         public void Init(SyncLogic syncLogic)
         {
-            int MapId = BattleRoomAgent.singleton.Config.Mapid;
+            BattleSystem battleSystem = OwnerSystem as BattleSystem;
+            int MapId = battleSystem != null ? battleSystem.Manager.Acquire<Assets.Target.App.Game.Systems.Session.SessionSystem>().Battle.Mapid : BattleRoomAgent.singleton.Config.Mapid;
             UT_Data.DMapInfo info = UT_Data.DMapInfo.GetMapInfo(MapId);
             SetUISprite(m_img_build, info.miniMapBundleName, info.miniMapBuild);
             m_img_build.SetNativeSize();
@@ -150,7 +157,7 @@ namespace Target.App.Game.Views
                 cam.targetTexture = m_rimg.mainTexture as RenderTexture;
             }
 
-            if (BattleRoomAgent.singleton.PlayerSelf != null && BattleRoomAgent.singleton.PlayerSelf.getFaction() == Faction.Red)
+            if (PlayerSelf != null && PlayerSelf.getFaction() == Faction.Red)
             {
                 m_rt_rotation.rotation = Quaternion.Euler(0, 0, 180);
             }
@@ -312,7 +319,7 @@ namespace Target.App.Game.Views
             if (m_syncLogic.Mode != SyncLogic.GameMode.Playback)
             {
                 //非回放模式下视野信息还未初始化，禁止调用
-                if (BattleRoomAgent.singleton.PlayerSelf == null || RenderRole.Self == null)
+                if (PlayerSelf == null || RenderRole.Self == null)
                 {
                     return;
                 }

@@ -29,7 +29,8 @@ namespace Assets.Target.Common.Controllers.Joystick
                 .SetButtonState(InputButton.Move, InputButtonState.Clicked);
             GSGameJoystickInputPayload.Instance
                 .SetHorizontal(fX)
-                .SetVertical(fY);
+                .SetVertical(fY)
+                .SetMoveForward(forY);
         }
 
         public void OnControl(float fX, float fY)
@@ -39,7 +40,8 @@ namespace Assets.Target.Common.Controllers.Joystick
                 .SetButtonState(InputButton.Move, InputButtonState.Clicked);
             GSGameJoystickInputPayload.Instance
                 .SetHorizontal(fX)
-                .SetVertical(fY);
+                .SetVertical(fY)
+                .SetMoveForward(forY);
         }
 
         public void OnEnd(float fX, float fY)

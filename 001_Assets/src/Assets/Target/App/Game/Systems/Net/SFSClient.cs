@@ -103,6 +103,9 @@ namespace Assets.Target.App.Game.Systems.Net
             {
                 doDisconnect();
                 ClientState = DALRITRO.Network.NetworkClientState.Disconnecting;
+                // doDisconnect removed the listeners, so no event ends the session: end it here, the next connect starts from None
+                onSmartFoxLogout( null );
+                onSmartFoxDisconnected( null );
             }
         }
 
