@@ -2,8 +2,10 @@
 // applies the debug toggles an editor would flip, puts the scene object with `Game` in the scene and runs
 // the frame loop. It is the screen, mouse and keyboard too: it reads commands on stdin.
 //
-//   dotnet run --project Launcher -- [--data DIR] [--persistent DIR] [--endpoint URL] [--fps N] [Toggle=value ...]
-//   (--endpoint: the json.php address of the game server, default http://127.0.0.1:8080/json.php)
+//   dotnet run --project Launcher -- [--data DIR] [--persistent DIR] [--endpoint URL] [--battle-report URL] [--fps N] [Toggle=value ...]
+//   (--endpoint: the json.php address of the game server, default http://127.0.0.1:8080/json.php;
+//    --battle-report: the GM tool's battle report page the replay window downloads from, {0} the battle id,
+//    default /GMTool/getBattleReport.php?id={0} on the endpoint's server)
 //   dotnet run --project Launcher -- --scene car [--fps N]   (the car screens' scene instead of Game: CarScene.cs)
 //
 // Commands: click <path or IMGUI label or #N> | type <path or #N> <text> | key <KeyCode> | axis <name> <value>
@@ -32,6 +34,7 @@ namespace Launcher
             string persistent = Path.Combine(Path.GetTempPath(), "moba-persistent");
             // the game server stand-in's default address: no run goes to the address written in the code
             string endpoint = "http://127.0.0.1:8080/json.php";
+            string battleReport = null;
             int fps = 40;
             string sceneName = null;
             List<string> toggles = new List<string>();
@@ -42,13 +45,14 @@ namespace Launcher
                     case "--data": data = Path.GetFullPath(args[++i]); break;
                     case "--persistent": persistent = Path.GetFullPath(args[++i]); break;
                     case "--endpoint": endpoint = args[++i]; break;
+                    case "--battle-report": battleReport = args[++i]; break;
                     case "--fps": fps = int.Parse(args[++i]); break;
                     case "--scene": sceneName = args[++i]; break;
                     default: toggles.Add(args[i]); break;
                 }
             }
 
-            Scene scene = sceneName == "car" ? Scene.StartCar() : Scene.Start(data, persistent, endpoint, toggles);
+            Scene scene = sceneName == "car" ? Scene.StartCar() : Scene.Start(data, persistent, endpoint, toggles, null, battleReport);
             float dt = 1f / fps;
 
             // stdin is read on its own thread; the commands run on the main thread, between frames
@@ -98,7 +102,7 @@ namespace Launcher
         Scene(TextWriter output) { mOut = output; }
 
         /// <summary>Sets the paths and toggles, and puts the object carrying `Game` into an empty scene.</summary>
-        public static Scene Start(string dataPath, string persistentPath, string endpoint, IEnumerable<string> toggles, TextWriter output = null)
+        public static Scene Start(string dataPath, string persistentPath, string endpoint, IEnumerable<string> toggles, TextWriter output = null, string battleReport = null)
         {
             Application.dataPath = dataPath;
             Application.streamingAssetsPath = Path.Combine(dataPath, "StreamingAssets");
@@ -115,6 +119,9 @@ namespace Launcher
             }
             // the HTTP client's address, as set in the inspector of a build for another server
             if (endpoint != null) HttpClient.singleton.Endpoint = endpoint;
+            // the replay window's battle report page, on the same server unless given
+            if (battleReport == null && endpoint != null) battleReport = new Uri(endpoint).GetLeftPart(UriPartial.Authority) + "/GMTool/getBattleReport.php?id={0}";
+            if (battleReport != null) PrinoVio.BattleReplayWindow.BattleReportUrl = battleReport;
 
             GameObject root = new GameObject("Game");
             root.AddComponent<Game>();

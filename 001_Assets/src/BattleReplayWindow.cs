@@ -24,6 +24,7 @@ namespace PrinoVio
         int m_readSize;
         byte[] m_buff = new byte[8192];
         long mRespondSize;
+        public static string BattleReportUrl = "http://gm.example/GMTool/getBattleReport.php?id={0}";
 
         void deleteOtherModule()
         {
@@ -203,7 +204,7 @@ namespace PrinoVio
 
         private bool downLoadBattlelogByToken(string token) 
         {
-            string surl = string.Format("http://gm.example/GMTool/getBattleReport.php?id={0}", token);
+            string surl = string.Format(BattleReportUrl, token);
             string BattleLogPath = System.IO.Path.Combine(Application.persistentDataPath, "netbattlelog");
             if (!Directory.Exists(BattleLogPath)) { Directory.CreateDirectory(BattleLogPath); }
             string savingPath = BattleLogPath + "/" + token;

@@ -42,6 +42,8 @@ namespace GameServer
         public float Fwdfacez;
         /// <summary>The map slot the player fights from.</summary>
         public int Pos;
+        /// <summary>The client's battle logic version ("blv" of its login).</summary>
+        public int Version;
 
         public SfsConnection Conn;
         public Account Account;
@@ -103,6 +105,8 @@ namespace GameServer
         private readonly Options mOptions;
         private readonly Tables mTables;
         private readonly Accounts mAccounts;
+        private readonly BattleLogs mLogs;
+        private BattleLog mLog;
         private readonly Seat[] mSeats;
         private readonly long mCreatedMs;
         private State mState = State.Waiting;
@@ -116,12 +120,13 @@ namespace GameServer
         private readonly Dictionary<int, Dictionary<int, ISFSObject>> mHashes = new Dictionary<int, Dictionary<int, ISFSObject>>();
         private readonly HashSet<int> mHashErrors = new HashSet<int>();
 
-        public BattleRoom(SfsServer server, Options options, Tables tables, Accounts accounts, int id, string name, bool namedByClient, int model, int mapId, long nowMs)
+        public BattleRoom(SfsServer server, Options options, Tables tables, Accounts accounts, BattleLogs logs, int id, string name, bool namedByClient, int model, int mapId, long nowMs)
         {
             mServer = server;
             mOptions = options;
             mTables = tables;
             mAccounts = accounts;
+            mLogs = logs;
             Id = id;
             Name = name;
             NamedByClient = namedByClient;
@@ -182,6 +187,7 @@ namespace GameServer
             seat.Account = conn.Account;
             seat.Display = p.GetInt("role");
             seat.Pos = p.GetInt("pos");
+            seat.Version = p.GetInt("blv");
             UserRole role = conn.Account.Roles.FirstOrDefault(r => r.Id == p.GetInt("role_db_id"));
             if (role != null)
             {
@@ -390,6 +396,8 @@ namespace GameServer
             mStartMs = SfsServer.NowMs;
             mTurnsSent = 0;
             mTotalTurns = (mOptions.BattleSeconds + LEAD_IN_SECONDS) * TURN_FPS;
+            mLog = new BattleLog(players[0].Version, MapId, mSeats.Where(s => s != null));
+            mLogs.Add(Name, mLog);
             var start = new SFSObject();
             start.PutLong(K("T", "a"), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             start.PutInt(K("Duration", "b"), mOptions.BattleSeconds * 1000);
@@ -414,6 +422,14 @@ namespace GameServer
             turn.PutSFSArray(K("Act", "b"), acts);
             turn.PutInt(K("Frame", "c"), (turnId + 1) * LOGIC_FRAMES_PER_TURN);
             Broadcast("s2c_turn", turn);
+            var logged = new List<int[]>();
+            for (int i = 0; i < acts.Size(); i++)
+            {
+                ISFSObject act = acts.GetSFSObject(i);
+                logged.Add(new[] { act.GetInt(K("Playerid", "a")), act.GetInt(K("Buttonclickstate", "b")),
+                    act.GetInt(K("Moveforward", "c")), act.GetInt(K("Faceforward", "d")) });
+            }
+            mLog.AddTurn(turnId, (turnId + 1) * LOGIC_FRAMES_PER_TURN, logged);
         }
 
         private void Over()
@@ -423,6 +439,7 @@ namespace GameServer
                 return;
             }
             mState = State.Over;
+            mLog.Over = true;
             var over = new SFSObject();
             over.PutLong(K("T", "a"), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             Broadcast("s2c_BattleOver", over);

@@ -1,7 +1,8 @@
 // Stand-in for the web server in front of json.php: plain HTTP/1.1 on 127.0.0.1, one request per
 // connection, GET or POST on any path. The parameters come from the query string (and from a form body, if
 // any): "_cs" is a JSON array whose first object holds "cmd" and the command's parameters, "_su" the
-// client's device id. The answer is the command's JSON object.
+// client's device id. The answer is the command's JSON object. GMTool/getBattleReport.php?id=<room name> answers
+// the log of a battle the SmartFox side relayed (BattleLogs.cs), 404 for a battle it does not know.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -15,12 +16,16 @@ namespace GameServer
     class HttpServer
     {
         private readonly TcpListener mListener;
-        private readonly Accounts mAccounts;
+        private const string BATTLE_REPORT_PAGE = "/GMTool/getBattleReport.php";
 
-        public HttpServer(int port, Accounts accounts)
+        private readonly Accounts mAccounts;
+        private readonly BattleLogs mLogs;
+
+        public HttpServer(int port, Accounts accounts, BattleLogs logs)
         {
             mListener = new TcpListener(IPAddress.Parse(Options.HOST), port);
             mAccounts = accounts;
+            mLogs = logs;
         }
 
         public int Port
@@ -105,9 +110,11 @@ namespace GameServer
                         }
                     }
 
-                    string answer = Answer(parameters);
-                    byte[] content = Encoding.UTF8.GetBytes(answer);
-                    string header = "HTTP/1.1 200 OK\r\n"
+                    string path = question >= 0 ? target.Substring(0, question) : target;
+                    string answer = path == BATTLE_REPORT_PAGE ? BattleReport(parameters) : Answer(parameters);
+                    string status = answer == null ? "404 Not Found" : "200 OK";
+                    byte[] content = Encoding.UTF8.GetBytes(answer ?? "no such battle");
+                    string header = "HTTP/1.1 " + status + "\r\n"
                         + "Content-Type: application/json; charset=utf-8\r\n"
                         + "Content-Length: " + content.Length + "\r\n"
                         + "Connection: close\r\n\r\n";
@@ -148,6 +155,19 @@ namespace GameServer
                 }
                 return answer;
             }
+        }
+
+        private string BattleReport(Dictionary<string, string> parameters)
+        {
+            string id;
+            parameters.TryGetValue("id", out id);
+            string log;
+            lock (Server.Lock)
+            {
+                log = mLogs.Find(id);
+            }
+            Console.WriteLine("http battle report {0} -> {1}", id, log == null ? "404" : log.Length + " bytes");
+            return log;
         }
 
         private static void ParseForm(string form, Dictionary<string, string> parameters)

@@ -103,12 +103,13 @@ namespace GameServer
         {
             Tables tables = Tables.Load(options.DataDir);
             var accounts = new Accounts(options, tables);
+            var logs = new BattleLogs();
 
-            var sfs = new SfsServer(options, tables, accounts);
+            var sfs = new SfsServer(options, tables, accounts, logs);
             sfs.Start();
             options.SfsPort = sfs.Port;
 
-            var http = new HttpServer(options.HttpPort, accounts);
+            var http = new HttpServer(options.HttpPort, accounts, logs);
             http.Start();
             options.HttpPort = http.Port;
             return accounts;

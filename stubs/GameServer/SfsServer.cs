@@ -69,16 +69,18 @@ namespace GameServer
         private readonly Options mOptions;
         private readonly Tables mTables;
         private readonly Accounts mAccounts;
+        private readonly BattleLogs mLogs;
         private readonly TcpListener mListener;
         private readonly List<BattleRoom> mRooms = new List<BattleRoom>();
         private int mNextUserId = 1;
         private int mNextRoomId = 1;
 
-        public SfsServer(Options options, Tables tables, Accounts accounts)
+        public SfsServer(Options options, Tables tables, Accounts accounts, BattleLogs logs)
         {
             mOptions = options;
             mTables = tables;
             mAccounts = accounts;
+            mLogs = logs;
             mListener = new TcpListener(IPAddress.Parse(Options.HOST), options.SfsPort);
         }
 
@@ -276,7 +278,7 @@ namespace GameServer
             if (room == null)
             {
                 int id = mNextRoomId++;
-                room = new BattleRoom(this, mOptions, mTables, mAccounts, id, named ?? "Room_" + id, named != null, model, mapId, NowMs);
+                room = new BattleRoom(this, mOptions, mTables, mAccounts, mLogs, id, named ?? "Room_" + id, named != null, model, mapId, NowMs);
                 mRooms.Add(room);
             }
             return room;
