@@ -157,7 +157,7 @@ namespace Assets.Target.App.Game.Modules
 		public void QuitBattle(bool backToRoleSelect)
 		{
 			if (!mIsUnloaded) {
-				Module.UnRegisterModule<BattleControllerModule> ();
+				Module.UnRegisterModule<BattlePlaybackModule> ();
 			}
 
 			if(backToRoleSelect)
@@ -201,7 +201,7 @@ namespace Assets.Target.App.Game.Modules
 
 						int turnCount = mSyncLogic.Context.BattleReplayer.getTurnCount();
 						int turnCountSpent = turnCount - mSyncLogic.Context.TurnFrameID;
-						sec = (int)(turnCountSpent * 2 * (float)mSyncLogic.Context.LogicFrameDuration);
+						sec = (int)Math.Ceiling((turnCountSpent - 1) * 2 * (float)mSyncLogic.Context.LogicFrameDuration);
 					}
 
 					if (mLastGameTickLeft != sec) {
@@ -235,6 +235,7 @@ namespace Assets.Target.App.Game.Modules
             Joystick.CloseAll();  
 
             mSceneName = UT_Data.DRoom.GetRoom(mSyncLogic.Context.BattleReplayer.getRoomId()).sceneName; 
+            BattleRoomAgent.singleton.Config.Mapid = mSyncLogic.Context.BattleReplayer.getRoomId();
 
 			Scene.CreateAsync(mSceneName, delegate (Scene scene, object[] args) {
 				scene.MoveTo(0, 0);
