@@ -7,7 +7,9 @@
 //    "mapid": map id,
 //    "turnDatas": [{"id": turn id, "frame": logic frame that ends the turn,
 //                   "act": [{"playerid", "buttonclickstate", "faceforward", "moveforward"}, ...]}, ...]}
-// "faceforward" is the direction code alone (the client packs its input serial into the high 16 bits).
+// "faceforward" is the direction code alone (the client packs its input serial into the high 16 bits). The reader
+// takes players[1] as the one watching (IsMine), whose robots its client drives: the page puts there the first
+// player, the one whose client drove the robots in the battle (the roles' logic depends on it).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -31,7 +33,14 @@ namespace GameServer
         {
             mVersion = version;
             mMapId = mapId;
-            mPlayers = players.ToArray();
+            var list = players.ToList();
+            Seat viewer = list.FirstOrDefault(s => !s.Robot);
+            if (viewer != null && list.Count > 1)
+            {
+                list.Remove(viewer);
+                list.Insert(1, viewer);
+            }
+            mPlayers = list.ToArray();
         }
 
         /// <summary>Whether the battle is over (the page answers only a finished battle).</summary>
