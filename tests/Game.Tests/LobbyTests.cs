@@ -77,7 +77,7 @@ namespace Game.Tests
         }
 
         // GameModule loads the tables at each start, adding to the rows it loaded before
-        static void ForgetTables()
+        internal static void ForgetTables()
         {
             var tables = (System.Collections.IDictionary)typeof(DALRITRO.Basic.Config.Data)
                 .GetField("m_dataList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -86,7 +86,7 @@ namespace Game.Tests
 
         // a start cut short (Engine.Reset drops the loading coroutines) leaves bundles loading that no frame
         // finishes: the next preload would wait for them; their requests, kept, give them to the next load
-        static void ForgetUnfinishedLoads()
+        internal static void ForgetUnfinishedLoads()
         {
             var bundles = (System.Collections.IList)typeof(AssetLoader).GetField("m_BundleList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             for (int i = bundles.Count - 1; i >= 0; i--)
@@ -94,7 +94,7 @@ namespace Game.Tests
         }
 
         // no command queued or on its way
-        static bool Idle()
+        internal static bool Idle()
         {
             BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             var queue = (System.Collections.ICollection)typeof(HttpClient).GetField("mCommandQueue", flags).GetValue(HttpClient.singleton);
