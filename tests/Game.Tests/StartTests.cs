@@ -83,8 +83,8 @@ namespace Game.Tests
         }
 
         // A player starts the game once per process; a test run starts it again. The game's singletons that hold
-        // objects of this scene let them go: the managed agents (camera, light, windows), the cache and the
-        // music player; and the HTTP client drops the commands still queued (the quit queues one more).
+        // objects of this scene let them go: the managed agents (camera, light, windows), the cache, the
+        // music player, the debug console and the bundle preloader; and the HTTP client drops the commands still queued (the quit queues one more).
         internal static void ForgetScene()
         {
             FieldInfo queue = typeof(HttpClient).GetField("mCommandQueue", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -95,6 +95,10 @@ namespace Game.Tests
             BgmPlayer player = (BgmPlayer)bgm.GetValue(null);
             if (player != null) player.Release();
             bgm.SetValue(null, null);
+            // the debug console's windows (EngineWindow and those it opened)
+            typeof(DALRITRO.View.RenderWindowMgr).GetField("sInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // the bundle preloader, which counts each bundle it loaded once per process
+            typeof(Assets.Target.App.Game.Controllors.AssetBundlePreloader).GetField("m_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         static GameObject Window(string name)
