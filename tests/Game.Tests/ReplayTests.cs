@@ -68,6 +68,13 @@ namespace Game.Tests
         {
             try
             {
+                // the console's windows outlive a start: the replay window is closed
+                if (GUI.LastPass.Any(c => c.Kind == "Window" && c.Text == "回放"))
+                {
+                    GUI.Click(ReplayControl("Button", "关闭"));
+                    Engine.Frame(0.025f);
+                    Engine.Frame(0.025f);
+                }
                 RunUntil(LobbyTests.Idle, 10);
                 Engine.Quit();
             }
@@ -104,6 +111,13 @@ namespace Game.Tests
             Engine.Frame(0.025f);
         }
 
+        // a control of the replay window, the first of that kind or label (another console window may draw its own before it)
+        static int ReplayControl(string kind, string label = null)
+        {
+            int window = GUI.LastPass.First(c => c.Kind == "Window" && c.Text == "回放").Index;
+            return GUI.LastPass.First(c => c.Index > window && c.Kind == kind && (label == null || c.Text == label)).Index;
+        }
+
         // while the logic runs: where each role stands and how much health it has, by logic frame
         static void Keep(Dictionary<int, string> frames, SyncLogic logic)
         {
@@ -133,8 +147,8 @@ namespace Game.Tests
                 Do("key F7");
                 Do("click 回放");
             }
-            Do("type #" + GUI.LastPass.First(c => c.Kind == "TextField").Index + " " + token);
-            Do("click " + button);
+            Do("type #" + ReplayControl("TextField") + " " + token);
+            Do("click #" + ReplayControl("Button", button));
             BattlePlaybackModule playback = Module.FindModule<BattlePlaybackModule>();
             Assert.True(playback.IsInPlayback);
             List<GUIControl> pass = GUI.LastPass.ToList();
@@ -185,8 +199,8 @@ namespace Game.Tests
             var downloaded = Replay(token, "播放网络战报");
             Assert.True(File.Exists(Path.Combine(mPersistent, "netbattlelog", token)));
             Assert.Equal(6, downloaded.players);
-            // the server's log holds every turn it relayed: the client's and the one after its battle ended
-            Assert.InRange(downloaded.turns, local.turns, local.turns + 1);
+            // the server's log holds every turn it relayed: the client's, and those it sent until the client's report came
+            Assert.InRange(downloaded.turns, local.turns, local.turns + 15);
             Assert.Equal(downloaded.turns - 1, downloaded.playback.SyncLogicContext.CurTurnData.TurnID);
             var same = Last(local.frames, downloaded.frames);
             Assert.InRange(same.frame, 2 * (local.turns - 2), 2 * local.turns);
@@ -228,7 +242,7 @@ namespace Game.Tests
             DALRITRO.Network.BattleRoomAgent.singleton.Config.Mapid = 0;
             Do("key F7");
             Do("click 回放");
-            Do("type #" + GUI.LastPass.First(c => c.Kind == "TextField").Index + " mapone");
+            Do("type #" + ReplayControl("TextField") + " mapone");
             Do("click 播放本地战报");
             for (int i = 0; i < 10; i++) Engine.Frame(0.025f);
             Assert.True(Module.FindModule<BattlePlaybackModule>().IsInPlayback);
