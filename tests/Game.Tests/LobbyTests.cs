@@ -1,14 +1,7 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using BindingFlags = System.Reflection.BindingFlags;
-using FieldInfo = System.Reflection.FieldInfo;
 using System.Text.Json;
-using System.Threading;
-using Assets.Target.Common.Tools;
 using DALRITRO.App;
-using DALRITRO.Basic.BundleResource;
 using DALRITRO.Network.Http;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,122 +13,11 @@ namespace Game.Tests
     // past the tutorial, the start goes through loading and login to GameLobbyModule; the lobby's jobs run through the
     // launcher's clicks, each ending in what the code computes from the server's answer.
     [Collection("Engine")]
-    public partial class LobbyTests : IDisposable
+    public partial class LobbyTests : ServerGame
     {
-        readonly GameServer.Options mOptions;
-        readonly GameServer.Accounts mAccounts;
-        readonly FieldInfo[] mToggles = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
-        readonly object[] mSavedToggles;
-        readonly Launcher.Scene mScene;
-
-        public LobbyTests()
+        public LobbyTests() : base("--start-tutorial-stage 5 --start-score 250 --start-rainbow 150 --battle-seconds 3 --match-wait 0",
+            new[] { "StandAloneSyncLogicTest=false" }, lobby: true)
         {
-            mOptions = GameServer.Options.Parse(new[] {
-                "--http-port", "0", "--sfs-port", "0", "--data", Path.Combine(StartTests.RepoAssets(), "StreamingAssets", "data"),
-                "--start-tutorial-stage", "5", "--start-score", "250", "--start-rainbow", "150",
-                "--battle-seconds", "3", "--match-wait", "0" });
-            mAccounts = GameServer.Server.Start(mOptions);
-
-            mSavedToggles = Array.ConvertAll(mToggles, f => f.GetValue(null));
-            Engine.Reset();
-            // a command an earlier start left on its way gets its answer first (it would reach this start's login)
-            RunUntil(Idle);
-            StartTests.UseStreamingAssets(Path.Combine(StartTests.RepoAssets(), "StreamingAssets"));
-            // one start and one login per process in the game: the tables, the bundle loads and the roles an
-            // earlier start left go
-            ForgetTables();
-            ForgetUnfinishedLoads();
-            HttpClient.singleton.Session.UserRoles.Clear();
-            mScene = Launcher.Scene.Start(StartTests.RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"),
-                "http://127.0.0.1:" + mOptions.HttpPort + "/json.php", new[] { "StandAloneSyncLogicTest=false" }, TextWriter.Null);
-            try
-            {
-                RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && Idle());
-            }
-            catch
-            {
-                Dispose();
-                throw;
-            }
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                RunUntil(Idle);
-                Engine.Quit();
-            }
-            finally
-            {
-                StartTests.ForgetScene();
-                ForgetTables();
-                Engine.Reset();
-                Module.Clean();
-                for (int i = 0; i < mToggles.Length; i++)
-                    if (!mToggles[i].IsInitOnly) mToggles[i].SetValue(null, mSavedToggles[i]);
-            }
-        }
-
-        // GameModule loads the tables at each start, adding to the rows it loaded before
-        internal static void ForgetTables()
-        {
-            var tables = (System.Collections.IDictionary)typeof(DALRITRO.Basic.Config.Data)
-                .GetField("m_dataList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            tables.Clear();
-        }
-
-        // a start cut short (Engine.Reset drops the loading coroutines) leaves bundles loading that no frame
-        // finishes: the next preload would wait for them; their requests, kept, give them to the next load
-        internal static void ForgetUnfinishedLoads()
-        {
-            var bundles = (System.Collections.IList)typeof(AssetLoader).GetField("m_BundleList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            for (int i = bundles.Count - 1; i >= 0; i--)
-                if ((bool)bundles[i].GetType().GetField("isLoading").GetValue(bundles[i])) bundles.RemoveAt(i);
-        }
-
-        // no command queued or on its way
-        internal static bool Idle()
-        {
-            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var queue = (System.Collections.ICollection)typeof(HttpClient).GetField("mCommandQueue", flags).GetValue(HttpClient.singleton);
-            return queue.Count == 0 && !(bool)typeof(HttpClient).GetField("mHandlingCommand", flags).GetValue(HttpClient.singleton);
-        }
-
-        // frames, in real time enough for the server's answers, until done() (10 s at most)
-        internal static void RunUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                Engine.Frame(0.025f);
-                Thread.Sleep(2);
-            }
-            Assert.True(done(), "not reached within 10 s");
-        }
-
-        // a click (or a typed text) as the launcher gives it, then frames until the answers are in
-        void Do(string command)
-        {
-            float wait;
-            mScene.Run(command, out wait);
-            Engine.Frame(0.025f);
-            RunUntil(Idle);
-        }
-
-        static Transform Window(string name)
-        {
-            return Agent.windows.transform.Find(name);
-        }
-
-        static string TextOf(Transform window, string path)
-        {
-            return window.Find(path).GetComponent<Text>().text;
-        }
-
-        GameServer.Account Account
-        {
-            get { return mAccounts.Find(HttpClient.singleton.Session.UserId); }
         }
 
         [Fact]

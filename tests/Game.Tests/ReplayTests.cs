@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Assets.Target.App.Game.Modules;
-using Assets.Target.Common.Tools;
 using com.selritor.moba.entitys;
 using DALRITRO.App;
 using DALRITRO.Basic.BundleResource;
 using DALRITRO.Basic.Cache;
-using DALRITRO.Network.Http;
 using DALRITRO.Sync.Controllers;
 using DALRITRO.Sync.Data;
 using DALRITRO.Sync.Data.BattleLog;
@@ -20,7 +16,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using BindingFlags = System.Reflection.BindingFlags;
-using FieldInfo = System.Reflection.FieldInfo;
 
 namespace Game.Tests
 {
@@ -29,84 +24,29 @@ namespace Game.Tests
     // battlelog/<room>, 播放网络战报 downloads the server's battle report into netbattlelog/<room>; each moves the roles
     // as the battle did, runs to the log's last turn and returns to the lobby.
     [Collection("Engine")]
-    public class ReplayTests : IDisposable
+    public class ReplayTests : ServerGame
     {
-        readonly GameServer.Options mOptions;
-        readonly FieldInfo[] mToggles = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
-        readonly object[] mSavedToggles;
-        readonly string mPersistent = Path.Combine(Path.GetTempPath(), "moba-replay-" + Guid.NewGuid().ToString("N"));
-        readonly Launcher.Scene mScene;
-
-        public ReplayTests()
+        public ReplayTests() : base("--start-tutorial-stage 5 --battle-seconds 3 --match-wait 0",
+            new[] { "StandAloneSyncLogicTest=false", "sendBattleLogFile=true" }, lobby: true, ownFolder: true)
         {
-            mOptions = GameServer.Options.Parse(new[] {
-                "--http-port", "0", "--sfs-port", "0", "--data", Path.Combine(StartTests.RepoAssets(), "StreamingAssets", "data"),
-                "--start-tutorial-stage", "5", "--battle-seconds", "3", "--match-wait", "0" });
-            GameServer.Server.Start(mOptions);
-
-            mSavedToggles = Array.ConvertAll(mToggles, f => f.GetValue(null));
-            Engine.Reset();
-            RunUntil(LobbyTests.Idle, 10);
-            StartTests.UseStreamingAssets(Path.Combine(StartTests.RepoAssets(), "StreamingAssets"));
-            LobbyTests.ForgetTables();
-            LobbyTests.ForgetUnfinishedLoads();
-            HttpClient.singleton.Session.UserRoles.Clear();
-            mScene = Launcher.Scene.Start(StartTests.RepoAssets(), mPersistent, "http://127.0.0.1:" + mOptions.HttpPort + "/json.php",
-                new[] { "StandAloneSyncLogicTest=false", "sendBattleLogFile=true" }, TextWriter.Null);
-            try
-            {
-                RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && LobbyTests.Idle(), 10);
-            }
-            catch
-            {
-                Dispose();
-                throw;
-            }
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            try
+            // the console's windows outlive a start: the replay window is closed
+            if (GUI.LastPass.Any(c => c.Kind == "Window" && c.Text == "回放"))
             {
-                // the console's windows outlive a start: the replay window is closed
-                if (GUI.LastPass.Any(c => c.Kind == "Window" && c.Text == "回放"))
-                {
-                    GUI.Click(ReplayControl("Button", "关闭"));
-                    Engine.Frame(0.025f);
-                    Engine.Frame(0.025f);
-                }
-                RunUntil(LobbyTests.Idle, 10);
-                Engine.Quit();
-            }
-            finally
-            {
-                StartTests.ForgetScene();
-                LobbyTests.ForgetTables();
-                Engine.Reset();
-                Module.Clean();
-                for (int i = 0; i < mToggles.Length; i++)
-                    if (!mToggles[i].IsInitOnly) mToggles[i].SetValue(null, mSavedToggles[i]);
-                if (Directory.Exists(mPersistent)) Directory.Delete(mPersistent, true);
-            }
-        }
-
-        // frames until done(): in real time enough for the servers' answers, or at the pace of real time (a battle,
-        // whose clock the client keeps in game time and whose turns the server sends in real time)
-        static void RunUntil(Func<bool> done, int seconds, bool paced = false)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
-            {
+                GUI.Click(ReplayControl("Button", "关闭"));
                 Engine.Frame(0.025f);
-                Thread.Sleep(paced ? 25 : 2);
+                Engine.Frame(0.025f);
             }
-            Assert.True(done(), "not reached within " + seconds + " s");
+            base.Dispose();
         }
 
-        void Do(string command)
+        // here a command as the launcher gives it and two frames, not waiting for the answers
+        new void Do(string command)
         {
-            float wait;
-            mScene.Run(command, out wait);
+            mScene.Run(command, out _);
             Engine.Frame(0.025f);
             Engine.Frame(0.025f);
         }
@@ -162,7 +102,7 @@ namespace Game.Tests
                 return false;
             }, 20);
             // back in the lobby, which asks the server for the profile and the map slots
-            RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && LobbyTests.Idle(), 10);
+            RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && Idle());
             return (playback, turns, players, frames);
         }
 
@@ -179,9 +119,9 @@ namespace Game.Tests
                 return Agent.windows.transform.Find("OverWindow/stage1/btn_mask")?.gameObject.activeInHierarchy == true;
             }, 30, true);
             Do("click btn_mask");
-            RunUntil(() => Agent.windows.transform.Find("OverWindow/stage2/btn_back")?.gameObject.activeInHierarchy == true, 10);
+            RunUntil(() => Agent.windows.transform.Find("OverWindow/stage2/btn_back")?.gameObject.activeInHierarchy == true);
             Do("click btn_back");
-            RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && LobbyTests.Idle(), 10);
+            RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && Idle());
             string token = Path.GetFileName(Directory.GetFiles(Path.Combine(mPersistent, "battlelog")).Single());
             Assert.StartsWith("Room_", token);
 

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using BindingFlags = System.Reflection.BindingFlags;
 using FieldInfo = System.Reflection.FieldInfo;
 using Assets.Target.Common.Tools;
@@ -146,6 +149,132 @@ namespace Game.Tests
                 Assert.Equal("ver:" + Application.version, loading.transform.Find("txt_version").GetComponent<Text>().text);
                 Assert.False(loading.transform.Find("ButtonNormal").gameObject.activeSelf);
             }, "StandAloneSyncLogicTest=false");
+        }
+    }
+
+    // The game started through the launcher against the server stand-in, started in the test process on free ports
+    // with the given options, under the given toggles (to the lobby, its answers in, if asked); Dispose quits it,
+    // empties the scene and restores the toggles. The test classes that play against the server derive from it.
+    public class ServerGame : IDisposable
+    {
+        private protected readonly GameServer.Options mOptions;
+        private protected readonly GameServer.Accounts mAccounts;
+        private protected readonly string mPersistent;
+        private protected readonly Launcher.Scene mScene;
+        readonly FieldInfo[] mToggles = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
+        readonly object[] mSavedToggles;
+        readonly bool mOwnFolder;
+
+        // ownFolder: a persistent folder of this start alone, deleted at the end (else the one all starts share)
+        private protected ServerGame(string server, string[] toggles, bool lobby = false, bool ownFolder = false)
+        {
+            mOptions = GameServer.Options.Parse(new[] { "--http-port", "0", "--sfs-port", "0", "--data",
+                Path.Combine(StartTests.RepoAssets(), "StreamingAssets", "data") }.Concat(server.Split(' ')).ToArray());
+            mAccounts = GameServer.Server.Start(mOptions);
+            mOwnFolder = ownFolder;
+            mPersistent = Path.Combine(Path.GetTempPath(), ownFolder ? "moba-test-" + Guid.NewGuid().ToString("N") : "moba-test-persistent");
+
+            mSavedToggles = Array.ConvertAll(mToggles, f => f.GetValue(null));
+            Engine.Reset();
+            // a command an earlier start left on its way gets its answer first (it would reach this start's login)
+            RunUntil(Idle);
+            StartTests.UseStreamingAssets(Path.Combine(StartTests.RepoAssets(), "StreamingAssets"));
+            // one start and one login per process in the game: the tables, the bundle loads and the roles an
+            // earlier start left go
+            ForgetTables();
+            ForgetUnfinishedLoads();
+            HttpClient.singleton.Session.UserRoles.Clear();
+            try
+            {
+                mScene = Launcher.Scene.Start(StartTests.RepoAssets(), mPersistent, "http://127.0.0.1:" + mOptions.HttpPort + "/json.php", toggles, TextWriter.Null);
+                if (lobby) RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && Idle());
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            try
+            {
+                // GameModule sends the HTTP client's commands; the systems flow has none (its trackers stay queued)
+                if (!DebugToggles.UseApp_System_Module_Arch) RunUntil(Idle);
+                Engine.Quit();
+            }
+            finally
+            {
+                StartTests.ForgetScene();
+                ForgetTables();
+                Engine.Reset();
+                Module.Clean();
+                for (int i = 0; i < mToggles.Length; i++)
+                    if (!mToggles[i].IsInitOnly) mToggles[i].SetValue(null, mSavedToggles[i]);
+                if (mOwnFolder && Directory.Exists(mPersistent)) Directory.Delete(mPersistent, true);
+            }
+        }
+
+        // GameModule loads the tables at each start, adding to the rows it loaded before
+        static void ForgetTables()
+        {
+            var tables = (System.Collections.IDictionary)typeof(DALRITRO.Basic.Config.Data)
+                .GetField("m_dataList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            tables.Clear();
+        }
+
+        // a start cut short (Engine.Reset drops the loading coroutines) leaves bundles loading that no frame
+        // finishes: the next preload would wait for them; their requests, kept, give them to the next load
+        static void ForgetUnfinishedLoads()
+        {
+            var bundles = (System.Collections.IList)typeof(AssetLoader).GetField("m_BundleList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            for (int i = bundles.Count - 1; i >= 0; i--)
+                if ((bool)bundles[i].GetType().GetField("isLoading").GetValue(bundles[i])) bundles.RemoveAt(i);
+        }
+
+        // no command queued or on its way
+        private protected static bool Idle()
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var queue = (System.Collections.ICollection)typeof(HttpClient).GetField("mCommandQueue", flags).GetValue(HttpClient.singleton);
+            return queue.Count == 0 && !(bool)typeof(HttpClient).GetField("mHandlingCommand", flags).GetValue(HttpClient.singleton);
+        }
+
+        // frames until done() (seconds at most): in real time enough for the servers' answers and turns, or at the
+        // pace of real time (a battle, whose clock the client keeps in game time and whose turns the server sends in real time)
+        private protected static void RunUntil(Func<bool> done, int seconds = 10, bool paced = false)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+            {
+                Engine.Frame(0.025f);
+                Thread.Sleep(paced ? 25 : 2);
+            }
+            Assert.True(done(), "not reached within " + seconds + " s");
+        }
+
+        // a click (or a typed text) as the launcher gives it, then frames until the answers are in
+        private protected void Do(string command)
+        {
+            mScene.Run(command, out _);
+            Engine.Frame(0.025f);
+            RunUntil(Idle);
+        }
+
+        private protected static Transform Window(string name)
+        {
+            return Agent.windows.transform.Find(name);
+        }
+
+        private protected static string TextOf(Transform window, string path)
+        {
+            return window.Find(path).GetComponent<Text>().text;
+        }
+
+        private protected GameServer.Account Account
+        {
+            get { return mAccounts.Find(HttpClient.singleton.Session.UserId); }
         }
     }
 }

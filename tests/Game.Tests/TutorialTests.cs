@@ -1,13 +1,6 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
-using BindingFlags = System.Reflection.BindingFlags;
-using FieldInfo = System.Reflection.FieldInfo;
-using Assets.Target.Common.Tools;
 using DALRITRO.App;
 using DALRITRO.Basic.BundleResource;
-using DALRITRO.Network.Http;
 using selritor.sync.controllers.game.actors.role;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,50 +13,17 @@ namespace Game.Tests
     // the move, paint and assault stages in the tutorial's own battle, each reported with "us", the tutorial result, then
     // FirstBattleWindow's Play, the match and the first battle in its room with robots, its result and the lobby.
     [Collection("Engine")]
-    public class TutorialTests : IDisposable
+    public class TutorialTests : ServerGame
     {
-        readonly GameServer.Options mOptions;
-        readonly GameServer.Accounts mAccounts;
-        readonly FieldInfo[] mToggles = typeof(DebugToggles).GetFields(BindingFlags.Public | BindingFlags.Static);
-        readonly object[] mSavedToggles;
-        readonly Launcher.Scene mScene;
-
-        public TutorialTests()
+        public TutorialTests() : base("--battle-seconds 2", new[] { "StandAloneSyncLogicTest=false" })
         {
-            mOptions = GameServer.Options.Parse(new[] {
-                "--http-port", "0", "--sfs-port", "0", "--data", Path.Combine(StartTests.RepoAssets(), "StreamingAssets", "data"),
-                "--battle-seconds", "2" });
-            mAccounts = GameServer.Server.Start(mOptions);
-
-            mSavedToggles = Array.ConvertAll(mToggles, f => f.GetValue(null));
-            Engine.Reset();
-            LobbyTests.RunUntil(LobbyTests.Idle);
-            StartTests.UseStreamingAssets(Path.Combine(StartTests.RepoAssets(), "StreamingAssets"));
-            LobbyTests.ForgetTables();
-            LobbyTests.ForgetUnfinishedLoads();
-            HttpClient.singleton.Session.UserRoles.Clear();
-            mScene = Launcher.Scene.Start(StartTests.RepoAssets(), Path.Combine(Path.GetTempPath(), "moba-test-persistent"),
-                "http://127.0.0.1:" + mOptions.HttpPort + "/json.php", new[] { "StandAloneSyncLogicTest=false" }, TextWriter.Null);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            try
-            {
-                mScene.Run("axis Horizontal 0", out _);
-                mScene.Run("axis Vertical 0", out _);
-                LobbyTests.RunUntil(LobbyTests.Idle);
-                Engine.Quit();
-            }
-            finally
-            {
-                StartTests.ForgetScene();
-                LobbyTests.ForgetTables();
-                Engine.Reset();
-                Module.Clean();
-                for (int i = 0; i < mToggles.Length; i++)
-                    if (!mToggles[i].IsInitOnly) mToggles[i].SetValue(null, mSavedToggles[i]);
-            }
+            mScene.Run("axis Horizontal 0", out _);
+            mScene.Run("axis Vertical 0", out _);
+            base.Dispose();
         }
 
         static UT_Modules.TutorialModule Tutorial
@@ -71,20 +31,10 @@ namespace Game.Tests
             get { return Module.FindModule<UT_Modules.TutorialModule>(); }
         }
 
-        static Transform Window(string name)
-        {
-            return Agent.windows.transform.Find(name);
-        }
-
         static bool Shown(string path)
         {
             Transform t = Agent.windows.transform.Find(path);
             return t != null && t.gameObject.activeInHierarchy;
-        }
-
-        GameServer.Account Account
-        {
-            get { return mAccounts.Find(HttpClient.singleton.Session.UserId); }
         }
 
         // frames of game time until done(); returns the game time it took
@@ -97,33 +47,14 @@ namespace Game.Tests
                 time += 0.025f;
             }
             Assert.True(done(), "not reached within " + most + " s of game time");
-            LobbyTests.RunUntil(LobbyTests.Idle);
+            RunUntil(Idle);
             return time;
-        }
-
-        // frames, in real time for the battle server's turns, until done() (30 s at most)
-        static void Wait(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                Engine.Frame(0.025f);
-                Thread.Sleep(2);
-            }
-            Assert.True(done(), "not reached within 30 s");
-        }
-
-        void Do(string command)
-        {
-            mScene.Run(command, out _);
-            Engine.Frame(0.025f);
-            LobbyTests.RunUntil(LobbyTests.Idle);
         }
 
         [Fact]
         public void A_new_account_walks_through_the_tutorial_by_its_own_hand_and_its_first_battle_ends_in_the_lobby()
         {
-            LobbyTests.RunUntil(() => Tutorial != null && Tutorial.Stage == Stage.Move && LogicRole.Self != null && LobbyTests.Idle());
+            RunUntil(() => Tutorial != null && Tutorial.Stage == Stage.Move && LogicRole.Self != null && Idle());
             Assert.Equal(2, Account.TutorialStage);
             Assert.Equal("Drag the left stick to walk to the marked spot.", Window("TutorialDialogWindow/Anchor/layout_dialog/txt_dialog").GetComponent<Text>().text);
 
@@ -155,12 +86,12 @@ namespace Game.Tests
             mScene.Run("click FirstBattleWindow/btn_play", out _);
             Assert.True(Shown("MatchWindow"));
             Assert.False(Window("FirstBattleWindow/btn_play").GetComponent<Button>().enabled);
-            Wait(() => Shown("OverWindow/stage2/btn_back"));
+            RunUntil(() => Shown("OverWindow/stage2/btn_back"), 30);
             Assert.Equal(UT_Modules.TutorialModule.FINISH_STAGE, Account.TutorialStage);
             Assert.True(Account.Points > 0);
 
             Do("click OverWindow/stage2/btn_back");
-            Wait(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && LobbyTests.Idle());
+            RunUntil(() => Module.FindModule<UT_Modules.GameLobbyModule>() != null && Idle(), 30);
             Assert.Equal(Account.Points.ToString(), Window("GameLobbyWindow/layer_trophy/txt_trophy").GetComponent<Text>().text);
         }
     }
