@@ -179,20 +179,20 @@ namespace Launcher
                 case "axis":
                     {
                         string[] parts = rest.Split(' ');
-                        Input.SetAxis(parts[0], float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+                        Input.SetAxis(parts[0], Number(parts[1]));
                         break;
                     }
                 case "drag":
                     {
                         string[] parts = rest.Split(' ');
                         GameObject target = Find(parts[0]);
-                        var delta = new Vector2(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture));
+                        var delta = new Vector2(Number(parts[1]), Number(parts[2]));
                         if (parts.Length > 3)
                         {
                             // the finger stays down there for that long, and is lifted before the next command
                             mLift = UIInput.Press(target, delta);
                             if (mLift == null) mOut.WriteLine("nothing to drag: " + parts[0]);
-                            else wait = float.Parse(parts[3], System.Globalization.CultureInfo.InvariantCulture);
+                            else wait = Number(parts[3]);
                         }
                         else if (target == null || !UIInput.Drag(target, delta)) mOut.WriteLine("nothing to drag: " + parts[0]);
                         break;
@@ -204,7 +204,7 @@ namespace Launcher
                 case "mouse":
                     {
                         string[] parts = rest.Split(' ');
-                        Input.MoveMouse(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
+                        Input.MoveMouse(Number(parts[0]), Number(parts[1]));
                         break;
                     }
                 case "hold":
@@ -214,7 +214,7 @@ namespace Launcher
                     Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
                     break;
                 case "wait":
-                    wait = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
+                    wait = Number(rest);
                     break;
                 case "show":
                     Show();
@@ -226,6 +226,12 @@ namespace Launcher
                     break;
             }
             return true;
+        }
+
+        /// <summary>A number as the commands write it (a point for the decimals, whatever the machine's culture).</summary>
+        static float Number(string text)
+        {
+            return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>A GameObject by its full path, or by the end of its path.</summary>
