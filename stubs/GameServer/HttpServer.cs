@@ -1,5 +1,5 @@
 // Stand-in for the web server in front of json.php: plain HTTP/1.1 on 127.0.0.1, one request per
-// connection, GET or POST on any path. The parameters come from the query string (and from a form body, if
+// connection, each read on a thread of its own, GET or POST on any path. The parameters come from the query string (and from a form body, if
 // any): "_cs" is a JSON array whose first object holds "cmd" and the command's parameters, "_su" the
 // client's device id. The answer is the command's JSON object. GMTool/getBattleReport.php?id=<room name> answers
 // the log of a battle the SmartFox side relayed (BattleLogs.cs), 404 for a battle it does not know.
@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace GameServer
@@ -44,7 +45,8 @@ namespace GameServer
             while (true)
             {
                 TcpClient client = await mListener.AcceptTcpClientAsync();
-                _ = Task.Run(() => Serve(client));
+                // not on the thread pool: a blocked read there holds back the client's own request when the pool is small
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 

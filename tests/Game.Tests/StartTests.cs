@@ -242,13 +242,14 @@ namespace Game.Tests
         }
 
         // frames until done() (seconds at most): in real time enough for the servers' answers and turns, or at the
-        // pace of real time (a battle, whose clock the client keeps in game time and whose turns the server sends in real time)
-        private protected static void RunUntil(Func<bool> done, int seconds = 10, bool paced = false)
+        // pace of real time (a battle, whose clock the client keeps in game time and whose turns the server sends in real time);
+        // paused: frames of no game time (a time scale of 0), so that how long the answers take moves nothing in the game
+        private protected static void RunUntil(Func<bool> done, int seconds = 10, bool paced = false, bool paused = false)
         {
             var clock = Stopwatch.StartNew();
             while (!done() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
             {
-                Engine.Frame(0.025f);
+                Engine.Frame(paused ? 0f : 0.025f);
                 Thread.Sleep(paced ? 25 : 2);
             }
             Assert.True(done(), "not reached within " + seconds + " s");

@@ -37,7 +37,8 @@ namespace Game.Tests
             return t != null && t.gameObject.activeInHierarchy;
         }
 
-        // frames of game time until done(); returns the game time it took
+        // frames of game time until done(); returns the game time it took. The answers to what the game sent then come
+        // in with the game paused: the keys still held walk the role no further however long the server takes.
         static float Play(Func<bool> done, float most)
         {
             float time = 0f;
@@ -47,26 +48,28 @@ namespace Game.Tests
                 time += 0.025f;
             }
             Assert.True(done(), "not reached within " + most + " s of game time");
-            RunUntil(Idle);
+            RunUntil(Idle, paused: true);
             return time;
         }
 
         [Fact]
         public void A_new_account_walks_through_the_tutorial_by_its_own_hand_and_its_first_battle_ends_in_the_lobby()
         {
-            RunUntil(() => Tutorial != null && Tutorial.Stage == Stage.Move && LogicRole.Self != null && Idle());
+            RunUntil(() => Tutorial != null && Tutorial.Stage == Stage.Move && LogicRole.Self != null);
+            RunUntil(Idle, paused: true);
             Assert.Equal(2, Account.TutorialStage);
             Assert.Equal("Drag the left stick to walk to the marked spot.", Window("TutorialDialogWindow/Anchor/layout_dialog/txt_dialog").GetComponent<Text>().text);
 
-            // the keys walk the self role to each guide mark, well before the stage's 30 s timer walks it there
-            Do("axis Horizontal 0.58");
-            Do("axis Vertical -0.81");
+            // the keys walk the self role to each guide mark, well before the stage's 30 s timer walks it there; the hand
+            // moves on them as soon as a stage is reached
+            mScene.Run("axis Horizontal 0.58", out _);
+            mScene.Run("axis Vertical -0.81", out _);
             Assert.InRange(Play(() => Tutorial.Stage == Stage.Paint, 30f), 3f, 15f);
             Assert.Equal(3, Account.TutorialStage);
-            Do("axis Vertical 0");
-            Do("axis Horizontal 1");
+            mScene.Run("axis Vertical 0", out _);
+            mScene.Run("axis Horizontal 1", out _);
             Assert.InRange(Play(() => Tutorial.Stage == Stage.Assault, 30f), 5f, 20f);
-            Do("axis Horizontal 0");
+            mScene.Run("axis Horizontal 0", out _);
             Assert.Equal(4, Account.TutorialStage);
             Assert.True(Shown("TutorialInGameWindow/Skill2/sneak"));
 
@@ -87,6 +90,7 @@ namespace Game.Tests
             Assert.True(Shown("MatchWindow"));
             Assert.False(Window("FirstBattleWindow/btn_play").GetComponent<Button>().enabled);
             RunUntil(() => Shown("OverWindow/stage2/btn_back"), 30);
+            RunUntil(Idle, paused: true);
             Assert.Equal(UT_Modules.TutorialModule.FINISH_STAGE, Account.TutorialStage);
             Assert.True(Account.Points > 0);
 
