@@ -1,5 +1,5 @@
 // Stand-in for the web server in front of json.php: plain HTTP/1.1 on 127.0.0.1, one request per
-// connection, each read on a thread of its own, GET or POST on any path. The parameters come from the query string (and from a form body, if
+// connection, GET or POST on any path. The parameters come from the query string (and from a form body, if
 // any): "_cs" is a JSON array whose first object holds "cmd" and the command's parameters, "_su" the
 // client's device id. The answer is the command's JSON object. GMTool/getBattleReport.php?id=<room name> answers
 // the log of a battle the SmartFox side relayed (BattleLogs.cs), 404 for a battle it does not know.
