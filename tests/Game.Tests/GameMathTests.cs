@@ -11,6 +11,7 @@ namespace Game.Tests
         [InlineData(270f, -90f)]
         [InlineData(-200f, 160f)]
         [InlineData(90f, 90f)]
+        [InlineData(180f, 180f)]
         public void ClampAngle180_brings_a_yaw_into_the_half_turn_range(float yaw, float expected)
         {
             Assert.Equal(expected, Helper.ClampAngle180(yaw), 3);

@@ -10,11 +10,11 @@ namespace DALRITRO.Basic.GameMath
         /// </summary>
         public static float ClampAngle180(float value)
         {
+            value %= 360f;
             if (value > 180)
                 value -= 360f;
             else if (value < -180)
                 value += 360;
-            value %= 180;
             return value;
         }
 
