@@ -109,7 +109,7 @@ namespace Target.App.Game.Views
             {
                 this._btn_positive.SetActive(enable);
             }
-            mButtons |= button;
+            mButtons = enable ? (mButtons | button) : (mButtons & ~button);
         }
 
         protected override void OnShow()
@@ -154,7 +154,7 @@ namespace Target.App.Game.Views
         public void ShowAlert(string content, Action<AlertButton> callback = null)
         {
             UpdateUI(mButtons, content);
-            m_clickedEvent = callback;
+            m_clickedEvent = callback ?? m_clickedEvent;
             this.Show();
         }
 
