@@ -442,6 +442,10 @@ namespace selritor.sync.controllers.game.actors.role
                 FaceForward = mTempFaceForward.ToNoneFix();
                 Position = mTempPosition.ToNoneFix();
             }
+            else
+            {
+                Reset();
+            }
             MoveActived = mNeedForecast;
         }
 
