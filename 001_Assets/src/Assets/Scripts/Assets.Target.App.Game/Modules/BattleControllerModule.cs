@@ -143,6 +143,7 @@ namespace Assets.Target.App.Game.Modules
             
             BattleRoomAgent.singleton.OnConnected -= OnAgentConnected;
             BattleRoomAgent.singleton.OnDisconnected -= OnAgentDisconnected;
+            BattleRoomAgent.singleton.OnMMOUserLostConnection -= OnMMOUserLostConnection;
             BattleRoomAgent.singleton.clearAllEntityHandlers();
             BattleRoomAgent.singleton.clearAllMessageHandlers();
             BattleRoomAgent.singleton.leave();
@@ -404,7 +405,7 @@ namespace Assets.Target.App.Game.Modules
             SmartProfiler.Instance.BeginSample (SmartProfiler.Category.Battle, "PostGameSync.Tick");
             BattleLogicHelper.TickPostGameSync (this.SyncLogic, this.State == BattleState.BattleStarted);
             SmartProfiler.Instance.EndSample (SmartProfiler.Category.Battle, "PostGameSync.Tick");
-            battleTime = (float)SyncLogic.LogicTimeAsFloat;
+            battleTime = DebugToggles.UserFrameSync ? (float)SyncLogic.LogicTimeAsFloat : Time.realtimeSinceStartup;
             battleTimePassed = battleTime - this.m_battleStartTime;
             battleRemainTime = this.m_battleTimeLimit - battleTimePassed;
             battleRemainTimeInt = (int)System.Math.Floor(battleRemainTime);

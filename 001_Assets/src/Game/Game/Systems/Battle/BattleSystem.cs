@@ -476,7 +476,7 @@ public class BattleSystem : BaseSystem
         }
         SmartProfiler.Instance.EndSample(SmartProfiler.Category.Battle, "PostGameSync.Tick");
 
-        clientTimeInSecond = (float)SyncLogic.LogicTimeAsFloat;
+        clientTimeInSecond = DebugToggles.UserFrameSync ? (float)SyncLogic.LogicTimeAsFloat : Time.realtimeSinceStartup;
         battleTime = clientTimeInSecond - m_battleStartTime;
         remainTime = m_battleTimeLimit - battleTime;
         remainSecond = (int)Math.Floor(remainTime);
