@@ -198,11 +198,11 @@ public class Game : AppBase
 	{
 		if (pause)
 		{
-			mLastPauseTime = Time.time;
+			mLastPauseTime = Time.realtimeSinceStartup;
 		}
 		else
 		{
-			float duration = Time.time - mLastPauseTime;
+			float duration = Time.realtimeSinceStartup - mLastPauseTime;
 			if (duration > durationLimit && Module.FindModule<LoadingModule>() == null && Module.FindModule<BattleControllerModule>() == null)
 			{
 				LoginController.singleton.Login(null);
