@@ -484,7 +484,7 @@ namespace DALRITRO.Sync.Controllers
                 RenderFrameID += 1;
             }
 
-            mLogicTime = FixHelper.Float2Fix(Spec.LOGIC_FRAME_DURATION * LogicFrameID);
+            mLogicTime = Fix.Ratio(LogicFrameID, Spec.LOGIC_FPS);
             if (DebugToggles.SyncContextLogEnabled)
             {
                 Log("PreTick LogicTime:{0}({1}), TF:{2}(next={3}, LF:{4}, RF:{5} typeofFrame:{6}",
@@ -612,6 +612,7 @@ namespace DALRITRO.Sync.Controllers
             BattleLogEnable = false;
             mBattleRecorder = null;
             mBattleReplayer = null;
+            IsReplaying = false;
         }
 
         #endregion
