@@ -88,6 +88,7 @@ namespace selritor.sync.controllers.game.actors.role
             if (target == null)
             {
                 SCLogger.LogError("body Transform of the role {0} could not be found", ownerName);
+                target = Root.transform;
             }
             m_Animator = target.GetComponent<Animator>();
             m_AudioPlayer = new AudioPlayer(ManifestType.hero, target.gameObject, m_Owner);
