@@ -50,6 +50,8 @@ namespace UT_Modules
                 if (response.IsHttpError)
                 {
                     OnHttpFail(response.ErrorMessage);
+                    if (null != onResponse)
+                        onResponse(null, null);
                 }
                 else
                 {
