@@ -6,6 +6,7 @@ using DALRITRO.Basic.BundleResource;
 using DALRITRO.Basic.FixNum;
 using DALRITRO.Basic.Navigation.AStar;
 using UnityEngine;
+using selritor.sync.controllers.game.actors.role;
 using Xunit;
 
 namespace Game.Tests
@@ -82,6 +83,16 @@ namespace Game.Tests
             LoadBlocker(true);
             Assert.Empty(QuadTreeHelper.SceneQuadTree.Query(gapRow));
             Assert.Single(QuadTreeHelper.SceneQuadTree.Query(wallRow));
+        }
+
+        [Fact]
+        public void A_role_walking_straight_at_the_wall_stops_there_and_does_not_slide_along_it()
+        {
+            LoadBlocker(false);
+            var start = World(2.9f, 1.2f);
+            FixVec2 end;
+            LogicSimple2DMoverComponent.MoveStep(start, new FixVec2(1, 0), Fix.Ratio(1, 30), 6, Fix.One, out end);
+            Assert.Equal(start, end);
         }
     }
 }

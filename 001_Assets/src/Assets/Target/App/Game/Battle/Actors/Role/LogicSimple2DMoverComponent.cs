@@ -59,8 +59,8 @@ namespace selritor.sync.controllers.game.actors.role
                 //向逻辑前方碰壁，判断是否横向移动
                 isModify = true;
                 FixVec2 vec = new FixVec2(
-                    forward.X > Fix.Zero ? Fix.One : -Fix.One,
-                    forward.Y > Fix.Zero ? Fix.One : -Fix.One
+                    forward.X > Fix.Zero ? Fix.One : (forward.X < Fix.Zero ? -Fix.One : Fix.Zero),
+                    forward.Y > Fix.Zero ? Fix.One : (forward.Y < Fix.Zero ? -Fix.One : Fix.Zero)
                     );
                 forward = new FixVec2(vec.X, Fix.Zero);
                 testPos = startPosition + forward * delta;
