@@ -242,6 +242,7 @@ namespace Assets.Target.App.Game.Controllors
             {
                 DALRITRO.Basic.Logging.CriticalEvent.Trace(DALRITRO.Basic.Logging.CriticalEventType.Preload, string.Format("loadAssetBundleByName:{0} error:{1}", bundbleName, e.ToString()));
                 DALRITRO.Basic.Logging.SCLogger.LogException(e);
+                --mRunningJob;
             }
 
             return false;
