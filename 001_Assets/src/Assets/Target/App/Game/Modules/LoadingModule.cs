@@ -61,6 +61,7 @@ namespace Assets.Target.App.Game.Modules
             //进入引导模块
             if (mLoginDone && mPreloadDone && checkToShowTipsUpgrade())
             {
+                mLoginDone = false;
                 var tutorial = RegisterModule<UT_Modules.TutorialModule>();
                 tutorial.Begin( () =>
                   {
