@@ -114,7 +114,8 @@ namespace Assets.Target.App.Game.Systems.Net
             if ( mLoginState.Equals( DALRITRO.Network.UserLoginState.None ) )
             {
                 doLogin( zone, uid, uname, extra );
-                mLoginState = DALRITRO.Network.UserLoginState.LoginPending;
+                if ( this.IsConnected )
+                    mLoginState = DALRITRO.Network.UserLoginState.LoginPending;
             }
         }
 
