@@ -138,7 +138,7 @@ namespace Assets.Target.Common.Controllers.Joystick
                 {
                     if (!joy.IsOpened || null == joy.m_rtToucher || null != RenderWindowMgr.Instance.HitTest())
                     {
-                        return;
+                        continue;
                     }
                 }
 
@@ -363,7 +363,7 @@ namespace Assets.Target.Common.Controllers.Joystick
 
         protected void OnPointerUp(BaseEventData data)
         {
-            if (!IsOpened || null != RenderWindowMgr.Instance.HitTest())
+            if (!IsOpened || (null != RenderWindowMgr.Instance.HitTest() && !m_isTouched))
             {
                 return;
             }
