@@ -145,7 +145,7 @@ namespace DALRITRO.Basic.BundleResource
             {
                 UnityEngine.Events.UnityAction listener;
 
-                if (!m_buttonListeners.TryGetValue(call, out listener))
+                if (!m_buttonListeners.TryGetValue(button, out listener))
                 {
                     listener = new UnityEngine.Events.UnityAction(
                         delegate()
@@ -157,7 +157,7 @@ namespace DALRITRO.Basic.BundleResource
                         }
                     );
 
-                    m_buttonListeners.Add(call, listener);
+                    m_buttonListeners.Add(button, listener);
                 }
 
                 button.onClick.AddListener(listener);
@@ -181,11 +181,13 @@ namespace DALRITRO.Basic.BundleResource
 
             UnityEngine.Events.UnityAction listener;
 
-            if( (button != null) && m_buttonListeners.TryGetValue(call, out listener) )
+            if( (button != null) && m_buttonListeners.TryGetValue(button, out listener) )
             {
                 button.onClick.RemoveListener(listener);
 
                 m_buttonEvents.Remove(button);
+
+                m_buttonListeners.Remove(button);
             }
         }
 
@@ -200,7 +202,7 @@ namespace DALRITRO.Basic.BundleResource
             {
                 UnityEngine.Events.UnityAction listener;
 
-                if (m_buttonListeners.TryGetValue(item.Value, out listener))
+                if (m_buttonListeners.TryGetValue(item.Key, out listener))
                 {
                     item.Key.onClick.RemoveListener(listener);
                 }
@@ -221,7 +223,7 @@ namespace DALRITRO.Basic.BundleResource
             {
                 UnityEngine.Events.UnityAction<bool> listener;
 
-                if (!m_toggleListeners.TryGetValue(call, out listener))
+                if (!m_toggleListeners.TryGetValue(toggle, out listener))
                 {
                     listener = new UnityEngine.Events.UnityAction<bool>(
                         delegate(bool value)
@@ -233,7 +235,7 @@ namespace DALRITRO.Basic.BundleResource
                         }
                     );
 
-                    m_toggleListeners.Add(call, listener);
+                    m_toggleListeners.Add(toggle, listener);
                 }
 
                 toggle.onValueChanged.AddListener(listener);
@@ -257,11 +259,13 @@ namespace DALRITRO.Basic.BundleResource
 
             UnityEngine.Events.UnityAction<bool>  listener;
 
-            if ((toggle != null) && m_toggleListeners.TryGetValue(call, out listener))
+            if ((toggle != null) && m_toggleListeners.TryGetValue(toggle, out listener))
             {
                 toggle.onValueChanged.RemoveListener(listener);
 
                 m_toggleEvents.Remove(toggle);
+
+                m_toggleListeners.Remove(toggle);
             }
         }
 
@@ -276,7 +280,7 @@ namespace DALRITRO.Basic.BundleResource
             {
                 UnityEngine.Events.UnityAction<bool> listener;
 
-                if ( m_toggleListeners.TryGetValue(item.Value, out listener) )
+                if ( m_toggleListeners.TryGetValue(item.Key, out listener) )
                 {
                     item.Key.onValueChanged.RemoveListener(listener);
                 }
@@ -375,10 +379,10 @@ namespace DALRITRO.Basic.BundleResource
         }
 
 
-        private Dictionary<System.Action<Button, object[]>, UnityEngine.Events.UnityAction> m_buttonListeners = new Dictionary<System.Action<Button, object[]>, UnityEngine.Events.UnityAction>();
+        private Dictionary<Button, UnityEngine.Events.UnityAction> m_buttonListeners = new Dictionary<Button, UnityEngine.Events.UnityAction>();
         private Dictionary<Button, System.Action<Button, object[]>> m_buttonEvents = new Dictionary<Button, System.Action<Button, object[]>>();
 
-        private Dictionary<System.Action<Toggle, bool, object[]>, UnityEngine.Events.UnityAction<bool>> m_toggleListeners = new Dictionary<System.Action<Toggle, bool, object[]>, UnityEngine.Events.UnityAction<bool>>();
+        private Dictionary<Toggle, UnityEngine.Events.UnityAction<bool>> m_toggleListeners = new Dictionary<Toggle, UnityEngine.Events.UnityAction<bool>>();
         private Dictionary<Toggle, System.Action<Toggle, bool, object[]>> m_toggleEvents = new Dictionary<Toggle, System.Action<Toggle, bool, object[]>>();
     }
 }
