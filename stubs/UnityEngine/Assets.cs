@@ -117,10 +117,10 @@ namespace UnityEngine
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type) { return AssetFile.AsType(m_File.Load(name, type), type); }
 
-        public AssetBundleRequest LoadAssetAsync(string name)
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             AssetBundleRequest request = new AssetBundleRequest();
-            Pending.Add(() => request.Finish(this != null ? LoadAsset(name) : null));
+            Pending.Add(() => request.Finish(this != null ? LoadAsset(name, type) : null));
             return request;
         }
 

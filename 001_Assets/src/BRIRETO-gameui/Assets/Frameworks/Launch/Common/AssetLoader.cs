@@ -254,9 +254,7 @@ namespace DALRITRO.Basic.BundleResource
 				pkgBundle.assetBundle = pkgRequest.assetBundle;
 			}
 			pkgBundle.isLoading = false;
-			if (pkgBundle.assetBundle == null) {
-				m_pkgRequestMap.Remove (filePath);
-			}
+			m_pkgRequestMap.Remove (filePath);
 		}
 
 		/// <summary>
@@ -375,7 +373,7 @@ namespace DALRITRO.Basic.BundleResource
 		/// <param name="assetName">资源名</param>
 		static Asset FindAsset(ManifestType manifestType, string bundleName, string assetName)
 		{
-			Bundle pkgBundle = FindBundle (manifestType, bundleName);
+			Bundle pkgBundle = FindBundle (manifestType, bundleName.ToLower ());
 			if (pkgBundle == null) {
 				return null;
 			}
@@ -472,6 +470,7 @@ namespace DALRITRO.Basic.BundleResource
 				if (pkgBundle != null) {
 					if (pkgBundle.isLoading) {
 						m_lstRequest.Enqueue (new LoadAssetAsyncRequest<T> (manifestType, bundleName, assetName, cbComplete, args));
+						yield break;
 					} else {
 						string[] pkgList	= manifest.manifestBundle.GetAllDependencies (bundleName);
 						int count = pkgList.Length;
@@ -482,7 +481,7 @@ namespace DALRITRO.Basic.BundleResource
 								yield return LoadBundleAsync (manifestType, dpsPath);
 							}
 						}
-						AssetBundleRequest request = pkgBundle.assetBundle.LoadAssetAsync (assetName);
+						AssetBundleRequest request = pkgBundle.assetBundle.LoadAssetAsync (assetName, typeof(T));
 						yield return request;
 						
 						//资产已加载或场景背包未包含次资产
