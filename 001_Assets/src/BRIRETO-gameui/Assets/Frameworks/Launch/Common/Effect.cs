@@ -89,7 +89,7 @@ namespace DALRITRO.Basic.BundleResource
 		/// </summary>
 		protected override void OnUpdate (float deltaTime)
 		{
-			if (gameObject != null)
+			if (gameObject != null && m_effectBind != null)
 			{
 				if (m_effectBind.isEnd)
 				{
