@@ -209,7 +209,15 @@ namespace PrinoVio
             if (!Directory.Exists(BattleLogPath)) { Directory.CreateDirectory(BattleLogPath); }
             string savingPath = BattleLogPath + "/" + token;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(surl);
-            HttpWebResponse res = (HttpWebResponse)req.GetResponse();
+            HttpWebResponse res;
+            try
+            {
+                res = (HttpWebResponse)req.GetResponse();
+            }
+            catch (WebException)
+            {
+                return false;
+            }
             if (res.StatusCode == HttpStatusCode.OK)
             {
                 mRespondSize = res.ContentLength;
