@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DALRITRO.Basic.Config;
 using DALRITRO.Basic.Logging;
 using DALRITRO.UnityExtention;
@@ -344,7 +345,7 @@ namespace DALRITRO.Basic.BundleResource
         {
             var cloned = asset.Clone(name);
             var children = cloned.transform;
-            foreach (Transform child in children)
+            foreach (Transform child in children.Cast<Transform>().ToList())
             {
                 if (child.name == "body")
                 {
