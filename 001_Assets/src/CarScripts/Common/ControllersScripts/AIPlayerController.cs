@@ -123,7 +123,9 @@ namespace Assets.Target.Common.Controllers
                 Comparison<FixVec2> degreeSorter = delegate (FixVec2 left, FixVec2 right)
                 {
                     FixVec2 current = role.FaceForward;
-                    return (int)((left - current).GetMagnitude() - (right - current).GetMagnitude());
+                    Fix leftDistance = (left - current).GetMagnitude();
+                    Fix rightDistance = (right - current).GetMagnitude();
+                    return leftDistance < rightDistance ? -1 : (leftDistance > rightDistance ? 1 : 0);
                 };
                 TileAround8.Sort(degreeSorter);
                 jump = Mathf.Min(jump, 8);
@@ -179,7 +181,7 @@ namespace Assets.Target.Common.Controllers
             {
                 Comparison<LogicRole> comparer = delegate (LogicRole left, LogicRole right)
                 {
-                    return (int)(sorter(left) - sorter(right));
+                    return sorter(left).CompareTo(sorter(right));
                 };
                 filterResult.Sort(comparer);
             }
