@@ -286,7 +286,7 @@ namespace DALRITRO.Basic.GameMath
         }
 
         //解h
-        h[0] = 3 * Vector3.Dot(this.m_itemList[0].tangent, this.m_itemList[1].point - this.m_itemList[n - 1].point);
+        h[0] = 3 * Vector3.Dot(this.m_itemList[0].tangent, this.m_itemList[1].point - this.m_itemList[n - 1].point) / L[0];
         for (i = 1; i < n - 1; i++)
         {
           h[i] = (3 * Vector3.Dot(this.m_itemList[i].tangent, this.m_itemList[i + 1].point - this.m_itemList[i - 1].point) - Vector3.Dot(this.m_itemList[i - 1].tangent, this.m_itemList[i].tangent) * h[i - 1]) / L[i];
@@ -471,6 +471,7 @@ namespace DALRITRO.Basic.GameMath
       else
       {
         s = offset;
+        if (id == n) --id;
         for (; id >= 0; --id)
         {
           float offset1 = s;
