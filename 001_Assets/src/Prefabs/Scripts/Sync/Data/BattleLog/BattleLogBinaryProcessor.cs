@@ -15,10 +15,10 @@ namespace DALRITRO.Sync.Data.BattleLog
             switch (mode)
             {
                 case StreamMode.Write:
-                    turnData.WriteBinary(binary);
+                    result &= turnData.WriteBinary(binary);
                     break;
                 case StreamMode.Read:
-                    turnData.ReadBinary(binary, cache);
+                    result &= turnData.ReadBinary(binary, cache);
                     break;
             }
             return result;
@@ -30,10 +30,10 @@ namespace DALRITRO.Sync.Data.BattleLog
             switch (mode)
             {
                 case StreamMode.Write:
-                    input.WriteBinary(binary);
+                    result &= input.WriteBinary(binary);
                     break;
                 case StreamMode.Read:
-                    input.ReadBinary(binary);
+                    result &= input.ReadBinary(binary);
                     break;
             }
             return result;
@@ -45,10 +45,10 @@ namespace DALRITRO.Sync.Data.BattleLog
             switch (mode)
             {
                 case StreamMode.Write:
-                    header.WriteBinary(binary);
+                    result &= header.WriteBinary(binary);
                     break;
                 case StreamMode.Read:
-                    header.ReadBinary(binary);
+                    result &= header.ReadBinary(binary);
                     break;
             }
             return result;
