@@ -76,13 +76,13 @@ namespace DALRITRO.Sync.Data
             if (Payload != null)
             {
                 Payload.Recycle();
-                Payload = null;
+                mPayload = null;
             }
         }
         //----------------------------------------------------------------------
         public void CopyTo(InputData target)
         {
-            target.Payload = Payload;
+            target.Payload = Payload != null ? (AbsPayloadData)Payload.Clone() : null;
             target.PlayerID = this.PlayerID;
         }
 
