@@ -21,8 +21,8 @@ namespace DALRITRO.UnityExtention
             string strFileName = filePath.Substring(nIndex + 1);
             // 获取不带后缀的文件名
             // Mono's LastIndexOf("") is the last index, .NET's the length: the whole name either way
-            nIndex = fileType.Length == 0 ? strFileName.Length - 1 : strFileName.LastIndexOf(fileType);
-            strFileName = strFileName.Substring(0, nIndex + 1);
+            nIndex = fileType.Length == 0 ? strFileName.Length : strFileName.LastIndexOf(fileType);
+            strFileName = nIndex == -1 ? strFileName : strFileName.Substring(0, nIndex);
             return strFileName;
         }
 
