@@ -103,7 +103,7 @@ namespace DALRITRO.UnityExtention
         {
             GameObject parent = thiz;
             StringBuilder path = new StringBuilder(thiz.name);
-            parent = parent.transform.parent.gameObject;
+            parent = (null != parent.transform.parent) ? parent.transform.parent.gameObject : null;
             while (null != parent && parent != root && parent.transform.parent != null)
             {
                 path.Insert(0, divider);
@@ -413,13 +413,13 @@ namespace DALRITRO.UnityExtention
                 EventTrigger.Entry entry = eventTrigger.triggers.Find(target => target.eventID == type);
                 if (null == entry)
                 {
-                    UnityEngine.Events.UnityAction<BaseEventData> action = new UnityEngine.Events.UnityAction<BaseEventData>(function);
                     entry = new EventTrigger.Entry();
                     entry.eventID = type;
                     entry.callback = new EventTrigger.TriggerEvent();
-                    (entry.callback as UnityEngine.Events.UnityEvent<BaseEventData>).AddListener(action);
                     eventTrigger.triggers.Add(entry);
                 }
+                UnityEngine.Events.UnityAction<BaseEventData> action = new UnityEngine.Events.UnityAction<BaseEventData>(function);
+                (entry.callback as UnityEngine.Events.UnityEvent<BaseEventData>).AddListener(action);
             }
         }
     }
