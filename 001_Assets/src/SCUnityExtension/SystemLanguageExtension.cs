@@ -54,7 +54,7 @@ namespace Assets.SC.UnityExtention
                     abbr = "fo";
                     break;
                 case SystemLanguage.Finnish:
-                    abbr = "fu";
+                    abbr = "fi";
                     break;
                 case SystemLanguage.French:
                     abbr = "fr";
