@@ -56,7 +56,15 @@ namespace DALRITRO.UnityExtention
             if (typeName.Contains("."))
             {
                 string strSpaceName = typeName.Substring(0, typeName.LastIndexOf('.'));
-                Assembly assembly = Assembly.Load(strSpaceName);
+                Assembly assembly = null;
+                try
+                {
+                    assembly = Assembly.Load(strSpaceName);
+                }
+                catch (Exception)
+                {
+                    assembly = null;
+                }
                 if (null != assembly)
                 {
                     type = assembly.GetType(typeName);
