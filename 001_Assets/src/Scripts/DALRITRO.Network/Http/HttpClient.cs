@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Cache;
+using System.Threading.Tasks;
 using DALRITRO.Basic.Json;
 using DALRITRO.Basic.Logging;
 using UnityEngine;
@@ -147,7 +148,12 @@ namespace DALRITRO.Network.Http
             try
             {
                 CriticalEvent.Trace(CriticalEventType.Network, "GetResponseAsync.begin");
-                WebResponse webResponse = await request.GetResponseAsync();
+                Task<WebResponse> responseTask = request.GetResponseAsync();
+                if (await Task.WhenAny(responseTask, Task.Delay(request.Timeout)) != responseTask)
+                {
+                    request.Abort();
+                }
+                WebResponse webResponse = await responseTask;
                 CriticalEvent.Trace(CriticalEventType.Network, "GetResponseAsync.end");
                 
                 System.IO.StreamReader reader = new System.IO.StreamReader(webResponse.GetResponseStream(), System.Text.Encoding.UTF8);
