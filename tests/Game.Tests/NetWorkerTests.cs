@@ -129,6 +129,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_connect_that_nobody_answers_is_dispatched_as_a_disconnect()
+        {
+            // a port that was free a moment ago: nothing listens there
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var client = new Client(24);
+            bool connected = false, disconnected = false;
+            client.Connect("127.0.0.1", port, () => connected = true, () => disconnected = true);
+            Pump(client, () => disconnected);
+            Assert.False(connected);
+        }
+
+        [Fact]
         public void Parse_keeps_the_unfinished_tail_of_the_stream_for_the_next_read()
         {
             var dispatcher = new Dispatcher();

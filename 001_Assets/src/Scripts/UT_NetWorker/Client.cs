@@ -86,7 +86,7 @@ namespace UT_NetWorker
         {
             try
             {
-                if (connected)
+                if (m_clientSocket != null)
                 {
                     m_clientSocket.EndConnect(iar);
                     m_clientSocket.BeginReceive(m_recvBuffer, 0, m_bufferSize, SocketFlags.None, OnRecieve, null);
@@ -99,6 +99,7 @@ namespace UT_NetWorker
             catch (Exception e)
             {
                 SCLogger.LogException("连接服务器异常", e);
+                m_dispatcher.PushEvent(m_onDisconnect);
             }
         }
 
@@ -141,6 +142,9 @@ namespace UT_NetWorker
                 catch (SocketException)
                 {
                     m_dispatcher.PushEvent(m_onDisconnect);
+
+                    m_clientSocket.Close();
+                    m_clientSocket = null;
                 }
                 catch (Exception e)
                 {
