@@ -57,7 +57,10 @@ namespace UT_NetWorker
                     }
                     else
                     {
-                        m_MessageQueue.Enqueue(msg);
+                        lock (m_MessageQueue)
+                        {
+                            m_MessageQueue.Enqueue(msg);
+                        }
                     }
                 }
                 catch (Exception e)
@@ -72,7 +75,10 @@ namespace UT_NetWorker
 
         public void PushEvent(Action action)
         {
-            m_EventQueue.Enqueue(action);
+            lock (m_EventQueue)
+            {
+                m_EventQueue.Enqueue(action);
+            }
         }
         
         
@@ -81,20 +87,31 @@ namespace UT_NetWorker
         /// </summary>
         public void Dispath()
         {
-            if (m_MessageQueue.Count > 0)
+            Message msg = null;
+            lock (m_MessageQueue)
             {
-                Message msg = m_MessageQueue.Dequeue();
+                if (m_MessageQueue.Count > 0)
+                {
+                    msg = m_MessageQueue.Dequeue();
+                }
+            }
+            if (msg != null)
+            {
                 
                 msg.Respond(true);
                 msg.Close();
             }
-            if (m_EventQueue.Count > 0)
+            Action action = null;
+            lock (m_EventQueue)
             {
-                Action action = m_EventQueue.Dequeue();
-                if (action != null)
+                if (m_EventQueue.Count > 0)
                 {
-                    action.Invoke();
+                    action = m_EventQueue.Dequeue();
                 }
+            }
+            if (action != null)
+            {
+                action.Invoke();
             }
         }
     }
