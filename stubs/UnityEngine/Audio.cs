@@ -14,6 +14,9 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
 
+        /// <summary>Nothing is heard, so no clip is ever still playing.</summary>
+        public bool isPlaying { get { return false; } }
+
         public void Play() { }
     }
 }

@@ -58,6 +58,15 @@ namespace selritor.sync.controllers.game
 
             if (!m_playDict.ContainsKey(config.Name))
                 m_playDict[config.Name] = new List<AudioSource>();
+            m_playDict[config.Name].RemoveAll(a =>
+            {
+                if (a != null && !a.loop && !a.isPlaying)
+                {
+                    Object.Destroy(a);
+                    return true;
+                }
+                return a == null;
+            });
             m_playDict[config.Name].Add(source);
         }
 
