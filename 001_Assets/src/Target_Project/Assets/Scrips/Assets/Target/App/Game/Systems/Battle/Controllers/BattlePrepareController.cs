@@ -142,7 +142,7 @@ namespace Assets.Target.App.Game.Systems.Battle.Controllers
             {
                 if (player.Value.User.getParentid() == m_BattleRoomAgent.PlayerSelf.getId())
                 {
-                    if (player.Value.Sended == false || player.Value.Timeout(curTime))
+                    if (!player.Value.Prepared && (player.Value.Sended == false || player.Value.Timeout(curTime)))
                     {
                         NetworkHelper.SFS_RequestBattleLoaded(player.Value.User.getId());
                         player.Value.Sended = true;
@@ -249,9 +249,12 @@ namespace Assets.Target.App.Game.Systems.Battle.Controllers
             PlayerPrepareState player = null;
             if (mPlayerStateMap.TryGetValue(playerId, out player))
             {
+                if (!player.Prepared)
+                {
+                    mPreparedPlayerCount += 1;
+                }
                 player.Prepared = true;
                 m_BattlePrepareView.SetUserHeaderAsLoaded(playerId);
-                mPreparedPlayerCount += 1;
                 Log("User:{0}({1}) is prepared", player.User.DisplayName, player.User.getId());
             }
             else
