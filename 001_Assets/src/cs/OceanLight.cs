@@ -336,7 +336,7 @@ public class AIPlayer:Agent
         }
 
 		SmartProfiler.Instance.BeginSample(SmartProfiler.Category.AIPlayer, "aiplayer_action_tick");
-		if (mRole.AbilitySystem.IsOwnerDead)
+		if (GetRole().AbilitySystem.IsOwnerDead)
 		{
 			mActionManager.clearAction();
 		}
