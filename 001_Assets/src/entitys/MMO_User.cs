@@ -229,10 +229,10 @@ namespace com.selritor.moba.entitys {
 			setZ((int)y.ValueAsFloat());
 			JSONObject fwdfacex = player["Fwdfacex"];
 			if (fwdfacex == null) return ret;
-			setFwdfacex((int)fwdfacex.ValueAsFloat());
+			setFwdfacex(fwdfacex.ValueAsFloat());
 			JSONObject fwdfacez = player["Fwdfacez"];
 			if (fwdfacez == null) return ret;
-			setFwdfacez((int)fwdfacez.ValueAsFloat());
+			setFwdfacez(fwdfacez.ValueAsFloat());
 			JSONObject lifeLv = player["LifeLv"];
 			if (lifeLv == null) return ret;
 			setLifeLv((int)lifeLv.ValueAsFloat());
