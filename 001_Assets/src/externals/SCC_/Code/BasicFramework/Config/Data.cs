@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using DALRITRO.UnityExtention;
 using UnityEngine;
@@ -43,8 +44,8 @@ namespace DALRITRO.Basic.Config
             AddDecoder<uint>(delegate (string target) { return uint.Parse(target); });
             AddDecoder<long>(delegate (string target) { return long.Parse(target); });
             AddDecoder<ulong>(delegate (string target) { return ulong.Parse(target); });
-            AddDecoder<float>(delegate (string target) { return float.Parse(target); });
-            AddDecoder<double>(delegate (string target) { return double.Parse(target); });
+            AddDecoder<float>(delegate (string target) { return float.Parse(target, CultureInfo.InvariantCulture); });
+            AddDecoder<double>(delegate (string target) { return double.Parse(target, CultureInfo.InvariantCulture); });
             AddDecoder<String>(delegate (string target) { return target; });
             AddDecoder<Vector2>(delegate (string target)
             {
@@ -80,18 +81,18 @@ namespace DALRITRO.Basic.Config
             AddEncoder<uint>(delegate (object target) { return target.ToString(); });
             AddEncoder<long>(delegate (object target) { return target.ToString(); });
             AddEncoder<ulong>(delegate (object target) { return target.ToString(); });
-            AddEncoder<float>(delegate (object target) { return target.ToString(); });
-            AddEncoder<double>(delegate (object target) { return target.ToString(); });
+            AddEncoder<float>(delegate (object target) { return ((float)target).ToString(CultureInfo.InvariantCulture); });
+            AddEncoder<double>(delegate (object target) { return ((double)target).ToString(CultureInfo.InvariantCulture); });
             AddEncoder<String>(delegate (object target) { return target.ToString(); });
             AddEncoder<Vector2>(delegate (object target)
             {
                 Vector2 val = (Vector2)target;
-                return string.Format("{0},{1}", val.x, val.y);
+                return string.Format(CultureInfo.InvariantCulture, "{0},{1}", val.x, val.y);
             });
             AddEncoder<Vector3>(delegate (object target)
             {
                 Vector3 val = (Vector3)target;
-                return string.Format("{0},{1},{2}", val.x, val.y, val.z);
+                return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", val.x, val.y, val.z);
             });
             AddEncoder<Color>(delegate (object target)
             {
@@ -140,6 +141,7 @@ namespace DALRITRO.Basic.Config
         public static void UnRegister()
         {
             m_resgiterConfigs.Clear();
+            m_configFields.Clear();
         }
 
         public static List<T> GetValueList<T>(string text, char separator)
