@@ -36,7 +36,7 @@ namespace DALRITRO.Basic.Config
                 Type type = typeof(T);
                 Dictionary<Type, decoder> decoders = Data.decoders;
 
-                foreach (XmlElement elNode in rootNode.ChildNodes)
+                foreach (XmlElement elNode in rootNode.SelectNodes("*"))
                 {
                     T data = new T();
                     foreach (var field in lstField)
