@@ -108,6 +108,7 @@ namespace DALRITRO.Basic.FileSystem
 
                 if (mIsOpen4Write)
                 {
+                    if (File.Exists(getFinalFilePath())) File.Delete(getFinalFilePath());
                     File.Move(getTempFilePath(), getFinalFilePath());
                 }
 
