@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.WWW: downloads the content of a URL. file:// URLs and plain paths are read from
 // disk at once; http(s) URLs are fetched in the background over System.Net.Http, and isDone turns true when
-// the answer (or the failure: no content) is in. A coroutine may yield on it until it is done.
+// the answer (or the failure: no content, and error says why) is in. A coroutine may yield on it until it is done.
 // Partial: other files of this stand-in may add members (such as the asset-bundle ones).
 using System;
 using System.IO;
@@ -31,9 +31,10 @@ namespace UnityEngine
             {
                 m_Bytes = File.ReadAllBytes(path);
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // no content, as for a failed download
+                error = e.Message;
             }
             m_Done = true;
         }
@@ -48,11 +49,16 @@ namespace UnityEngine
                 {
                     if (m_Download.Status == TaskStatus.RanToCompletion)
                         m_Bytes = m_Download.Result;
+                    else
+                        error = m_Download.Exception?.GetBaseException().Message ?? "cancelled";
                     m_Done = true;
                 }
                 return m_Done;
             }
         }
+
+        /// <summary>Why the download failed, or null.</summary>
+        public string error { get; private set; }
 
         /// <summary>The content, or null while not done or on error.</summary>
         public byte[] bytes { get { return isDone ? m_Bytes : null; } }

@@ -33,6 +33,8 @@ namespace DALRITRO.Basic.FileSystem
                     using (var reader = new WWW(Path))
                     {
                         while (!reader.isDone) ;
+                        if (!string.IsNullOrEmpty(reader.error))
+                            return false;
                         Content = reader.text;
                     }
                     return true;
