@@ -271,7 +271,7 @@ namespace DALRITRO.AbilitySystem.Abilities
             Target.Type = RuntimeTargetType.Unit;
             Target.Location = null;
             Target.Unit = target;
-            return processCast(Target.Location);
+            return processCast(target.Position);
         }
         public AbilityCastResult Cast(FixNum.FixVec2 targetLocation)
         {
