@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J9: F7 opens the debug console (EngineWindow) in the game's OnGUI; a button of it opens its window, which the
+    // F7 opens the debug console (EngineWindow) in the game's OnGUI; a button of it opens its window, which the
     // render-window manager draws from the next pass on, and the console's own log window shows no error from it.
     [Collection("Engine")]
     public class ConsoleTests

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J12: HttpClient.singleton queues commands; ProcessCommands (pumped once a frame on the main thread)
+    // HttpClient.singleton queues commands; ProcessCommands (pumped once a frame on the main thread)
     // posts the next one to the JSON server with its parameters in `_cs`, and the answer reaches the
     // command's callback on the main thread, from the player loop.
     [Collection("Engine")]

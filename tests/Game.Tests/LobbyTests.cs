@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J5: with StandAloneSyncLogicTest=false and the server stand-in (started here, on free ports) holding an account
+    // With StandAloneSyncLogicTest=false and the server stand-in (started here, on free ports) holding an account
     // past the tutorial, the start goes through loading and login to GameLobbyModule; the lobby's jobs run through the
     // launcher's clicks, each ending in what the code computes from the server's answer.
     [Collection("Engine")]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J6, J7: from the lobby of an account past the tutorial (the server stand-in in the test process, a 3 s
+    // From the lobby of an account past the tutorial (the server stand-in in the test process, a 3 s
     // battle, no match wait), Fight matches into a room the server fills with robots that this client drives;
     // the online battle runs its lockstep turns to the server's result, and back in the lobby `up` shows the
     // points the server gave.

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J11: a message is written by SFSMessage.encode into an SFSObject (SFSEntity2ObjectWriter) that SFSClient
+    // A message is written by SFSMessage.encode into an SFSObject (SFSEntity2ObjectWriter) that SFSClient
     // sends as "data"; BattleRoomAgent decodes the "data" it receives into a message from its ObjectCache
     // (SFSObject2EntityReader) and recycles it after the handler. Keys are the field names, or "a", "b", ...
     // when ProtocolSpec.singleton.UseShortKey is on, which every writer and reader asks.

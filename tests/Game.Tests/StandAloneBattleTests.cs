@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J2: with the default toggles the launcher's start runs SyncLogicTestModule's stand-alone battle: the battle
+    // With the default toggles the launcher's start runs SyncLogicTestModule's stand-alone battle: the battle
     // windows, the scene and the two heroes load from their bundles, the self role moves by the keyboard and paints,
     // the HUD shows, and at the room's own time-up the room logs the result it computes and writes its battle log.
     [Collection("Engine")]

@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J1: the launcher puts the object carrying Game into an empty scene over the repo's Assets folder and runs
+    // The launcher puts the object carrying Game into an empty scene over the repo's Assets folder and runs
     // frames: Game starts (the window root, camera and light from their bundles), registers GameModule, which
     // loads the tables and registers its next module.
     [Collection("Engine")]

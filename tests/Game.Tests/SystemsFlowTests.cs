@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J10: with UseApp_System_Module_Arch=true the launcher's start goes LoginSystem -> GameLobbySystem -> BattleSystem
+    // With UseApp_System_Module_Arch=true the launcher's start goes LoginSystem -> GameLobbySystem -> BattleSystem
     // against the server stand-in (started here): the lobby, a nickname, Fight, the match, the head cards, the
     // countdown, the battle moved by the keyboard, the report and result, back to the lobby, and a second match.
     [Collection("Engine")]

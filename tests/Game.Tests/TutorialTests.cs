@@ -9,7 +9,7 @@ using Stage = UT_Modules.TutorialModule.TutorialStage;
 
 namespace Game.Tests
 {
-    // J4: a new account (tutorial stage 0 on the server stand-in, started here) goes from the login into TutorialModule:
+    // A new account (tutorial stage 0 on the server stand-in, started here) goes from the login into TutorialModule:
     // the move, paint and assault stages in the tutorial's own battle, each reported with "us", the tutorial result, then
     // FirstBattleWindow's Play, the match and the first battle in its room with robots, its result and the lobby.
     [Collection("Engine")]
