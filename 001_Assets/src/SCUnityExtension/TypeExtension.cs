@@ -63,7 +63,7 @@ namespace DALRITRO.UnityExtention
                 }
                 catch (Exception)
                 {
-                    assembly = null;
+                    // no assembly of that name: the lookups below go on
                 }
                 if (null != assembly)
                 {
