@@ -43,6 +43,12 @@ namespace Assets.Target.App.Game.Battle.Actors.Role.Logic.Component
                 }
             }
 
+            // 只有本地玩家的角色驱动本地输入
+            if (Owner != LogicRole.Self)
+            {
+                return;
+            }
+
             if (TargetEnemy != null)
             {
                 GSGameJoystickInputPayload.Instance.SetButtonState(InputButton.Fire, InputButtonState.Clicked);
