@@ -189,8 +189,8 @@ namespace DALRITRO.Basic.BundleResource
 					try
 					{
 						WWW www	= new WWW(filePath);
-						do{}while(!www.isDone);
-						poPkg	= www.assetBundle;
+						//webgl 只有主线程,同步等待下载永远等不到完成,未完成即按加载失败处理
+						poPkg	= www.isDone ? www.assetBundle : null;
 					}
 					catch(Exception)
 					{
