@@ -15,15 +15,16 @@ using Xunit;
 namespace Game.Tests
 {
     // HttpClient.singleton queues commands; ProcessCommands (pumped once a frame on the main thread)
-    // posts the next one to the JSON server with its parameters in `_cs`, and the answer reaches the
-    // command's callback on the main thread, from the player loop.
+    // posts the next one to the JSON server with its parameters in `_cs` of the form body, and the answer
+    // reaches the command's callback on the main thread, from the player loop.
     [Collection("Engine")]
     public class HttpTests : IDisposable
     {
-        // A JSON server on 127.0.0.1: it keeps the requests it gets and answers with the given status and body.
+        // A JSON server on 127.0.0.1: it keeps the requests it gets (method, form body, query string) and answers
+        // with the given status and body.
         sealed class JsonServer : IDisposable
         {
-            public readonly ConcurrentQueue<Tuple<string, NameValueCollection>> Requests = new ConcurrentQueue<Tuple<string, NameValueCollection>>();
+            public readonly ConcurrentQueue<Tuple<string, NameValueCollection, string>> Requests = new ConcurrentQueue<Tuple<string, NameValueCollection, string>>();
             public volatile int Status = 200;
             public volatile string Body = "{}";
             public readonly string Endpoint;
@@ -48,7 +49,8 @@ namespace Game.Tests
                     while (true)
                     {
                         HttpListenerContext ctx = mListener.GetContext();
-                        Requests.Enqueue(Tuple.Create(ctx.Request.HttpMethod, HttpUtility.ParseQueryString(ctx.Request.Url.Query)));
+                        string form = new System.IO.StreamReader(ctx.Request.InputStream).ReadToEnd();
+                        Requests.Enqueue(Tuple.Create(ctx.Request.HttpMethod, HttpUtility.ParseQueryString(form), ctx.Request.Url.Query));
                         byte[] body = Encoding.UTF8.GetBytes(Body);
                         ctx.Response.StatusCode = Status;
                         ctx.Response.OutputStream.Write(body, 0, body.Length);
@@ -123,9 +125,11 @@ namespace Game.Tests
             Assert.Equal("bob", answer.Data.GetField("name").ValueAsString());
             Assert.Equal(Environment.CurrentManagedThreadId, thread);
 
-            Tuple<string, NameValueCollection> request;
+            Tuple<string, NameValueCollection, string> request;
             Assert.True(mServer.Requests.TryDequeue(out request));
             Assert.Equal("POST", request.Item1);
+            // the user token is in the body, not in the URL
+            Assert.Equal("", request.Item3);
             Assert.Equal("[{\"uid\":42,\"nick\":\"bob\",\"cmd\":\"up\"}]", request.Item2["_cs"]);
             Assert.Equal(HttpClient.singleton.Session.UserToken, request.Item2["_su"]);
             Assert.Equal(HttpClient.singleton.Session.Version, request.Item2["_v"]);
@@ -160,7 +164,7 @@ namespace Game.Tests
             Send(new HttpCommand { Name = "up" }, out thread);
 
             Assert.Equal(2, mServer.Requests.Count);
-            Tuple<string, NameValueCollection> request;
+            Tuple<string, NameValueCollection, string> request;
             mServer.Requests.TryDequeue(out request);
             string cs = request.Item2["_cs"];
             Assert.StartsWith("[{\"token\":\"" + GMTracker.SESSION_TOKEN + "\",\"seq\":", cs);

@@ -132,11 +132,18 @@ namespace DALRITRO.Network.Http
             string parameters = string.Join("&", dictionary.Select(pair => string.Format("{0}={1}", pair.Key, WebUtility.UrlEncode(pair.Value))));
 
             HttpWebRequest hwRequest = null;
-            string url = Endpoint + "?" + parameters;
+            string url = Endpoint;
 
             hwRequest = WebRequest.CreateHttp(url);
             hwRequest.Method = "POST";
             hwRequest.Timeout = command.Timeout.Value * 1000;
+            // the parameters, the user token among them, go in the body and not in the URL
+            hwRequest.ContentType = "application/x-www-form-urlencoded";
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(parameters);
+            using (System.IO.Stream stream = hwRequest.GetRequestStream())
+            {
+                stream.Write(body, 0, body.Length);
+            }
             return hwRequest;
         }
 

@@ -119,11 +119,10 @@ namespace Assets.Target.App.Game.Systems.Net
             _params["_su"] = devSys.DeviceID;
             _params["_v"] = devSys.AppVersion;
 
-            string args_str = string.Join("&", _params.Select(pair => string.Format("{0}={1}", pair.Key, WebUtility.UrlEncode(pair.Value))));
+            string url = mHttpClient.Endpoint;
 
-            string url = mHttpClient.Endpoint + "?" + args_str;
-
-            UnityWebRequest webRequest = UnityWebRequest.Get(url);
+            // the parameters, the device id that names the account among them, go in the body and not in the URL
+            UnityWebRequest webRequest = UnityWebRequest.Post(url, _params);
 
             webRequest.timeout = Timeout.Value;
 
