@@ -43,6 +43,7 @@ namespace CyneTra
         public void Play(Transform target)
         {
             m_isComplete = false;
+            m_duration.Stop();
             m_delay.Start(delay, 0, false);
             if (target != null)
             {
