@@ -101,6 +101,13 @@ namespace Game.Tests
 
             Do("click RankWindow/client/close");
             Assert.Null(Module.FindModule<Assets.Target.App.Game.Modules.RankModule>());
+
+            // a second handler attached to the trophy button takes the place of the first
+            bool clicked = false;
+            Module.FindModule<UT_Modules.GameLobbyModule>().targetWindow.AttachButton("layer_trophy/btn_bg", (button, args) => clicked = true);
+            Do("click layer_trophy/btn_bg");
+            Assert.True(clicked);
+            Assert.Null(Window("RankWindow"));
         }
 
         [Fact]

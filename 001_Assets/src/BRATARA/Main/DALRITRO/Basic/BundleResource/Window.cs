@@ -143,6 +143,9 @@ namespace DALRITRO.Basic.BundleResource
 
             if (button != null)
             {
+                // 一个按钮只挂一个回调,再次挂接时替换先前的
+                DetachButton(root, goPath, call);
+
                 UnityEngine.Events.UnityAction listener;
 
                 if (!m_buttonListeners.TryGetValue(button, out listener))
@@ -221,6 +224,8 @@ namespace DALRITRO.Basic.BundleResource
 
             if (toggle != null)
             {
+                DetachToggle(root, goPath, call);
+
                 UnityEngine.Events.UnityAction<bool> listener;
 
                 if (!m_toggleListeners.TryGetValue(toggle, out listener))
