@@ -54,7 +54,7 @@ namespace DALRITRO.Basic.BundleResource
 			if (unique) {
 				name	= string.Format ("{0}_{1}", TypedIDGenerator<Effect>.Name, bundlePath);
 			} else {
-				name	= string.Format ("{0}_{1}_{2}", TypedIDGenerator<Effect>.Name, bundlePath, TypedIDGenerator<Effect>.NextID);
+				name	= string.Format ("{0}_{1}", TypedIDGenerator<Effect>.Name, TypedIDGenerator<Effect>.NextID);
 			}
 
 			Effect effect	= Effect.FindAgent (name) as Effect;
